@@ -1,5 +1,7 @@
 using Refit;
 using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
 using System.Net.Http;
 using Xamarin.Forms;
 
@@ -8,7 +10,11 @@ namespace jalneRo
     public interface IRefitService
     {
         String BaseURL { get; set; }
-        String GetTokenFromLogin { get; set; }
+        string GetTokenFromLogin { get; set; }// For login purpose or case login redirect to other page after success.
+        Func<Task<KeyValuePair<bool,string>>> NetworkCheck { get; set; }
+        Task<string> GetAccessToken();
+        Task<KeyValuePair<bool, string>> RefreshToken();
+        string DefaultURL { get; set; }
         bool DebugWithRefit { get; set; }
         BindList<String> DateTimeFormat { get; set; }
         /// <summary>

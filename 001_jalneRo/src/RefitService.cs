@@ -10,20 +10,6 @@ using ModernHttpClient;
 
 namespace jalneRo
 {
-	public interface IRefitService
-	{
-		string BaseURL { get; set; }
-		string GetTokenFromLogin { get; set; }// For login purpose or case login redirect to other page after success.
-		Func<Task<KeyValuePair<bool,string>>> NetworkCheck { get; set; }
-		Task<string> GetAccessToken();
-		Task<KeyValuePair<bool, string>> RefreshToken();
-		bool DebugWithRefit { get; set; }
-		event Action OnRefreshFailed;
-		event Action OnNetworkOffline;
-		BindList<string> DateTimeFormat { get; set; }
-		string DefaultURL { get; set; }
-	}
-
 	public abstract class RefitService : IRefitService
 	{
 
