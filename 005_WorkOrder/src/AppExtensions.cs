@@ -7,7 +7,7 @@ using Xamarin.Forms;
 
 namespace WorkOrder
 {
-    public static class AppExtensions
+    public static class WOExtensions // not AppExtensions: that name hid jalneRo.AppExtensions inside WorkOrder.*
     {
         /// <summary>
         /// Maps each post model to a name/value pair for a request body; null or empty input gives

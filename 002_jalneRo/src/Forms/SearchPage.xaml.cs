@@ -9,6 +9,7 @@ using Xamarin.Forms;
 
 namespace jalneRo.Forms
 {
+    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class SearchPage : BasePage<SearchPageVM>
     {
         /// <summary>

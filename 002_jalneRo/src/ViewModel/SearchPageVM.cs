@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 
-using jalneRo.Controls.ExtListView;
 using jalneRo.Delegates;
 using jalneRo.Forms;
 using jalneRo.Model;
