@@ -123,5 +123,6 @@ namespace jalneRo
 			return false;
 		}
 		public bool ContaintIndex(int index) => index >= 0 && index < Count;
+		protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string propertyName = null) => OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(propertyName));
 	}
 }

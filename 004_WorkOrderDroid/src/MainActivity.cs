@@ -119,6 +119,7 @@ namespace WorkOrder.Droid
 			CachedImageRenderer.Init(true);
 
 			DependencyService.Register<WorkOrder.Services.IFCMServices, WorkOrder.Droid.Renderer.FCMServicesRenderer>();
+			DependencyService.Register<jalneRo.Services.IAppServices, jalneRo.Forms.Droid.AppServicesRenderer>();
 
 			// A token is requested only when the registered service also implements
 			// IOnCompleteListener. Otherwise no token fetch starts.

@@ -2,35 +2,6 @@ using Xamarin.Forms;
 
 namespace WorkOrder
 {
-    /// <summary>
-    /// Numeric values are sent as codes through GetCode, so reordering members changes what is
-    /// sent.
-    /// </summary>
-    public enum WOStatus
-    {
-        WOStatusNew = 0,
-        WOStatusApproved,
-        WOStatusAssigned,
-        WOStatusCancelled,
-        WOStatusCompleted,
-        WOStatusRejected,
-        WOStatusFollowUpNeeded,
-        /// <summary>
-        /// Still part of the enum, so it keeps its colour in WoColor but is left out of
-        /// WOStatusAsList.
-        /// </summary>
-        WOStatusInProgress,//not in use
-        WOStatusOnHold
-    }
-
-    public enum WOViewType
-    {
-        None = 0,
-        IdRange,
-        StatusDateRange,
-        OccurrenceDateRange
-    }
-
     public static class AppUtils
     {
         /// <summary>

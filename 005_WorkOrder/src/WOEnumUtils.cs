@@ -25,7 +25,7 @@ namespace WorkOrder
         /// Every enum value in declaration order, InProgress included.
         /// </summary>
         public static List<WOStatus> ListOfWOStatus()
-                => ((WOStatus[])System.Enum.GetValues(typeof(WOStatus))).Cast<WOStatus>().ToList();
+                => ((WOStatus[])System.Enum.GetValues(typeof(WOStatus))).Cast<WOStatus>().Distinct().ToList();
 
         /// <summary>
         /// Builds a new list on every read, so the count leaves out InProgress: 8, not 9.
@@ -33,7 +33,7 @@ namespace WorkOrder
         public static int WOStatusCount => WOStatusAsList().Count;
 
         /// <summary>
-        /// Joins numeric codes, e.g. New and Assigned with "," give "0,2"; null source gives null.
+        /// Joins numeric codes, e.g. New and Assigned with "," give "1,4"; null source gives null.
         /// </summary>
         public static string Joined(this IEnumerable<WOStatus> source, string seperatedBy) => source?
             .Select(arg => $"{arg.GetCode()}")

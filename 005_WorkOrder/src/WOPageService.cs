@@ -28,24 +28,6 @@ namespace WorkOrder
         SubmitRequest
     }
 
-    public enum WOApprovalAction
-    {
-        None = -1,
-        Bypass,
-        Pause,
-        ByPassApproval,
-        ByPassNotification,
-        ByPassAll
-    }
-
-    public enum WOAddStep
-    {
-        None = -1,
-        Insert,
-        Add,
-        Remove
-    }
-
     public abstract class WOPageService : PageService
     {
         /// <summary>

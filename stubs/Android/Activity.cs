@@ -59,7 +59,11 @@ namespace Android.App
 
 		internal void Create(Bundle b) { OnCreate(b); Created = true; }
 		internal void Start() => OnStart();
-		internal void Resume() { OnResume(); Resumed = true; }
+		internal void Resume()
+		{
+			OnResume(); Resumed = true;
+			if (Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity != null) Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity = this;
+		}
 		internal void Pause() { if (!Resumed) return; Resumed = false; OnPause(); }
 		internal void Stop() => OnStop();
 		internal void Destroy() { if (Destroyed) return; Destroyed = true; OnDestroy(); }

@@ -71,7 +71,15 @@ namespace Xamarin.Forms.Platform.Android
 
 		internal static void Attach(Application app)
 		{
+			if (_app != null)
+			{
+				MessagingCenter.Unsubscribe<Page, AlertArguments>(_app, Page.AlertSignalName);
+				MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(_app, Page.ActionSheetSignalName);
+				MessagingCenter.Unsubscribe<Page, PromptArguments>(_app, Page.PromptSignalName);
+			}
 			_app = app;
+			Application.Current = app;
+			_shown = new List<Page>();
 			MessagingCenter.Subscribe<Page, AlertArguments>(app, Page.AlertSignalName, async (p, a) =>
 				a.SetResult(await Headless.Ask("alert", a.Title, a.Message, a.Cancel, a.Accept, a.Cancel) == a.Accept && a.Accept != null));
 			MessagingCenter.Subscribe<Page, ActionSheetArguments>(app, Page.ActionSheetSignalName, async (p, a) =>
@@ -95,7 +103,7 @@ namespace Xamarin.Forms.Platform.Android
 			for (Page p = modal ?? _app?.MainPage; p != null;)
 			{
 				list.Add(p);
-				p = p is MasterDetailPage md ? (md.IsPresented ? md.Master : md.Detail) : (p as IPageContainer<Page>)?.CurrentPage;
+				p = p is FlyoutPage fp ? (fp.IsPresented ? fp.Flyout : fp.Detail) : (p as IPageContainer<Page>)?.CurrentPage;
 			}
 			return list;
 		}

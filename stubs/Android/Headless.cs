@@ -86,10 +86,10 @@ namespace Xamarin.Forms.Platform.Android
 			var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
 			Post(async () => { try { done.SetResult(await f()); } catch (Exception e) { done.SetException(e); } });
 			if (!done.Task.Wait(timeoutMs)) throw new TimeoutException("UI work did not finish in " + timeoutMs + " ms");
-			return done.Task.Result;
+			return done.Task.GetAwaiter().GetResult();
 		}
 
-		public static T RunOnUi<T>(Func<T> f) => RunOnUi(() => Task.FromResult(f()));
+		public static T RunOnUi<T>(Func<T> f, int timeoutMs = 60000) => RunOnUi<T>(() => Task.FromResult(f()), timeoutMs);
 
 		/// <summary>Waits until the UI thread has had nothing to do and no HTTP request was open for quietMs.</summary>
 		public static bool WaitIdle(int quietMs = 300, int timeoutMs = 60000)
@@ -119,6 +119,17 @@ namespace Xamarin.Forms.Platform.Android
 			}
 			return false;
 		}
+
+		/// <summary>For tests: on the UI thread, Forms.Init, create the app, attach it as LoadApplication does and send OnStart.</summary>
+		public static T Load<T>(Func<T> createApp) where T : Application => RunOnUi(() =>
+		{
+			Forms.Init(global::Android.App.Application.Context, null);
+			var app = createApp();
+			FormsPlatform.Attach(app);
+			app.SendStart();
+			FormsPlatform.Sync();
+			return app;
+		});
 
 		/// <summary>Opens a dialog and waits for its answer (the device shows it; nothing answers on its own).</summary>
 		public static Task<string> Ask(string kind, string title, string message, string cancel, params string[] choices) =>

@@ -36,7 +36,7 @@ namespace jalneRo.Helpers
                     return Until(';') == "1";
                 case 'i':
                     var number = long.Parse(Until(';'), CultureInfo.InvariantCulture);
-                    return number is >= int.MinValue and <= int.MaxValue ? (int)number : number;
+                    return number is >= int.MinValue and <= int.MaxValue ? (object)(int)number : number;
                 case 'd':
                     return double.Parse(Until(';'), CultureInfo.InvariantCulture);
                 case 's':

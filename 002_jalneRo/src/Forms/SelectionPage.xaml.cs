@@ -78,7 +78,7 @@ namespace jalneRo.Forms
                 };
                 // The list is bound by name, so it shows whatever DataSource the binding context
                 // exposes.
-                list.SetBinding(ItemsView.ItemsSourceProperty, new Binding("DataSource"));
+                list.SetBinding(ListView.ItemsSourceProperty, new Binding("DataSource"));
 
 
 

@@ -2,7 +2,6 @@ using jalneRo;
 using System;
 using System.Linq;
 using WorkOrder.Model;
-using WorkOrder.Model.Code;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

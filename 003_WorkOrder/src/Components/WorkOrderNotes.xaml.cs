@@ -2,7 +2,6 @@ using Plugin.Media.Abstractions;
 using jalneRo;
 using System;
 using WorkOrder.Model;
-using WorkOrder.Model.Code;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,7 +1,6 @@
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using jalneRo;
-using jalneRo.Interfaces;
 using System;
 using System.Windows.Input;
 using Xamarin.Forms;

@@ -194,30 +194,6 @@ namespace WorkOrder.Selector
         }
     }
 
-    public class SearchPageSelector : DataTemplateSelector
-    {
-        public DataTemplate DefaultTemplate { get; set; }
-
-        public DataTemplate NextTemplate { get; set; }
-
-        public DataTemplate EmptyTemplate { get; set; }
-
-        protected override DataTemplate OnSelectTemplate(object item, BindableObject container)
-        {
-            if (item is jalneRo.Model.SelectionModel model)
-            {
-                // IsNext and None share NextTemplate and are checked before IsEmpty, so a model
-                // with both IsNext and IsEmpty set renders as the next row.
-                if (model.IsNext || model.None)
-                    return NextTemplate;
-                if (model.IsEmpty)
-                    return EmptyTemplate;
-            }
-
-            return DefaultTemplate;
-        }
-    }
-
     /// <summary>
     /// Template untuk detail staff di work order
     /// </summary>

@@ -2,8 +2,6 @@ using System;
 using System.Windows.Input;
 using ReactiveUI.Fody.Helpers;
 using jalneRo;
-using jalneRo.Interfaces;
-using jalneRo.MVVM.ViewModel.AppPage;
 using WorkOrder.Model;
 using Xamarin.Forms;
 

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using WorkOrder.Delegates;
 using WorkOrder.Model;
-using WorkOrder.Views.Controls;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

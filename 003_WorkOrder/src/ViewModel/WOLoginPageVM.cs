@@ -2,7 +2,6 @@ using System;
 using System.Windows.Input;
 using Acr.UserDialogs;
 using ReactiveUI.Fody.Helpers;
-using jalneRo.Converter;
 using jalneRo.Forms;
 using WorkOrder.Model;
 using WorkOrder.Services.Refit;

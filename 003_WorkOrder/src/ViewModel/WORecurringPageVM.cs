@@ -232,6 +232,26 @@ namespace WorkOrder.ViewModel
 
         public event Action OnSpecialDatesCleared;
 
+        /// <summary>
+        /// Drops every picked date, so the calendar's picks can be set again as a whole.
+        /// </summary>
+        public void ClearSpecialDates()
+        {
+            SpecialDates.Clear();
+            IrregularSelected.Clear();
+            OnSpecialDatesCleared?.Invoke();
+        }
+
+        /// <summary>
+        /// Puts the picked dates in date order.
+        /// </summary>
+        public void ReorderList()
+        {
+            var sorted = SpecialDates.OrderBy(item => item.Date).ToList();
+            SpecialDates.Clear();
+            SpecialDates.AddRange(sorted, false);
+        }
+
         private bool _isRegular;
 
         public bool RegularOccurring

@@ -108,15 +108,16 @@ namespace WorkOrder.ViewModel
                 var timer = new System.Timers.Timer(800) { AutoReset = false, Enabled = true };
                 timer.Elapsed += (s, e) =>
                 {
-                    // For top users, section 1 is Viewing Options and row 0 is Saved Query, so the
+                    // In the five-section layout (Approver and Edit, the one that shows recently
+                    // viewed queries), section 1 is Viewing Options and row 0 is Saved Query, so the
                     // selected query name shows as its detail.
-                    if (Menus.Count > 1 && IsTopUser)
+                    if (Menus.Count > 1 && ShowRecentlyQuery)
                     {
                         Menus[1][0].RowDetail = query.SearchSavedQuery?.QueryName;
                     }
-                    // The keyword row sits in section 2 for top users and in section 1 for the
+                    // The keyword row sits in section 2 of that layout and in section 1 of the
                     // shorter role layouts.
-                    if (IsTopUser)
+                    if (ShowRecentlyQuery)
                     {
                         Menus[2][0].Param = SearchKeyword?.Keyword;
                     }

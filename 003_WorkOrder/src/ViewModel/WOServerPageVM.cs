@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows.Input;
 using jalneRo;
-using jalneRo.Converter;
 using jalneRo.Forms;
 using WorkOrder.Model;
 using WorkOrder.Services.Refit;

@@ -1,5 +1,5 @@
 using Flex.Controls.Input;
-using ReactiveUI.Fody;
+using ReactiveUI.Fody.Helpers;
 using jalneRo;
 using jalneRo.Forms;
 using jalneRo.Model;
@@ -25,7 +25,7 @@ namespace WorkOrder.ViewModel
             BindingBase.EnableCollectionSynchronization(DetailSource, new object(), CollectionSync);
         }
 
-        [Helpers.Reactive]
+        [Reactive]
         public bool Editable { get; set; }
 
         public void SetData(WorkerDetailModel model = null, string postNotes = null, BindList<WONotesModel> htmlNotes = null)
@@ -142,7 +142,7 @@ namespace WorkOrder.ViewModel
             }
         }
 
-        [Helpers.Reactive]
+        [Reactive]
         public bool ScrollToLast { get; set; }
 
         public bool IsEdit { get; set; }
@@ -464,16 +464,16 @@ namespace WorkOrder.ViewModel
             await PageService.PushAsync(page, false);
         });
 
-        [Helpers.Reactive]
+        [Reactive]
         public string WorkerName { get; set; }
 
-        [Helpers.Reactive]
+        [Reactive]
         public string WorkingType { get; set; }
 
-        [Helpers.Reactive]
+        [Reactive]
         public int WorkTimeHeight { get; set; }
 
-        [Helpers.Reactive]
+        [Reactive]
         public BindList<WorkDateModel> WorkTimes { get; set; }
         int WorkItemIndex { get; set; }
 
@@ -547,12 +547,12 @@ namespace WorkOrder.ViewModel
             Edited = true;
         });
 
-        [Helpers.Reactive]
+        [Reactive]
         public string TotalHours { get; set; }
-        [Helpers.Reactive]
+        [Reactive]
         public string TotalCost { get; set; }
 
-        [Helpers.Reactive]
+        [Reactive]
         public string PostNotes { get; set; }
 
         public ICommand TimeChangedCommand => new Command<bool>(edited =>
@@ -619,10 +619,10 @@ namespace WorkOrder.ViewModel
             if (edited) Edited = true;
         });
 
-        [Helpers.Reactive]
+        [Reactive]
         public string BtnTitle { get; set; }
 
-        [Helpers.Reactive]
+        [Reactive]
         public int NotesHeight { get; set; }
     }
 }

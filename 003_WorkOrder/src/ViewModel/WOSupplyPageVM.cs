@@ -5,19 +5,14 @@ using WorkOrder.Delegates;
 using Xamarin.Forms.Internals;
 using jalneRo;
 using System.Collections.Generic;
-using WorkOrder.Library;
 using System.Linq;
 using Xamarin.Forms;
 using jalneRo.Forms;
 using Rg.Plugins.Popup.Extensions;
 using Plugin.Media.Abstractions;
 using Plugin.Media;
-using WorkOrder.BaseServices;
-using switchBooking.ViewModel;
 using Newtonsoft.Json;
 using ReactiveUI.Fody.Helpers;
-using switchBooking.View;
-using switchBooking.Base;
 
 namespace WorkOrder.ViewModel {
 	public struct BlackoutStruct {

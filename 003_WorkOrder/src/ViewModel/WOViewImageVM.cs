@@ -4,14 +4,11 @@ using WorkOrder.Model;
 using WorkOrder.Delegates;
 using Xamarin.Forms.Internals;
 using jalneRo;
-using WorkOrder.Library;
 using Xamarin.Forms;
 using jalneRo.Forms;
 using Rg.Plugins.Popup.Extensions;
 using Plugin.Media.Abstractions;
 using Plugin.Media;
-using WorkOrder.BaseServices;
-using switchBooking.ViewModel;
 using Newtonsoft.Json;
 
 namespace WorkOrder.ViewModel {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Runtime.CompilerServices;
 using jalneRo;
-using jalneRo.MVVM.ViewModel;
 using WorkOrder.Model;
 
 namespace WorkOrder.ViewModel

@@ -21,6 +21,9 @@ namespace WorkOrder.Model {
         CostTotal,
         CompletionRecurring,
         HtmlNotes,
-        Popup
+        Popup,
+        // the names the detail selector and view-model use
+        Header = ID, Combo = Option, DETAIL = Option, PermitChoose = Permit, PERMIT = Permit, FilePlan = File, NOTIFICATION = Notif,
+        Time = Completion, TimeRecurring = CompletionRecurring, SpareCostHead = CostHead, SpareCostItem = CostItem, Information = Info, HtmlString = HtmlNotes
     }
 }

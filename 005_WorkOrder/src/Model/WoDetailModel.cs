@@ -7,11 +7,9 @@ using jalneRo.Model;
 using System.Runtime.ConstrainedExecution;
 using System.Reactive.Linq;
 using System.Reactive;
-using WorkOrder.Business;
 using Xamarin.Essentials;
 using System.ComponentModel;
 using ReactiveUI.Fody.Helpers;
-using static WorkOrder.WoService;
 
 namespace WorkOrder.Model
 {
@@ -636,7 +634,7 @@ namespace WorkOrder.Model
                 TextStatus = WOEnumUtils.GetString(_status, true).ToUpper();
                 // The status colour is stored as a hex string, so it can be bound or serialized
                 // without a Color type.
-                ColorStatus = global::WorkOrder.Util.AppUtils.WoColor(_status).ToHex();
+                ColorStatus = global::WorkOrder.AppUtils.WoColor(_status).ToHex();
             }
         }
 
@@ -810,5 +808,36 @@ namespace WorkOrder.Model
         public SearchAdvancedAction SearchAdvance {get;set;}
         public SearchFilterParam FilterParam {get;set;}
         public WOSearchType SearchType {get;set;}
+    }
+
+    public enum ItemType {
+        WO,
+        Reload,
+        End,
+        Empty,
+        // the same rows under the names the home list, its selector and the carousel use
+        Item = WO, Valid = WO, Task = WO, Load = Reload, LoadMore = Reload, LoadNew = Reload, LoadComplete = End, LoadEnd = End
+    }
+
+    public enum WOActionEnum {
+        Delete,
+        Nothing,
+        Reject,
+        Approve,
+        Assign,
+        Update,
+        Activate,
+        DELETE = Delete, REJECT = Reject, APPROVE = Approve, ASSIGN = Assign, UPDATE = Update, ACTIVATE = Activate
+    }
+
+    /// <summary>
+    /// This type shares its name with WorkOrder.WOType but sits in a different namespace, and here
+    /// Regular is 0 and None is 3.
+    /// </summary>
+    public enum WOType {
+        Reguler,
+        Recurring,
+        Equipment,
+        None
     }
 }

@@ -1,4 +1,3 @@
-using WorkOrder.Helpers;
 using Xamarin.Forms;
 
 namespace WorkOrder.Services

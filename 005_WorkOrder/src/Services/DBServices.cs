@@ -7,7 +7,6 @@ using Newtonsoft.Json.Linq;
 using Refit;
 using jalneRo;
 using jalneRo.DB;
-using jalneRo.Forms.Common;
 using jalneRo.Model;
 using SQLite;
 using WorkOrder.Model;

@@ -6,10 +6,10 @@ using static WorkOrder.Model.ServerModel;
 namespace WorkOrder.Services {
     public class EndPoint {
         /// <summary>
-        /// Slot {0} is the site subdomain and {1} the path after the host; an empty path leaves a
+        /// Slot {0} is the site subdomain (the first path segment when WORKORDER_SERVER is set) and {1} the path after the host; an empty path leaves a
         /// trailing slash.
         /// </summary>
-        string BASE_URL => "https://{0}.workorders.example/{1}";
+        string BASE_URL => Environment.GetEnvironmentVariable("WORKORDER_SERVER") is var s && s.IsNotEmpty() ? s.TrimEnd('/') + "/{0}/{1}" : "https://{0}.workorders.example/{1}";
         /// <summary>
         /// Token path has no leading slash and no "api" prefix, unlike the API paths below, which
         /// all start with "/".

@@ -6,7 +6,6 @@ using Refit;
 using WorkOrder.Model;
 using Xamarin.Forms;
 using WorkOrder.Services.Refit;
-using static WorkOrder.Model.FormsOption;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using System.Reactive;

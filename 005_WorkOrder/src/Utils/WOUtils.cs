@@ -5,17 +5,14 @@ using WorkOrder.Services;
 using System;
 using System.Globalization;
 using jalneRo.Helpers;
-using WorkOrder.Helpers;
 using System.Linq;
-using jalneRo.Utility;
 using Newtonsoft.Json.Linq;
-using WorkOrder.Model.Notification;
 
 namespace WorkOrder.Utils
 {
     public static class WOUtils
     {
-        public static BindList<Model.WorkOrder> MappingWO(string json, SessionModel session = null)
+        public static BindList<Model.WorkOrder> MappingWO(this string json, SessionModel session = null)
         {
             // Returns an empty list for empty input. Each array element is an object whose first
             // property holds the work order JSON; any other properties are ignored.
@@ -46,7 +43,7 @@ namespace WorkOrder.Utils
         /// of the allowed formats. The code below then sets the fields the plain deserializer does
         /// not map.
         /// </summary>
-        public static Model.WorkOrder ParseWorkOrder(string jsonObject)
+        public static Model.WorkOrder ParseWorkOrder(this string jsonObject)
         {
             if (!AppExtensions.IsJsonObject(jsonObject)) return null;
             

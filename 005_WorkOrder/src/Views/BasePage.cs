@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using WorkOrder.ViewModel;
 using WorkOrder.Model;
-using static WorkOrder.Services.AppService;
 
 namespace WorkOrder.Views
 {

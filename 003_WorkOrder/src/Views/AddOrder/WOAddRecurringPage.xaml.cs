@@ -13,7 +13,6 @@ using WorkOrder.Views;
 using WorkOrder.ViewModel;
 
 namespace WorkOrder.Views.AddOrder {
-    [XamlFilePath("Views/AddOrder/WOAddRecurringPage.xaml")]
     public partial class WOAddRecurringPage {
         public WOAddRecurringPage() {
             InitializeComponent();

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 using jalneRo.Controls;
 using WorkOrder.Model;
-using WorkOrder.Library;
 using WorkOrder.ViewModel;
 namespace WorkOrder.Views.AddOrder
 {

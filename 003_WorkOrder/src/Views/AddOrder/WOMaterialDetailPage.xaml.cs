@@ -1,9 +1,6 @@
-using jalneRo.Core;
 using System;
-using WorkOrder.Library;
 using WorkOrder.Model;
 using WorkOrder.ViewModel;
-using WorkOrder.Views.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -62,8 +62,8 @@ namespace WorkOrder.Views.AddOrder
                 {
                     if (listView.SelectedItem is ItemStaffDetail item)
                     {
-                        // Only enabled Detail rows run their command.
-                        if (item.ItemType == ItemType.Detail && item.IsEnable)
+                        // Only enabled Choose rows (staff person, worker type) run their command.
+                        if (item.ItemType == ItemStaffDetailType.Choose && item.IsEnable)
                             item.ItemCommand?.Execute(null);
                     }
                 }

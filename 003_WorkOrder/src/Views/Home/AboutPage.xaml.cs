@@ -2,18 +2,11 @@ using Rg.Plugins.Popup.Services;
 using jalneRo;
 using jalneRo.Controls;
 using jalneRo.Forms;
-using WorkOrder.Library;
-using WorkOrder.Library.Interface;
 using WorkOrder.Model;
-using WorkOrder.ViewModel.Fields.DataForm;
 using WorkOrder.ViewModel.Home;
-using WorkOrder.ViewModel.SubTask;
-using WILibrary = WorkOrder.Library.Interface;
-using WOLibrary = WorkOrder.Library;
 
 namespace WorkOrder.Views.Home
 {
-    [Xamarin.Forms.Xaml.XamlFilePath("Views/Home/AboutPage.xaml")]
     public partial class AboutPage : BasePage<AboutPageVM>
     {
         // Constructor

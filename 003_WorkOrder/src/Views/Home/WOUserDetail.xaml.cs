@@ -1,4 +1,3 @@
-using jalneRo.Forms.Delegates;
 using WorkOrder.ViewModel.Home;
 
 namespace WorkOrder.Views.Home

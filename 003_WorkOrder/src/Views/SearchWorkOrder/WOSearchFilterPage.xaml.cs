@@ -1,9 +1,7 @@
 using System;
 using WorkOrder.Model;
 using Xamarin.Forms;
-using WorkOrder.Service;
 using WorkOrder.ViewModel;
-using jalneRo.Utility;
 
 namespace WorkOrder.Views.SearchWorkOrder
 {

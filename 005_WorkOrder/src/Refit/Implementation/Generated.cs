@@ -19,13 +19,14 @@ namespace Refit.Implementation {
     /// <summary>
     /// Every nested class below is reached only through reflection by its interface type, so the
     /// containing class needs no public members and is hidden from editors.
+    /// Refit finds it by name: "Generated" and the assembly name with "_" for ".".
     /// </summary>
     [ExcludeFromCodeCoverageAttribute()]
     [DebuggerNonUserCodeAttribute()]
     [WorkOrder.LibraryRefitInternalGenerated.PreserveAttribute()]
     [ObfuscationAttribute(Exclude=true)]
     [EditorBrowsableAttribute(EditorBrowsableState.Never)]
-    internal static class Generated {
+    internal static class GeneratedWorkOrder_Library {
         
         /// <summary>
         /// Implements IAuthServices by passing each call to Refit's request builder; the HTTP verb,

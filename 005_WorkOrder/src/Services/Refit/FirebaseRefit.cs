@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
 using jalneRo;
-using WorkOrder.Services.Db;
 
 namespace WorkOrder.Services.Refit
 {

@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using jalneRo;
 using WorkOrder.Model;
-using WorkOrder.Services.Db;
 using System.Linq;
 
 namespace WorkOrder.Services.Refit
@@ -16,7 +15,7 @@ namespace WorkOrder.Services.Refit
             // The host segment is chosen from IsTestSite, giving either api-staging or api-test.
             var tid = Constants.IsTestSite ? "staging" : "test";
 
-            BaseURL = $"https://api-{tid}.workorder.example";
+            BaseURL = System.Environment.GetEnvironmentVariable("WORKORDER_SERVER").Coalesce($"https://api-{tid}.workorder.example");
         }
 
         #endregion

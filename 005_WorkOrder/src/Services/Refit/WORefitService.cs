@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using jalneRo;
-using WorkOrder.Services.Db;
 
 namespace WorkOrder.Services.Refit
 {
@@ -108,7 +107,7 @@ namespace WorkOrder.Services.Refit
                 string error = "";
                 try
                 {
-                    var msg = new HttpRequestMessage(HttpMethod.Head, "https://www.workorder.example/");
+                    var msg = new HttpRequestMessage(HttpMethod.Head, Environment.GetEnvironmentVariable("WORKORDER_SERVER").Coalesce("https://www.workorder.example").TrimEnd('/') + "/");
                     var response = await client.SendAsync(msg);
                     // A non-success status throws here, so a reachable host returning an error
                     // still counts as offline.
