@@ -7,7 +7,7 @@ namespace WorkOrder
     /// </summary>
     public interface IFileTrait
     {
-        void Alert(string message, string title, Action onAction = null, bool useYes = false);
+        void Alert(string message, string title = null, Action onAction = null, bool useYes = false);
         void Confirm(string message, string title, string okButton, Action onOk, string cancelButton, Action onCancel);
         string FilePath { get; set; }
         byte[] FileObject { get; set; }

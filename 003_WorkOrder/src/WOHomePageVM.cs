@@ -309,9 +309,9 @@ namespace WorkOrder
                 {
                     var refit = RefitService.For<IWorkOrderServices>();
                     await Services.Refit.WorOrderServices.GetWorkOrders(
-                        query: pairs, 
+                        param: pairs, 
                         refit: refit,
-                        result: (bool success, BindList<Model.WorkOrder> data, string message) =>
+                        callback: (bool success, BindList<Model.WorkOrder> data, string message) =>
                         {
                             if (success)
                             {
@@ -338,9 +338,9 @@ namespace WorkOrder
                             val => string.Format("{0}", val.Value));
 
                     await DataService.GetWorkOrders(
-                        query: stringPairs,
+                        param: stringPairs,
                         session: Session,
-                        delegation: (bool isSuccess, BindList<Model.WorkOrder> data, string message) =>
+                        callback: (bool isSuccess, BindList<Model.WorkOrder> data, string message) =>
                         {
                             if (isSuccess)
                             {
@@ -871,9 +871,9 @@ namespace WorkOrder
                 // group only when the server reports success.
                 var username = Preferences.Get("rwo-username", "", "rwo-fcm");
                 var result = await DataService.RegisterDevice(
-                    userID: Session.UserInfo.UserID,
-                    deviceOwner: username.Coalesce(Session.UserInfo.FirstName),
-                    deviceToken: token);
+                    uid: Session.UserInfo.UserID,
+                    userName: username.Coalesce(Session.UserInfo.FirstName),
+                    token: token);
                 
                 if (result.Status)
                 {

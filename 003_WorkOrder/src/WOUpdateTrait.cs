@@ -59,7 +59,7 @@ namespace WorkOrder
 					if (vm.EquipmentUpdated || vm.OccurrenceUpdated || vm.SupplyPartUpdated)
 					{
 						jalneRo.AppExtensions.DebugPrint("Updating Reccurring...");
-						var occurrenceUpdate = await vm.DataService.SaveOccurrence(wo, checkHR: false, false, Session);
+						var occurrenceUpdate = await vm.DataService.SaveOccurrence(wo, isComplete: false, false, Session);
 						// Success requires this exact status string from the server.
 						if (occurrenceUpdate.IsSuccess && occurrenceUpdate.Data["status"] as string == "sucess")
 						{

@@ -7,6 +7,7 @@ using Android.Views.Animations;
 using AndroidX.Core.Content;
 
 using Xamarin.Forms;
+using Color = Android.Graphics.Color;
 
 namespace WorkOrder.Droid
 {

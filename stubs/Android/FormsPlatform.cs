@@ -89,7 +89,7 @@ namespace Xamarin.Forms.Platform.Android
 			{
 				var d = new Dialog { Kind = "prompt", Title = a.Title, Message = a.Message, Cancel = a.Cancel, Choices = new[] { a.Accept, a.Cancel }, TakesText = true };
 				var r = await Headless.Ask(d);
-				a.SetResult(r == a.Cancel ? null : r);
+				a.SetResult(r == null || r == a.Cancel ? null : r);
 			});
 			Sync();
 		}

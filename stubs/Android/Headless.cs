@@ -97,14 +97,13 @@ namespace Xamarin.Forms.Platform.Android
 			Start();
 			HttpWatch.Start();
 			var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-			Post(() => { });
-			while (DateTime.UtcNow < end)
+			do
 			{
-				Thread.Sleep(20);
 				if (Queue.Count == 0 && _running == 0 && HttpWatch.Open == 0
 					&& (DateTime.UtcNow - new DateTime(Math.Max(Interlocked.Read(ref _lastWork), HttpWatch.Last), DateTimeKind.Utc)).TotalMilliseconds >= quietMs)
 					return true;
-			}
+				Thread.Sleep(20);
+			} while (DateTime.UtcNow < end);
 			return false;
 		}
 

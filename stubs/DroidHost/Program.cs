@@ -2,7 +2,7 @@
 // After each change it prints the page in view as text, with numbered things to act on, and reads commands on stdin:
 //   tap N | type N text | pick N choice | hold N | scroll | scroll up | refresh | swipe left|right | back | menu | quit
 //   push TITLE|BODY (a Firebase message for the app's messaging service). Dialogs are answered by number or text.
-// Piped commands run a job without a person; end of input = quit.
+// Pop-ups (Rg.Plugins.Popup stand-in) are modal pages; back closes them. Piped commands run a job without a person; end of input = quit.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -49,7 +49,7 @@ static class DroidHost
 			while (!lines.TryTake(out line, 500))
 			{
 				if (lines.IsCompleted) { line = "quit"; break; }
-				if (Headless.WaitIdle(300, 0)) Show(true);
+				if (Headless.WaitIdle(300, 0)) Show(true);     // the app changed the screen on its own (timer, reply)
 			}
 			line = line.Trim();
 			if (line.Length == 0) continue;
@@ -87,9 +87,9 @@ static class DroidHost
 		if (dialog != null && parts[0] != "push")
 		{
 			var c = dialog.Choices;
-			var answer = line == "back" ? dialog.Cancel
-				: int.TryParse(line, out var n) && n >= 1 && n <= c.Length && !dialog.TakesText ? c[n - 1]
-				: c.FirstOrDefault(x => string.Equals(x, line, StringComparison.OrdinalIgnoreCase)) ?? (dialog.TakesText ? line : throw new Exception("answer with a number or a choice"));
+			var answer = line == "back" ? dialog.Cancel : dialog.TakesText ? line
+				: int.TryParse(line, out var n) && n >= 1 && n <= c.Length ? c[n - 1]
+				: c.FirstOrDefault(x => string.Equals(x, line, StringComparison.OrdinalIgnoreCase)) ?? throw new Exception("answer with a number or a choice");
 			dialog.Reply(answer);
 			return;
 		}
@@ -122,7 +122,7 @@ static class DroidHost
 
 	static void Back()
 	{
-		if (Popup() is Page popup) { PopupCall("PopAsync", true); return; }
+		if (Headless.CurrentPage is Rg.Plugins.Popup.Pages.PopupPage) { Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(); return; }
 		var fp = Headless.ShownPages.OfType<FlyoutPage>().LastOrDefault();
 		if (fp?.IsPresented == true) { fp.IsPresented = false; return; }
 		ActivityStack.Top?.OnBackPressed();
@@ -130,7 +130,7 @@ static class DroidHost
 
 	static void Refresh()
 	{
-		var root = (Element)Popup() ?? Headless.CurrentPage;
+		var root = Headless.CurrentPage;
 		var lv = Descendants(root).OfType<ListView>().FirstOrDefault(l => l.IsPullToRefreshEnabled);
 		if (lv != null) { lv.BeginRefresh(); return; }
 		var rv = Descendants(root).OfType<RefreshView>().FirstOrDefault() ?? throw new Exception("nothing to refresh here");
@@ -150,11 +150,6 @@ static class DroidHost
 		cv.Position = Math.Max(0, Math.Min(n - 1, cv.Position + by));
 	}
 
-	// ---- Rg.Plugins.Popup's page stack, when the app has it ------------------------------------------------------
-	static object PopupNav() => Type.GetType("Rg.Plugins.Popup.Services.PopupNavigation, Rg.Plugins.Popup")?.GetProperty("Instance")?.GetValue(null);
-	static Page Popup() => (PopupNav()?.GetType().GetProperty("PopupStack")?.GetValue(PopupNav()) as IEnumerable)?.Cast<Page>().LastOrDefault();
-	static void PopupCall(string name, bool animate) => PopupNav().GetType().GetMethod(name, new[] { typeof(bool) }).Invoke(PopupNav(), new object[] { animate });
-
 	static IEnumerable<Element> Descendants(Element e) =>
 		new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Descendants)).Concat(e is ContentPage cp && cp.Content != null && !((IElementController)e).LogicalChildren.Contains(cp.Content) ? Descendants(cp.Content) : Enumerable.Empty<Element>());
 
@@ -169,17 +164,18 @@ static class DroidHost
 		Screen.AppendLine("==== " + string.Join(" > ", pages.OfType<NavigationPage>().LastOrDefault()?.Navigation.NavigationStack.Select(p => p.Title) ?? new[] { page.Title }) + " ====");
 		var flyout = pages.OfType<FlyoutPage>().LastOrDefault();
 		if (flyout != null && !flyout.IsPresented) Screen.AppendLine("  (menu: type 'menu' to open)");
+		foreach (var tp in pages.OfType<MultiPage<Page>>())
+			Line(0, "tabs: " + string.Join(" | ", tp.Children.Select(c => $"[{Add(new Target { Tap = () => tp.CurrentPage = c })}] {(c == tp.CurrentPage ? "*" + c.Title + "*" : c.Title)}")));
 		var toolbar = pages.SelectMany(p => p.ToolbarItems).ToList();
 		foreach (var t in toolbar) Line(0, $"[{Add(new Target { What = t.Text, Tap = () => ((IMenuItemController)t).Activate() })}] (toolbar) {t.Text}");
 		Walk(page, 1);
-		if (Popup() is Page popup) { Screen.AppendLine("---- pop-up ----"); Walk(popup, 1); }
 		if (_loading != null) Screen.AppendLine("  (loading" + (_loading.Length > 0 ? ": " + _loading : "") + " ...)");
 		foreach (var d in Headless.Open)
 		{
 			Screen.AppendLine($"---- {d.Kind}: {d.Title} ----");
 			if (!string.IsNullOrEmpty(d.Message)) Screen.AppendLine("  " + d.Message);
-			for (int i = 0; i < d.Choices.Length; i++) Screen.AppendLine($"  {(d.TakesText ? "" : $"{i + 1}) ")}{d.Choices[i]}");
-			if (d.TakesText) Screen.AppendLine("  (type the text, or the name of a button)");
+			if (!d.TakesText) for (int i = 0; i < d.Choices.Length; i++) Screen.AppendLine($"  {i + 1}) {d.Choices[i]}");
+			if (d.TakesText) Screen.AppendLine("  (type the text; back = " + d.Cancel + ")");
 		}
 		return Screen.ToString().TrimEnd();
 	}
@@ -195,7 +191,6 @@ static class DroidHost
 		switch (e)
 		{
 			case ContentPage p: if (p.Content != null) Walk(p.Content, d); return;
-			case TabbedPage tp: Line(d, "tabs: " + string.Join(" | ", tp.Children.Select(c => c == tp.CurrentPage ? $"*{c.Title}*" : c.Title))); return;
 			case Page p: Line(d, $"({p.GetType().Name} {p.Title})"); return;
 			case Label l: Line(d, Tappable(l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text)); return;
 			case Button b: Line(d, $"[{Add(new Target { What = b.Text, Tap = () => { if (b.IsEnabled) ((IButtonController)b).SendClicked(); } })}] [ {b.Text} ]{(b.IsEnabled ? "" : " (disabled)")}"); return;

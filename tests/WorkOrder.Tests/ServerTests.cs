@@ -1,75 +1,85 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using Newtonsoft.Json.Linq;
+using jalneRo;
+using WorkOrder.Model;
+using WorkOrder.Services;
+using WorkOrder.Services.Refit;
 using Xunit;
 
 namespace WorkOrder.Tests
 {
-    // The work-order server stand-in, started in-process on a free loopback port, answered as the app asks.
+    // The app's own service classes (Refit IUserService/IWorkOrderServices, DataService) against the
+    // work-order server stand-in started in-process on a free loopback port (WORKORDER_SERVER points at it).
+    [Collection("Forms")]
     public class ServerTests : IAsyncLifetime
     {
         Microsoft.AspNetCore.Builder.WebApplication server;
-        HttpClient http;
 
         public async Task InitializeAsync()
         {
+            Xamarin.Forms.Forms.Init(null, null);
             server = WorkOrderServer.Server.Build("--urls=http://127.0.0.1:0", "--WORKORDER_TOKEN_SECONDS=2");
             await server.StartAsync();
-            http = new HttpClient { BaseAddress = new Uri(server.Urls.First()) };
+            Environment.SetEnvironmentVariable("WORKORDER_SERVER", server.Urls.First());
         }
 
         public async Task DisposeAsync() => await server.DisposeAsync();
 
-        async Task<JToken> Send(HttpMethod method, string path, string token = null, Dictionary<string, string> form = null)
+        class App { public RefitServices Refit; public DataService Data = new DataService(); public SessionModel Session; public string Error; }
+
+        // As WelcomPageVM and WOLoginPageVM wire it: the site's EndPoint.BaseURL for Refit and DataService, the session as the
+        // token source, refreshes through IUserService.RefreshToken, the login token kept for the follow-up calls.
+        static async Task<App> Login(string site, string user, string password)
         {
-            var req = new HttpRequestMessage(method, path) { Content = form == null ? null : new FormUrlEncodedContent(form) };
-            if (token != null) req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            var res = await http.SendAsync(req);
-            if (res.StatusCode == HttpStatusCode.Unauthorized) return null;
-            return JToken.Parse(await res.Content.ReadAsStringAsync());
-        }
-
-        Task<JToken> Login(string site, string user, string pass) => Send(HttpMethod.Post, $"/{site}/oauth2/usercredential", form: new()
-            { ["username"] = user, ["password"] = pass, ["grant_type"] = "password", ["client_id"] = "", ["client_secret"] = "" });
-
-        [Fact]
-        public async Task TokenExpiresAndRefreshGrantIssuesANewOne()
-        {
-            Assert.Contains("failed", (string)(await Login("north", "worker", "wrong"))["status"]);
-            var session = await Login("north", "worker", "work123");
-            var token = (string)session["access_token"];
-            Assert.Equal(3, (int)(await Send(HttpMethod.Get, "/north/api/getuserinformation", token))["user_type"]);
-            Assert.Null(await Send(HttpMethod.Get, "/south/api/getuserinformation", token));
-
-            await Task.Delay(2500);
-            Assert.Null(await Send(HttpMethod.Get, "/north/api/getuserinformation", token));
-            var refreshForm = new Dictionary<string, string> { ["refresh_token"] = (string)session["refresh_token"], ["grant_type"] = "refresh_token" };
-            var renewed = await Send(HttpMethod.Post, "/north/oauth2/usercredential", form: refreshForm);
-            Assert.NotNull(await Send(HttpMethod.Get, "/north/api/getuserinformation", (string)renewed["access_token"]));
-            Assert.NotNull((await Send(HttpMethod.Post, "/north/oauth2/usercredential", form: refreshForm))["error"]);
-        }
-
-        [Fact]
-        public async Task SavedOrderShowsInTheListAndReadsBack()
-        {
-            var token = (string)(await Login("south", "requester", "req123"))["access_token"];
-            var ticket = (string)(await Send(HttpMethod.Get, "/south/api/getworkordersaveticket", token))["save_token"];
-            var saved = await Send(HttpMethod.Post, "/south/api/saveworkorder", token, new()
+            var app = new App();
+            app.Data.SetServer(new ServerModel { ClientSiteURL = site });
+            var refit = app.Refit = new RefitServices { BaseURL = app.Data.API.BaseURL.TrimEnd('/') };
+            refit.DoGetToken = () => Task.FromResult(app.Session);
+            refit.DoRefreshToken = async s =>
             {
-                ["building_id"] = "1", ["location_id"] = "12", ["category_of_request_id"] = "2", ["description"] = "Door sticks", ["priority_id"] = "",
-                ["notes"] = "", ["assignee_list"] = "[]", ["material_list"] = "[]", ["uploaded_file_id"] = "0", ["save_token"] = ticket,
-            });
-            var id = (string)saved["workorder_id"];
+                var renewed = await refit.For<IUserService>().RefreshToken(s, t => { refit.GetTokenFromLogin = t; return true; }, refit);
+                return renewed == null ? new RefreshResult("FAILED") : new RefreshResult(app.Session = renewed);
+            };
+            app.Data.RefreshTokenRefit = s => refit.InvokeRefreshToken(s);
+            await refit.For<IUserService>().Login(user, password, s => app.Session = s, e => app.Error = e, t => { refit.GetTokenFromLogin = t; return true; }, refit);
+            return app;
+        }
 
-            var list = await Send(HttpMethod.Get, "/south/api/getworkorderlist?order_field=status_id&limit=25&page=1&order_type=asc", token);
-            Assert.Equal(new[] { "201", id }, list.Select(e => ((JObject)e).Properties().First().Name));
-            var read = (JObject)((JObject)(await Send(HttpMethod.Get, $"/south/api/getworkorderlistbyworkorderid/work_order_id/{id}", token))[0])[id];
-            Assert.Equal(("Door sticks", "Locker Room", "Rob"), ((string)read["workorder_description"], (string)read["location_name"], (string)read["requester_contact_information"]["first_name"]));
+        [Fact]
+        public async Task LoginGetsTokenAndUserInformationAndWrongPasswordIsRefused()
+        {
+            var session = (await Login("north", "supervisor", "super123")).Session;
+            Assert.NotEmpty(session.AccessToken);
+            Assert.Equal((WORole.WORoleSupervisor, "Sam Super", "supervisor"), (session.UserInfo.UserType, session.FullName, session.Scope));
+            Assert.True(session.OptsValue(FormOption.OptsBuilding));
+
+            var refused = await Login("north", "supervisor", "wrong");
+            Assert.Equal((null, "Invalid username or password."), (refused.Session, refused.Error));
+        }
+
+        [Fact]
+        public async Task SavedOrderShowsInTheListAndReadsBackAfterTheTokenIsRefreshed()
+        {
+            var app = await Login("south", "requester", "req123");
+            var saved = await app.Data.PostWorkOrder(new PostWorkOrder
+            {
+                Building = new BuildingModel { ID = "1" }, Location = new LocationModel { ID = "12" },
+                CategoryRequester = new CategoryRequesterModel { ID = "2" }, Description = "Door sticks",
+            }, app.Session);
+
+            BindList<Model.WorkOrder> list = null;
+            await app.Refit.For<IWorkOrderServices>().GetWorkOrders(new Dictionary<string, object>
+                { ["order_field"] = "status_id", ["limit"] = 25, ["page"] = 1, ["order_type"] = "asc" }, (ok, d, m) => list = d);
+            Assert.Equal(new[] { "201", saved["workorder_id"] }, list.Select(w => w.ID));
+
+            // past the token's life the server answers 401; DataService refreshes the session and asks again
+            var token = app.Session.AccessToken;
+            await Task.Delay(2500);
+            var read = await app.Data.GetWorkOrderByID(saved["workorder_id"], app.Session);
+            Assert.NotEqual(token, app.Session.AccessToken);
+            Assert.Equal(("Door sticks", "Locker Room", "Rob", WOStatus.WOStatusNew), (read.Description, read.Location.Name, read.Requester.FirstName, read.Status));
         }
     }
 }

@@ -1,12 +1,31 @@
 using System;
+using System.Collections.Generic;
+using WorkOrder.Model;
 using Xamarin.Essentials;
 using Xunit;
 
 namespace WorkOrder.Tests
 {
-    // The stand-in libraries: what the app stores must still be there after a restart.
+    // The stand-in libraries: [Reactive] properties notify and run their hooks; what the app stores must
+    // still be there after a restart.
     public class StubLibrariesTests
     {
+        [Fact]
+        public void ReactivePropertyRaisesPropertyChangedAndRunsItsHook()
+        {
+            var item = new EditWoItem();
+            var raised = new List<string>();
+            string typed = null;
+            item.TextChanged = text => typed = text;
+            item.PropertyChanged += (s, e) => raised.Add(e.PropertyName);
+
+            item.Text = "fix the pump";
+            item.Text = "fix the pump";   // the same value raises nothing
+
+            Assert.Equal(new[] { "Text" }, raised);
+            Assert.Equal("fix the pump", typed);   // OnTextChanged ran
+        }
+
         [Fact]
         public void PreferencesSurviveAReloadFromTheirFile()
         {

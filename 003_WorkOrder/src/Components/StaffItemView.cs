@@ -90,7 +90,7 @@ namespace WorkOrder.Components
                           WidthRequest= 16,
                           HorizontalOptions = LayoutOptions.CenterAndExpand,
                           VerticalOptions = LayoutOptions.FillAndExpand,
-                      }.Invoke(x=> { if (deleteEvent!=null) x.Clicked += deleteEvent; }).SetValue(IsVisibleProperty, Model.CanDelete),
+                      }.Invoke(x=> { if (deleteEvent!=null) x.Clicked += deleteEvent; }).Invoke(x => x.IsVisible = Model.CanDelete),
                       new Icon
                       {
                           Source = "next_32",

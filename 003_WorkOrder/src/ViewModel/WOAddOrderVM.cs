@@ -6,6 +6,7 @@ using System.Windows.Input;
 using jalneRo;
 using jalneRo.Forms;
 using jalneRo.Model;
+using WorkOrder.Delegates;
 using WorkOrder.Model;
 using WorkOrder.Views.AddOrder;
 using Xamarin.Forms;
@@ -14,7 +15,8 @@ namespace WorkOrder.ViewModel
 {
     /// <summary>
     /// Step one of creating a work order: building, location, category, priority, description and
-    /// completion. Next checks the required fields and goes on to assigning staff and materials.
+    /// completion (the schedule, for a recurring one). Next checks the required fields and goes on
+    /// to assigning staff and materials.
     /// </summary>
     public class WOAddOrderVM : WOViewModel
     {
@@ -40,8 +42,10 @@ namespace WorkOrder.ViewModel
         public void SetData(Action<Model.WorkOrder> onAddWO)
         {
             OnAddWO = onAddWO;
-            Title = "Create Work Order";
-            WorkOrder = new PostWorkOrder();
+            var recurring = Constants.CreateMode == CreateWorkOrderMode.Recurring;
+            Title = recurring ? "Create Recurring Work Order" : "Create Work Order";
+            // Schedule type 3 (regular recurrence) until the schedule page says otherwise.
+            WorkOrder = new PostWorkOrder { ScheduleMaintenance = recurring ? "3" : null };
 
             var data = new BindList<AddWoItem>();
             if (Session.OptsFieldShown(FormOption.Building))
@@ -52,7 +56,7 @@ namespace WorkOrder.ViewModel
                 data.Add(new AddWoItem { Title = "Category", Callback = cb => CategoryCommand.Execute(cb) });
             if (Session.OptsFieldShown(FormOption.Priority))
                 data.Add(new AddWoItem { Title = "Priority", Callback = cb => PriorityCommand.Execute(cb) });
-            if (Session.IsShowCompletion())
+            if (recurring || Session.IsShowCompletion())
                 data.Add(new AddWoItem { Title = "Completion", Callback = cb => CompletionCommand.Execute(cb) });
             data.Add(new AddWoItemInput { Title = "Description", ValueChanged = txt => WorkOrder.Description = txt });
 
@@ -94,9 +98,9 @@ namespace WorkOrder.ViewModel
                 error = "Priority is required";
             else if (WorkOrder.Description.IsEmpty())
                 error = "Description is required";
-            else if (Session.IsShowCompletion() && Session.OptsRequired(FormOption.Completion) && WorkOrder.Completion == null)
+            else if (!WorkOrder.IsRecurring && Session.IsShowCompletion() && Session.OptsRequired(FormOption.Completion) && WorkOrder.Completion == null)
                 error = "Please choose Completion date";
-            else if (Session.IsShowCompletion() && Session.OptsRequired(FormOption.StartDate) && WorkOrder.Completion?.StartDate == null)
+            else if (!WorkOrder.IsRecurring && Session.IsShowCompletion() && Session.OptsRequired(FormOption.StartDate) && WorkOrder.Completion?.StartDate == null)
                 error = "Please choose Start date";
             if (error != null)
             {
@@ -228,6 +232,12 @@ namespace WorkOrder.ViewModel
 
         private ICommand CompletionCommand => new Command<Action<string>>(async callback =>
         {
+            if (WorkOrder.IsRecurring)
+            {
+                await PageService.PushAsync(WODetailPageVM.OccurringPage(WorkOrder, () => callback?.Invoke(WorkOrder.IsRegularRecurrence
+                    ? $"Starts on {WorkOrder.RepeatStartOn}" : $"{WorkOrder.IrregularDates.Count} date(s)")));
+                return;
+            }
             var page = new WOAddDetail(WorkOrder.Completion);
             page.SetCallback(completion =>
             {

@@ -347,8 +347,8 @@ namespace WorkOrder.ViewModel
                     // When only the file was deleted, the update is sent without a remark, so
                     // removing an attachment does not add a note.
                     var workorder = await DataService.UpdateWorkOrder(wo, Session,
-                                                            updateWithoutRemark: wo.WOFileDeleted,
-                                                            updateRecurring: updateRecurring);
+                                                            isDeleteAttachment: wo.WOFileDeleted,
+                                                            recurringUpdate: updateRecurring);
                     // The server reply counts as a success only if it contains "workorder_id"; any
                     // other dictionary is treated as a failure and only logged.
                     if (workorder.ContainsKey("workorder_id"))
@@ -365,7 +365,7 @@ namespace WorkOrder.ViewModel
                 if (updateRecurring)
                 {
                     "Updating Reccurring...".DebugPrint();
-                    var res = await DataService.SaveOccurrence(wo, isInDetail: false, updateWithoutRemark: false, session: Session);
+                    var res = await DataService.SaveOccurrence(wo, isComplete: false, woReactivate: false, session: Session);
 
                     // A success needs both a successful call and the literal status string
                     // "sucess" as spelled here; any other spelling counts as a failure.
@@ -386,7 +386,7 @@ namespace WorkOrder.ViewModel
                 if (NotificationUpdated && AllowAdminSpvUpdate)
                 {
                     "Updating Notification".DebugPrint();
-                    var res = await DataService.SaveWorkOrderNotification(Model: wo.Notifications, woid: this.WorkOrder.ID, Session: Session);
+                    var res = await DataService.SaveWorkOrderNotification(wo: wo.Notifications, woID: this.WorkOrder.ID, session: Session);
 
                     if (res.IsSuccess)
                     {
@@ -2055,7 +2055,7 @@ namespace WorkOrder.ViewModel
                 CurrentWO.WOFileDeleted = true;
                 CurrentWO.WOFile = null;
                 "Updating WO...".DebugPrint();
-                var res = await DataService.UpdateWorkOrder(CurrentWO, Session, updateWithoutRemark: true, updateRecurring: CurrentWO.WOFileDeleted).ConfigureAwait(false);
+                var res = await DataService.UpdateWorkOrder(CurrentWO, Session, isDeleteAttachment: true, recurringUpdate: CurrentWO.WOFileDeleted).ConfigureAwait(false);
 
                 if (res.ContainsKey("workorder_id"))
                 {

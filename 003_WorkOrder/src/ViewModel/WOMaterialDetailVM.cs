@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Input;
 using ReactiveUI.Fody.Helpers;
+using jalneRo;
 using WorkOrder.Model;
 using Xamarin.Forms;
 

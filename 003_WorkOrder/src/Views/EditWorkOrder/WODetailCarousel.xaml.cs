@@ -178,7 +178,7 @@ namespace WorkOrder.Views.EditWorkOrder
             // The index counts pages, so it must be below the number of Task entries.
             SelectedItem = VM.Items[index];
 
-            SetBinding(ItemsSourceProperty, "Items");
+            this.SetBinding(ItemsSourceProperty, "Items");
             BindingContext = VM;
         }
 	}

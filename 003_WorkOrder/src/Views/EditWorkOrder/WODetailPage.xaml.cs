@@ -447,7 +447,7 @@ namespace WorkOrder.Views.EditWorkOrder
                 Aspect = Aspect.AspectFit,
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
-            nextIcon.SetValue(Icon.TintProperty, Color.Silver);
+            nextIcon.SetValue(jalneRo.Controls.Icon.TintProperty, Color.Silver);
             // The arrow shows only for rows whose Allow is true.
             nextIcon.SetBinding(VisualElement.IsVisibleProperty, "Allow");
             valueLayout.Children.Add(nextIcon);
@@ -582,7 +582,7 @@ namespace WorkOrder.Views.EditWorkOrder
                 Aspect = Aspect.AspectFit,
                 VerticalOptions = LayoutOptions.CenterAndExpand
             };
-            nextIcon.SetValue(Icon.TintProperty, Color.Silver);
+            nextIcon.SetValue(jalneRo.Controls.Icon.TintProperty, Color.Silver);
             // The arrow is hidden when Allow is false, so rows that cannot be edited show no cue
             // to go further.
             nextIcon.SetBinding(VisualElement.IsVisibleProperty, "Allow");
@@ -961,7 +961,7 @@ namespace WorkOrder.Views.EditWorkOrder
             layout.Children.Add(amountLabel);
 
             var addIcon = new Icon();
-            addIcon.SetValue(Icon.TintProperty, Color.Red);
+            addIcon.SetValue(jalneRo.Controls.Icon.TintProperty, Color.Red);
             addIcon.Source = "add_32";
             // The add icon shows only when the heading's Allow is true, matching the delete rule
             // for headings.
