@@ -42,9 +42,9 @@ static class DroidHost
 		new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
 		while (true)
 		{
-			Headless.WaitIdle(piped ? 2000 : 300, int.MaxValue);
-			if (ActivityStack.All.Count == 0) return 0;     // the app finished its last activity
-			Show(false);
+			do { Headless.WaitIdle(300, int.MaxValue); Show(true); }        // each screen the app passes through
+			while (piped && !Headless.WaitIdle(2000, 3000));               // piped: go on once it has been quiet for 2 s
+			if (ActivityStack.All.Count == 0) return 0;                    // the app finished its last activity
 			string line;
 			while (!lines.TryTake(out line, 500))
 			{
@@ -233,7 +233,12 @@ static class DroidHost
 			case TextCell tc: Line(d, $"[{t}] {tc.Text}" + (string.IsNullOrEmpty(tc.Detail) ? "" : " - " + tc.Detail)); break;
 			case SwitchCell sc: Line(d, $"[{t}] {sc.Text}: {(sc.On ? "ON" : "off")}"); break;
 			case EntryCell ec2: Line(d, $"[{t}] {ec2.Label}: [{ec2.Text}]"); break;
-			case ViewCell vc: Line(d, $"[{t}] ."); if (vc.View != null) Walk(vc.View, d + 1); break;
+			case ViewCell vc:
+				var at = Screen.Length;
+				if (vc.View != null) Walk(vc.View, d);
+				var first = at + Screen.ToString(at, Screen.Length - at).TakeWhile(ch => ch == ' ').Count();
+				if (first < Screen.Length) Screen.Insert(first, $"[{t}] "); else Line(d, $"[{t}] (row)");
+				break;
 		}
 	}
 
@@ -276,8 +281,10 @@ static class DroidHost
 		foreach (var item in items.Skip(top).Take(Screenful))
 		{
 			var n = Add(new Target { Tap = () => { if (cv.SelectionMode == SelectionMode.Single) cv.SelectedItem = item; else if (cv.SelectionMode == SelectionMode.Multiple) cv.SelectedItems.Add(item); } });
-			Line(d, $"[{n}] .");
-			WalkItem(cv, cv.ItemTemplate, item, d + 1);
+			var at = Screen.Length;
+			WalkItem(cv, cv.ItemTemplate, item, d);
+			var first = at + Screen.ToString(at, Screen.Length - at).TakeWhile(ch => ch == ' ').Count();
+			if (first < Screen.Length) Screen.Insert(first, $"[{n}] "); else Line(d, $"[{n}] (item)");
 		}
 		if (items.Count > top + Screenful) Line(d, $"({items.Count - top - Screenful} items below: scroll)");
 		if (cv.RemainingItemsThreshold >= 0 && items.Count > 0 && top + Screenful >= items.Count - 1 - cv.RemainingItemsThreshold && SeenRows.Add((cv, items.Count)))

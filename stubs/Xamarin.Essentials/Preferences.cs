@@ -11,15 +11,19 @@ namespace Xamarin.Essentials
     {
         static readonly object Gate = new object();
         static JsonObject store;
+        static string loadedFrom;
 
         static string FilePath => Path.Combine(Environment.GetEnvironmentVariable("WORKORDER_DATA") is { Length: > 0 } folder
             ? folder : Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "rwo-preferences.json");
 
-        /// <summary>Reads the file, as a newly started app does before its first call.</summary>
+        /// <summary>Reads the file, as a newly started app does before its first call (and again when the data folder changes).</summary>
         internal static void Load()
         {
             lock (Gate)
-                store = File.Exists(FilePath) ? JsonNode.Parse(File.ReadAllText(FilePath)).AsObject() : new JsonObject();
+            {
+                loadedFrom = FilePath;
+                store = File.Exists(loadedFrom) ? JsonNode.Parse(File.ReadAllText(loadedFrom)).AsObject() : new JsonObject();
+            }
         }
 
         public static string Get(string key, string defaultValue, string sharedName = null) => Read(key, defaultValue, sharedName);
@@ -31,7 +35,7 @@ namespace Xamarin.Essentials
         {
             lock (Gate)
             {
-                if (store is null) Load();
+                if (loadedFrom != FilePath) Load();
                 return store[sharedName ?? ""]?[key] is JsonNode value ? value.GetValue<T>() : defaultValue;
             }
         }
@@ -41,7 +45,7 @@ namespace Xamarin.Essentials
         {
             lock (Gate)
             {
-                if (store is null) Load();
+                if (loadedFrom != FilePath) Load();
                 var group = store[sharedName ?? ""] as JsonObject ?? (JsonObject)(store[sharedName ?? ""] = new JsonObject());
                 if (value is null) group.Remove(key); else group[key] = value;
                 Directory.CreateDirectory(Path.GetDirectoryName(FilePath));

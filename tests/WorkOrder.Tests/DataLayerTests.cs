@@ -65,8 +65,8 @@ namespace WorkOrder.Tests
     }
 
     // DataService's calls with a session against a local listener that refuses an old token with 401
-    // (WORKORDER_SERVER points at it, so this shares the collection of the other server tests).
-    [Collection("WORKORDER_SERVER")]
+    // (WORKORDER_SERVER points at it, so this shares the collection of the other tests that set it).
+    [Collection("Forms")]
     public class DataServiceTokenTests : IDisposable
     {
         readonly HttpListener listener = new HttpListener();

@@ -29,12 +29,9 @@ namespace jalneRo.DB
                 Cache.TryRemove(key, out _);
                 return false;
             }
-            if (entry.Value is T found || entry.Value == null)
-            {
-                value = (T)entry.Value;
-                return true;
-            }
-            return false;
+            if (entry.Value is T found)
+                value = found;
+            return entry.Value is T || entry.Value == null;
         }
 
         /// <summary>

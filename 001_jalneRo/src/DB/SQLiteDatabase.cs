@@ -17,7 +17,7 @@ namespace jalneRo.DB
 
         public bool IsInitialized { get; private set; }
 
-        public static string DataFolder => Environment.GetEnvironmentVariable("WORKORDER_DATA") is { Length: > 0 } folder
+        static string DataFolder => Environment.GetEnvironmentVariable("WORKORDER_DATA") is { Length: > 0 } folder
             ? folder : Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
 
         public void InitDB(string name, string key)
