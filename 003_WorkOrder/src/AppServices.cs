@@ -10,6 +10,8 @@ using jalneRo;
 using jalneRo.Controls;
 using jalneRo.Services;
 
+[assembly: Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
+
 namespace WorkOrder
 {
     public partial class App : Application, IWOServices, IServices, IDisposable, IAppMessaging

@@ -41,6 +41,12 @@ namespace Xamarin.Forms.Platform.Android
 			_app?.SendSleep();
 		}
 
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+			FormsPlatform.Detach(_app);
+		}
+
 		/// <summary>A modal page, then the navigation stack, takes the back button before the activity does.</summary>
 		public override void OnBackPressed()
 		{

@@ -69,14 +69,21 @@ namespace Xamarin.Forms.Platform.Android
 		static Application _app;
 		static List<Page> _shown = new List<Page>();
 
+		/// <summary>The activity showing the app is gone: its pages leave the screen.</summary>
+		internal static void Detach(Application app)
+		{
+			if (_app != app || app == null) return;
+			MessagingCenter.Unsubscribe<Page, AlertArguments>(app, Page.AlertSignalName);
+			MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(app, Page.ActionSheetSignalName);
+			MessagingCenter.Unsubscribe<Page, PromptArguments>(app, Page.PromptSignalName);
+			foreach (var p in Enumerable.Reverse(_shown)) p.SendDisappearing();
+			_app = null;
+			_shown = new List<Page>();
+		}
+
 		internal static void Attach(Application app)
 		{
-			if (_app != null)
-			{
-				MessagingCenter.Unsubscribe<Page, AlertArguments>(_app, Page.AlertSignalName);
-				MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(_app, Page.ActionSheetSignalName);
-				MessagingCenter.Unsubscribe<Page, PromptArguments>(_app, Page.PromptSignalName);
-			}
+			Detach(_app);
 			_app = app;
 			Application.Current = app;
 			_shown = new List<Page>();
@@ -108,7 +115,8 @@ namespace Xamarin.Forms.Platform.Android
 			return list;
 		}
 
-		/// <summary>After each UI turn: pages that came into view are flagged as rendered and get OnAppearing; pages gone get OnDisappearing.</summary>
+		/// <summary>After each UI turn: pages that came into view (with a flyout's menu and a tabbed page's tabs) are flagged as
+		/// rendered, and get OnAppearing; pages gone get OnDisappearing. Flags stay, as renderers do.</summary>
 		internal static void Sync()
 		{
 			if (_app == null) return;
@@ -116,6 +124,8 @@ namespace Xamarin.Forms.Platform.Android
 			if (now.SequenceEqual(_shown)) return;
 			foreach (var p in Enumerable.Reverse(_shown).Where(p => !now.Contains(p))) p.SendDisappearing();
 			foreach (var p in now) p.IsPlatformEnabled = true;
+			foreach (var fp in now.OfType<FlyoutPage>()) fp.Flyout.IsPlatformEnabled = true;        // rendered beside its detail
+			foreach (var mp in now.OfType<MultiPage<Page>>()) foreach (var c in mp.Children) c.IsPlatformEnabled = true;
 			foreach (var p in now.Where(p => !_shown.Contains(p))) p.SendAppearing();
 			_shown = now;
 		}

@@ -85,7 +85,7 @@ namespace Xamarin.Forms.Platform.Android
 		{
 			var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
 			Post(async () => { try { done.SetResult(await f()); } catch (Exception e) { done.SetException(e); } });
-			if (!done.Task.Wait(timeoutMs)) throw new TimeoutException("UI work did not finish in " + timeoutMs + " ms");
+			if (!((IAsyncResult)done.Task).AsyncWaitHandle.WaitOne(timeoutMs)) throw new TimeoutException("UI work did not finish in " + timeoutMs + " ms");
 			return done.Task.GetAwaiter().GetResult();
 		}
 

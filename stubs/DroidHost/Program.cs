@@ -4,7 +4,6 @@
 //   push TITLE|BODY (a Firebase message for the app's messaging service). Dialogs are answered by number or text.
 // Pop-ups (Rg.Plugins.Popup stand-in) are modal pages; back closes them. Piped commands run a job without a person; end of input = quit.
 using System;
-using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -20,7 +19,7 @@ using Xamarin.Forms.Platform.Android;
 static class DroidHost
 {
 	const int Screenful = 10;
-	sealed class Target { public string What; public Action Tap; public Action<string> Type, Pick; public Action Hold; }
+	sealed class Target { public Action Tap; public Action<string> Type, Pick; public Action Hold; }
 	static readonly List<Target> Targets = new List<Target>();
 	static readonly Dictionary<object, int> ListTop = new Dictionary<object, int>();        // first row in view, per list
 	static readonly HashSet<object> SeenRows = new HashSet<object>();
@@ -42,14 +41,15 @@ static class DroidHost
 		new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
 		while (true)
 		{
-			do { Headless.WaitIdle(300, int.MaxValue); Show(true); }        // each screen the app passes through
-			while (piped && !Headless.WaitIdle(2000, 3000));               // piped: go on once it has been quiet for 2 s
+			var settle = DateTime.UtcNow.AddSeconds(30);
+			do { Headless.WaitIdle(300, int.MaxValue); Show(); }        // each screen the app passes through
+			while (piped && !(Headless.WaitIdle(2000, 3000) && !WorkersBusy()) && DateTime.UtcNow < settle);   // piped: go on once all has been quiet for 2 s
 			if (ActivityStack.All.Count == 0) return 0;                    // the app finished its last activity
 			string line;
 			while (!lines.TryTake(out line, 500))
 			{
 				if (lines.IsCompleted) { line = "quit"; break; }
-				if (Headless.WaitIdle(300, 0)) Show(true);     // the app changed the screen on its own (timer, reply)
+				if (Headless.WaitIdle(300, 0)) Show();     // the app changed the screen on its own (timer, reply)
 			}
 			line = line.Trim();
 			if (line.Length == 0) continue;
@@ -63,6 +63,14 @@ static class DroidHost
 		return 0;
 	}
 
+	/// <summary>Work on pool threads (the local database, timers firing) the UI has not heard back from yet.</summary>
+	static bool WorkersBusy()
+	{
+		ThreadPool.GetMaxThreads(out var max, out _);
+		ThreadPool.GetAvailableThreads(out var free, out _);
+		return max - free > 0 || ThreadPool.PendingWorkItemCount > 0;
+	}
+
 	static Type Launcher()
 	{
 		foreach (var f in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
@@ -71,10 +79,10 @@ static class DroidHost
 			.FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
 	}
 
-	static void Show(bool onlyIfChanged)
+	static void Show()
 	{
 		var text = Headless.RunOnUi(Render);
-		if (onlyIfChanged && text == _last) return;
+		if (text == _last) return;
 		_last = text;
 		Console.WriteLine(text);
 	}
@@ -161,13 +169,13 @@ static class DroidHost
 		var pages = Headless.ShownPages;
 		var page = pages.LastOrDefault();
 		if (page == null) return "(no page)";
-		Screen.AppendLine("==== " + string.Join(" > ", pages.OfType<NavigationPage>().LastOrDefault()?.Navigation.NavigationStack.Select(p => p.Title) ?? new[] { page.Title }) + " ====");
+		Screen.AppendLine("==== " + string.Join(" > ", (pages.OfType<NavigationPage>().LastOrDefault()?.Navigation.NavigationStack ?? new[] { page }).Select(p => p.Title ?? "(" + p.GetType().Name + ")")) + " ====");
 		var flyout = pages.OfType<FlyoutPage>().LastOrDefault();
 		if (flyout != null && !flyout.IsPresented) Screen.AppendLine("  (menu: type 'menu' to open)");
 		foreach (var tp in pages.OfType<MultiPage<Page>>())
 			Line(0, "tabs: " + string.Join(" | ", tp.Children.Select(c => $"[{Add(new Target { Tap = () => tp.CurrentPage = c })}] {(c == tp.CurrentPage ? "*" + c.Title + "*" : c.Title)}")));
 		var toolbar = pages.SelectMany(p => p.ToolbarItems).ToList();
-		foreach (var t in toolbar) Line(0, $"[{Add(new Target { What = t.Text, Tap = () => ((IMenuItemController)t).Activate() })}] (toolbar) {t.Text}");
+		foreach (var t in toolbar) Line(0, $"[{Add(new Target { Tap = () => ((IMenuItemController)t).Activate() })}] (toolbar) {t.Text}");
 		Walk(page, 1);
 		if (_loading != null) Screen.AppendLine("  (loading" + (_loading.Length > 0 ? ": " + _loading : "") + " ...)");
 		foreach (var d in Headless.Open)
@@ -181,19 +189,32 @@ static class DroidHost
 	}
 
 	static int Add(Target t) { Targets.Add(t); return Targets.Count; }
+
+	/// <summary>Prints what walk prints as one numbered line (a row, or a tappable group such as an icon and its label).</summary>
+	static void Numbered(int n, int d, string empty, Action walk) => OneLine($"[{n}] ", d, empty, walk);
+
+	static void OneLine(string prefix, int d, string empty, Action walk)
+	{
+		var at = Screen.Length;
+		walk();
+		var parts = Screen.ToString(at, Screen.Length - at).Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0).ToList();
+		Screen.Length = at;
+		Line(d, prefix + (parts.Count > 0 ? string.Join(" | ", parts) : empty));
+	}
 	static void Line(int depth, string s) { if (!string.IsNullOrWhiteSpace(s)) Screen.Append(' ', 2 * depth).AppendLine(s); }
 
 	static void Walk(Element e, int d)
 	{
 		if (e is VisualElement ve && !ve.IsVisible) return;
 		var tap = (e as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
-		string Tappable(string s) => tap == null ? s : $"[{Add(new Target { What = s, Tap = () => tap.SendTapped((View)e) })}] {s}";
+		string Tappable(string s) => tap == null ? s : $"[{TapTarget()}] {s}";
+		int TapTarget() => Add(new Target { Tap = () => tap.SendTapped((View)e) });
 		switch (e)
 		{
 			case ContentPage p: if (p.Content != null) Walk(p.Content, d); return;
 			case Page p: Line(d, $"({p.GetType().Name} {p.Title})"); return;
 			case Label l: Line(d, Tappable(l.FormattedText != null ? string.Concat(l.FormattedText.Spans.Select(s => s.Text)) : l.Text)); return;
-			case Button b: Line(d, $"[{Add(new Target { What = b.Text, Tap = () => { if (b.IsEnabled) ((IButtonController)b).SendClicked(); } })}] [ {b.Text} ]{(b.IsEnabled ? "" : " (disabled)")}"); return;
+			case Button b: Line(d, $"[{Add(new Target { Tap = () => { if (b.IsEnabled) ((IButtonController)b).SendClicked(); } })}] [ {b.Text ?? (b.ImageSource as FileImageSource)?.File} ]{(b.IsEnabled ? "" : " (disabled)")}"); return;
 			case ImageButton ib: Line(d, $"[{Add(new Target { Tap = () => ((IButtonController)ib).SendClicked() })}] [ image {(ib.Source as FileImageSource)?.File} ]"); return;
 			case SearchBar sb: Line(d, $"[{Add(new Target { Type = s => { sb.Text = s; sb.OnSearchButtonPressed(); } })}] search: {sb.Text ?? "__" + sb.Placeholder + "__"}"); return;
 			case Entry en: Line(d, $"[{Add(new Target { Type = s => { en.Text = s; en.SendCompleted(); } })}] {en.Placeholder}: [{(en.IsPassword ? new string('*', en.Text?.Length ?? 0) : en.Text)}]{(en.IsEnabled ? "" : " (read-only)")}"); return;
@@ -212,8 +233,8 @@ static class DroidHost
 			case CollectionView cview: WalkCollection(cview, d); return;
 			case TableView tv: foreach (var sec in tv.Root) { Line(d, sec.Title); foreach (var c in sec) WalkCell(c, d + 1, () => ((ITableViewController)tv).Model.RowSelected(c), null); } return;
 			case ScrollView sv: if (sv.Content != null) Walk(sv.Content, d); return;
-			case ContentView cvw when cvw.Content != null: if (tap != null) Line(d, Tappable("(" + e.GetType().Name + ")")); Walk(cvw.Content, d); return;
-			case Layout<View> lay: if (tap != null) Line(d, Tappable("(" + e.GetType().Name + ")")); foreach (var c in lay.Children) Walk(c, d); return;
+			case ContentView cvw when cvw.Content != null: if (tap != null) Numbered(TapTarget(), d, "(" + e.GetType().Name + ")", () => Walk(cvw.Content, d)); else Walk(cvw.Content, d); return;
+			case Layout<View> lay: if (tap != null) Numbered(TapTarget(), d, "(" + e.GetType().Name + ")", () => { foreach (var c in lay.Children) Walk(c, d); }); else foreach (var c in lay.Children) Walk(c, d); return;
 			case Layout lay2: foreach (var c in ((IElementController)lay2).LogicalChildren) Walk(c, d); return;
 			case Image _: case BoxView _: return;
 			default: if (tap != null) Line(d, Tappable("(" + e.GetType().Name + ")")); return;
@@ -233,12 +254,7 @@ static class DroidHost
 			case TextCell tc: Line(d, $"[{t}] {tc.Text}" + (string.IsNullOrEmpty(tc.Detail) ? "" : " - " + tc.Detail)); break;
 			case SwitchCell sc: Line(d, $"[{t}] {sc.Text}: {(sc.On ? "ON" : "off")}"); break;
 			case EntryCell ec2: Line(d, $"[{t}] {ec2.Label}: [{ec2.Text}]"); break;
-			case ViewCell vc:
-				var at = Screen.Length;
-				if (vc.View != null) Walk(vc.View, d);
-				var first = at + Screen.ToString(at, Screen.Length - at).TakeWhile(ch => ch == ' ').Count();
-				if (first < Screen.Length) Screen.Insert(first, $"[{t}] "); else Line(d, $"[{t}] (row)");
-				break;
+			case ViewCell vc: Numbered(t, d, "(row)", () => { if (vc.View != null) Walk(vc.View, d); }); break;
 		}
 	}
 
@@ -257,7 +273,7 @@ static class DroidHost
 		if (top > 0) Line(d, $"({top} rows above: scroll up)");
 		foreach (var (cell, g, i) in rows.Skip(top).Take(Screenful))
 		{
-			if (i < 0) { Line(d, "# " + (cell as TextCell)?.Text ?? (cell?.BindingContext?.ToString())); continue; }
+			if (i < 0) { OneLine("# ", d, "", () => { if (cell is TextCell tc) Line(d, tc.Text); else if (cell is ViewCell vc && vc.View != null) Walk(vc.View, d); }); continue; }
 			if (SeenRows.Add(cell.BindingContext ?? cell)) lv.SendCellAppearing(cell);
 			var actions = cell.ContextActions.ToList();
 			WalkCell(cell, d, () => { if (g < 0) lv.NotifyRowTapped(i, cell); else lv.NotifyRowTapped(g, i, cell); },
@@ -281,10 +297,7 @@ static class DroidHost
 		foreach (var item in items.Skip(top).Take(Screenful))
 		{
 			var n = Add(new Target { Tap = () => { if (cv.SelectionMode == SelectionMode.Single) cv.SelectedItem = item; else if (cv.SelectionMode == SelectionMode.Multiple) cv.SelectedItems.Add(item); } });
-			var at = Screen.Length;
-			WalkItem(cv, cv.ItemTemplate, item, d);
-			var first = at + Screen.ToString(at, Screen.Length - at).TakeWhile(ch => ch == ' ').Count();
-			if (first < Screen.Length) Screen.Insert(first, $"[{n}] "); else Line(d, $"[{n}] (item)");
+			Numbered(n, d, "(item)", () => WalkItem(cv, cv.ItemTemplate, item, d));
 		}
 		if (items.Count > top + Screenful) Line(d, $"({items.Count - top - Screenful} items below: scroll)");
 		if (cv.RemainingItemsThreshold >= 0 && items.Count > 0 && top + Screenful >= items.Count - 1 - cv.RemainingItemsThreshold && SeenRows.Add((cv, items.Count)))

@@ -12,11 +12,15 @@ namespace XamForms.Controls
     {
         public static readonly BindableProperty LeftArrowCommandProperty = BindableProperty.Create(nameof(LeftArrowCommand), typeof(ICommand), typeof(Calendar));
         public static readonly BindableProperty RightArrowCommandProperty = BindableProperty.Create(nameof(RightArrowCommand), typeof(ICommand), typeof(Calendar));
+        public static readonly BindableProperty StartDateProperty = BindableProperty.Create(nameof(StartDate), typeof(DateTime), typeof(Calendar), DateTime.Today,
+            propertyChanged: (b, o, n) => ((Calendar)b).ForceRedraw());
         public static readonly BindableProperty SpecialDatesProperty = BindableProperty.Create(nameof(SpecialDates), typeof(IEnumerable<SpecialDate>), typeof(Calendar),
             propertyChanged: (b, o, n) => ((Calendar)b).ForceRedraw());
 
         public ICommand LeftArrowCommand { get => (ICommand)GetValue(LeftArrowCommandProperty); set => SetValue(LeftArrowCommandProperty, value); }
         public ICommand RightArrowCommand { get => (ICommand)GetValue(RightArrowCommandProperty); set => SetValue(RightArrowCommandProperty, value); }
+        /// <summary>A day of the month shown.</summary>
+        public DateTime StartDate { get => (DateTime)GetValue(StartDateProperty); set => SetValue(StartDateProperty, value); }
         public IEnumerable<SpecialDate> SpecialDates { get => (IEnumerable<SpecialDate>)GetValue(SpecialDatesProperty); set => SetValue(SpecialDatesProperty, value); }
 
         // Drawing details with no effect on what the month shows here.
@@ -33,7 +37,7 @@ namespace XamForms.Controls
 
         public event EventHandler<DateTimeEventArgs> DateClicked;
 
-        DateTime month = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+        DateTime month => new DateTime(StartDate.Year, StartDate.Month, 1);
 
         public Calendar() => ForceRedraw();
 
@@ -78,9 +82,11 @@ namespace XamForms.Controls
 
         void Move(int months, ICommand command)
         {
-            month = month.AddMonths(months);
+            var next = month.AddMonths(months);
             command?.Execute(null);
-            ForceRedraw();
+            // A StartDate bound to the command's month has moved already.
+            if (month != next)
+                StartDate = next;
         }
     }
 

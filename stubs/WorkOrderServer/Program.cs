@@ -124,7 +124,7 @@ namespace WorkOrderServer
             api.MapGet("/getinventoryitemlist", (HttpContext c) => Json(Ps(c).ContainsKey("is_add_item") ? S(c).InventoryCost(P(c)) : S(c).InventoryCategories(P(c)("building_id"), P(c)("location_id"))));
 
             // ----- work-order lists, searches, saved queries -----
-            api.MapGet("/getworkorderlist", (HttpContext c) => Json(S(c).Page(U(c), _ => true, P(c), P(c)("order_field"), P(c)("order_type"))));
+            api.MapGet("/getworkorderlist", (HttpContext c) => Json(S(c).Page(U(c), S(c).DefaultView(U(c)), P(c), P(c)("order_field"), P(c)("order_type"))));
             api.MapGet("/getworkorderlistbyworkorderid/work_order_id/{id}", (HttpContext c, string id) =>
                 Json(S(c).WO(id) is JsonObject wo ? new JsonArray(new JsonObject { [id] = S(c).Render(wo) }) : new JsonArray()));
             api.MapGet("/getworkordersearchbyfilterparameters", (HttpContext c) =>

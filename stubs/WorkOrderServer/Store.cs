@@ -215,7 +215,7 @@ namespace WorkOrderServer
         /// <summary>Filter-screen and keyword searches: status list, approver, worker, and a saved query when one is named.</summary>
         public Func<JsonObject, bool> Filter(Func<string, string> p, bool useFilter = true)
         {
-            var codes = p("istatus") == "" ? null : Codes(p("istatus"));
+            var codes = p("istatus").Trim('[', ']', ' ') == "" ? null : Codes(p("istatus"));   // "[]": no status chosen = any
             var saved = D["queries"].Objs().FirstOrDefault(q => q.S("id") == p("query_id") && p("query_id") != "0");
             var adv = saved == null ? null : Advanced(k => saved["params"].S(k));
             return w => !useFilter || ((codes == null || codes.Contains(Status(w))) && HasApprover(w, p("approver_id")) && HasWorker(w, p("worker_id")) && (adv == null || adv(w)));
@@ -259,6 +259,9 @@ namespace WorkOrderServer
             q["params"] = new JsonObject(keys.Select(k => KeyValuePair.Create(k, (JsonNode)p(k))));
             user["info"]["default_query"] = new JsonObject { ["query_id"] = q.S("id"), ["query_name"] = q.S("prof_name") };
         }
+        /// <summary>The plain list shows the user's default view (the saved query made default), else every order.</summary>
+        public Func<JsonObject, bool> DefaultView(JsonObject user) =>
+            Queries(user).FirstOrDefault(q => q.S("id") == user["info"]["default_query"].S("query_id")) is JsonObject q ? Advanced(k => q["params"].S(k)) : _ => true;
         public IEnumerable<JsonObject> Queries(JsonObject user) => D["queries"].Objs().Where(q => q.S("user_id") == user["info"].S("id"));
         public JsonObject DeleteQuery(JsonObject user, string id)
         {
@@ -345,6 +348,8 @@ namespace WorkOrderServer
                     }).ToArray()),
                 }).ToArray());
                 if (staff.Count > 0 && Status(wo) is 1 or 2) wo["workorder_status"] = "4";
+                // as the app's staff page shows it: staff on an assigned order put it in progress, no staff put it back
+                else if (Status(wo) == (staff.Count > 0 ? 4 : 8)) wo["workorder_status"] = staff.Count > 0 ? "8" : "4";
             }
             if (J.Parse(p("material_list")) is JsonArray mats)
                 wo["materials"] = new JsonArray(mats.Objs().Select(m => (JsonNode)new JsonObject { ["wom_name"] = m.S("material_name"), ["wom_cost"] = m.S("material_cost"), ["wom_expense_code"] = m.S("material_expense_code_id") }).ToArray());
@@ -386,7 +391,7 @@ namespace WorkOrderServer
             return new JsonObject { ["status_flag"] = true, ["message"] = "Notification saved." };
         }
 
-        /// <summary>Recurrence, irregular dates, equipment and its supply parts; success is the app's "sucess".</summary>
+        /// <summary>Recurrence (its dates kept as yyyy-MM-dd, the app's format), irregular dates, equipment and its supply parts; success is the app's "sucess".</summary>
         public JsonObject SaveRecurrence(Func<string, string> p)
         {
             var wo = WO(p("work_order_id"));
@@ -394,8 +399,8 @@ namespace WorkOrderServer
             if (J.Parse(p("aRepeats")) is JsonObject r)
                 wo["regulary_recurrence_info"] = new JsonObject
                 {
-                    ["repeat_type"] = r.S("repeats_type"), ["repeat_every"] = r.S("repeat_every"), ["repeat_starts_on"] = r.S("starts_on"), ["repeat_ends"] = r.S("ends"),
-                    ["repeat_after"] = r.S("after"), ["repeat_ends_on"] = r.S("on"), ["repeat_monthly_repeat_on"] = r.S("monthly_repeat_on"),
+                    ["repeat_type"] = r.S("repeats_type"), ["repeat_every"] = r.S("repeat_every"), ["repeat_starts_on"] = J.Date(r.S("starts_on"))?.ToString("yyyy-MM-dd") ?? "", ["repeat_ends"] = r.S("ends"),
+                    ["repeat_after"] = r.S("after"), ["repeat_ends_on"] = J.Date(r.S("on"))?.ToString("yyyy-MM-dd") ?? "", ["repeat_monthly_repeat_on"] = r.S("monthly_repeat_on"),
                     ["repeat_weekly_repeat_on"] = J.Parse(p("weeklyRepeatOn")) is JsonObject wk ? string.Join(",", wk.Select(x => x.Key)) : "",
                 };
             if (J.Parse(p("aIrregularRecurringDates")) is JsonObject d1) wo["irregulary_recurrence_info"] = new JsonArray(d1.Select(x => (JsonNode)x.Value.ToString()).ToArray());

@@ -67,7 +67,7 @@ namespace WorkOrder.Tests
             var serverVM = VM<WOServerPageVM>(Headless.CurrentPage);
             Assert.True(Headless.Until(() => serverVM.Servers.Any(s => s.ClientSiteName == "North Campus"), 20000));
             Ui(() => serverVM.ItemSelectedCommand.Execute(serverVM.Servers.First(s => s.ClientSiteName == "North Campus")));
-            Assert.True(Headless.Until(() => Headless.CurrentPage is WOLoginPage, 20000), "DIAG " + string.Join(" | ", Headless.Errors.Select(e => e.ToString().Substring(0, 1500))));
+            Assert.True(Headless.Until(() => Headless.CurrentPage is WOLoginPage, 20000));
             var login = VM<WOLoginPageVM>(Headless.CurrentPage);
             Ui(() => { login.UserName = user; login.Password = password; login.LoginCommand.Execute(null); });
             Assert.True(Headless.Until(() => Application.Current.MainPage is WOMasterPage, 20000));
@@ -135,20 +135,23 @@ namespace WorkOrder.Tests
             return dialog.Message;
         }
 
-        // Taps a step-one row and picks a choice from the list it opens.
-        static void Choose(WOAddOrderVM vm, string row, string choice)
+        // Runs what opens a pick list, picks the first row whose text starts with choice, and waits to be back.
+        static void Pick(Action open, string choice)
         {
             var before = Headless.CurrentPage;
-            Ui(() => vm.AddItems[0].Single(i => i.Title == row).ItemAction());
+            Ui(open);
             Assert.True(Headless.Until(() => Headless.CurrentPage is jalneRo.Forms.SearchPage, 10000));
             var list = Headless.RunOnUi(() => Headless.CurrentPage.FindByName<ListView>("SearchList"));
-            Assert.True(Headless.Until(() => list.ItemsSource?.Cast<jalneRo.Model.SelectionModel>().Any(m => m.Text == choice) == true, 10000));
-            Ui(() => list.SelectedItem = list.ItemsSource.Cast<jalneRo.Model.SelectionModel>().Single(m => m.Text == choice));
+            jalneRo.Model.SelectionModel Row() => list.ItemsSource?.Cast<jalneRo.Model.SelectionModel>().FirstOrDefault(m => m.Text?.StartsWith(choice) == true);
+            Assert.True(Headless.Until(() => Row() != null, 10000));
+            Ui(() => list.SelectedItem = Row());
             Assert.True(Headless.Until(() => Headless.CurrentPage == before, 10000));
         }
 
+        static void Choose(WOAddOrderVM vm, string row, string choice) => Pick(() => vm.AddItems[0].Single(i => i.Title == row).ItemAction(), choice);
+
         [Fact]
-        public void CreateStepOneRefusesAMissingRequiredFieldThenGoesOnToAssign()
+        public void CreateRegularWorkOrderRefusesAMissingFieldThenSubmitsWithWorkerMaterialNoteAndFile()
         {
             SignIn();
             var home = Headless.RunOnUi(() => (WOHomePageVM)Headless.CurrentPage.BindingContext);
@@ -161,11 +164,94 @@ namespace WorkOrder.Tests
             Choose(step, "Building", "Main Hall");
             Ui(() => step.NextCommand.Execute(null));
             Assert.Equal("Location is required", Answer(null));
-
             Choose(step, "Location", "Lobby");
             Choose(step, "Category", "Plumbing");
+            Ui(() => step.AddItems[0].Single(i => i.Title == "Completion").ItemAction());
+            Assert.True(Headless.Until(() => Headless.CurrentPage is Views.AddOrder.WOAddDetail, 10000));
+            Ui(() => VM<WOAddDetailVM>(Headless.CurrentPage).DoneCommand.Execute(null));
+            Assert.True(Headless.Until(() => Headless.CurrentPage is Views.AddOrder.WOAddOrder, 10000));
             Ui(() => step.NextCommand.Execute(null));
-            Assert.True(Headless.Until(() => Headless.CurrentPage is Views.AddOrder.WOAssignPage, 10000), Headless.Open.FirstOrDefault()?.ToString());
+            Assert.True(Headless.Until(() => Headless.CurrentPage is Views.AddOrder.WOAssignPage, 10000));
+            var assign = VM<WOAssignPageVM>(Headless.CurrentPage);
+
+            Ui(() => assign.AddStaffCommand.Execute(null));
+            Assert.True(Headless.Until(() => Headless.CurrentPage is Views.AddOrder.WOStaffDetailPage, 10000));
+            var staff = VM<WOStaffDetailVM>(Headless.CurrentPage);
+            Pick(() => staff.ChooseStaffCommand.Execute(null), "");
+            Ui(() => staff.AddCommand.Execute(null));
+            Assert.True(Headless.Until(() => Headless.CurrentPage is Views.AddOrder.WOAssignPage, 10000));
+
+            Ui(() => assign.AddMaterialCommand.Execute(null));
+            Assert.True(Headless.Until(() => Headless.CurrentPage is Views.AddOrder.WOMaterialDetailPage, 10000));
+            var material = VM<WOMaterialDetailVM>(Headless.CurrentPage);
+            Ui(() => { material.Material = "Washer"; material.Cost = "12.5"; });
+            Pick(() => material.ExpenseCommand.Execute(null), "");
+            Ui(() => material.AddCommand.Execute(null));
+            Assert.True(Headless.Until(() => Headless.CurrentPage is Views.AddOrder.WOAssignPage, 10000));
+            Assert.Equal((1, 1), (assign.Staffs.Count, assign.Materials.Count));
+
+            Ui(() => assign.NextCommand.Execute(null));
+            Assert.True(Headless.Until(() => Headless.CurrentPage is Views.AddOrder.WOAddNotesPage, 10000), Headless.CurrentPage?.GetType().Name);
+            var notes = VM<WOAddNotesVM>(Headless.CurrentPage);
+            var file = Path.Combine(Path.GetTempPath(), "wo-photo-" + Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllBytes(file, new byte[] { 137, 80, 78, 71 });
+            Ui(() => { notes.PostNotes = "Bring a ladder"; notes.AttachCommand.Execute(null); });
+            Answer("Pick File");
+            Answer(file);
+            Assert.True(Headless.Until(() => notes.FilePath != null, 10000));
+            Ui(() => notes.SubmitCommand.Execute(null));
+            var done = Answer(null);
+            Assert.StartsWith("You have successfully create new Work Order with ID", done);
+            var id = done.Split(' ').Last();
+
+            Model.WorkOrder Created() => (Headless.CurrentPage?.BindingContext as WOHomePageVM)?.WorkOrders.FirstOrDefault(w => w.ID == id);
+            Assert.True(Headless.Until(() => Created() != null, 20000));
+            var created = Headless.RunOnUi(Created);
+            Assert.Equal(("Tap leaks", "Lobby", WOStatus.WOStatusAssigned), (created.Description, created.Location?.Name, created.Status));
+        }
+
+        [Fact]
+        public void CreateRecurringWorkOrderWithScheduleAndNotifications()
+        {
+            SignIn();
+            var home = Headless.RunOnUi(() => (WOHomePageVM)Headless.CurrentPage.BindingContext);
+            Ui(() => home.AddCommand.Execute(null));
+            Answer("Create Recurring Work Order");
+            Assert.True(Headless.Until(() => Headless.CurrentPage is Views.AddOrder.WOAddOrder, 10000));
+            var step = VM<WOAddOrderVM>(Headless.CurrentPage);
+            Ui(() => step.AddItems[0].Single(i => i.Title == "Description").TextValue = "Check fire doors");
+            Choose(step, "Building", "Main Hall");
+            Choose(step, "Location", "Lobby");
+            Choose(step, "Category", "Plumbing");
+
+            Ui(() => step.AddItems[0].Single(i => i.Title == "Completion").ItemAction());
+            Assert.True(Headless.Until(() => Headless.CurrentPage is Views.EditWorkOrder.WORecurringPage, 10000));
+            var schedule = VM<WORecurringPageVM>(Headless.CurrentPage);
+            Assert.True(Headless.Until(() => schedule.Recurrings.Count > 0, 10000));
+            Pick(() => schedule.Recurrings[0][0].ItemAction(), "Every Weekday");
+            Ui(() => schedule.SaveCommand.Execute(null));
+            Assert.True(Headless.Until(() => Headless.CurrentPage is Views.AddOrder.WOAddOrder, 10000), string.Join("|", Headless.Open));
+            Ui(() => step.NextCommand.Execute(null));
+            Assert.True(Headless.Until(() => Headless.CurrentPage is Views.AddOrder.WOAssignPage, 10000));
+            Ui(() => VM<WOAssignPageVM>(Headless.CurrentPage).NextCommand.Execute(null));
+
+            Assert.True(Headless.Until(() => Headless.CurrentPage is Views.AddOrder.WOAddRecurringPage, 10000), Headless.CurrentPage?.GetType().Name);
+            var recurring = VM<WOAddRecurringPageVM>(Headless.CurrentPage);
+            Ui(() => recurring.NotificationCommnad.Execute(null));
+            Assert.True(Headless.Until(() => Headless.CurrentPage is Views.EditWorkOrder.WONotificationPage, 10000));
+            var notif = VM<WONotificationPageVM>(Headless.CurrentPage);
+            Ui(() => { notif.OtherRecipients = "guard@north.example"; notif.SaveCommand.Execute(null); });
+            Assert.True(Headless.Until(() => recurring.NotificationRecipients == "1 recipient(s)", 10000), recurring.NotificationRecipients);
+            Ui(() => recurring.NextCommand.Execute(null));
+
+            Assert.True(Headless.Until(() => Headless.CurrentPage is Views.AddOrder.WOAddNotesPage, 10000));
+            Ui(() => VM<WOAddNotesVM>(Headless.CurrentPage).SubmitCommand.Execute(null));
+            var done = Answer(null);
+            Assert.StartsWith("You have successfully create new Work Order with ID", done);
+            var id = done.Split(' ').Last();
+            Model.WorkOrder Created() => (Headless.CurrentPage?.BindingContext as WOHomePageVM)?.WorkOrders.FirstOrDefault(w => w.ID == id);
+            Assert.True(Headless.Until(() => Created() != null, 20000));
+            Assert.Equal(("R" + id, "Check fire doors"), Headless.RunOnUi(() => (Created().TypeID, Created().Description)));
         }
     }
 }

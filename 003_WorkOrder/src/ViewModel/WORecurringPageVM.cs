@@ -170,6 +170,8 @@ namespace WorkOrder.ViewModel
                 }
 
                 CurrentDate = latest ?? DateTime.Now;
+                // The calendar opens on this month, so its blackout dates are needed now.
+                CurrentDateCanged.Execute(null);
             }
 
             UpdateItemBindings();

@@ -11,6 +11,8 @@ namespace WorkOrder.ViewModel.Home
     /// </summary>
     public class WOUserDetailVM : WOViewModel
     {
+        public WOUserDetailVM() => Title = "Menu"; // a flyout page must have a title
+
         [Reactive] public SessionModel User { get; set; }
 
         [Reactive] public string RoleName { get; set; }

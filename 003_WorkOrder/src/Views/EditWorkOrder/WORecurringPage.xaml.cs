@@ -302,6 +302,7 @@ namespace WorkOrder.Views.EditWorkOrder
             CalendarDates.SetBinding(Calendar.RightArrowCommandProperty, new Binding("RightCommand"));
             CalendarDates.DateClicked += Calendar_DateClicked;
             CalendarDates.SetBinding(Calendar.SpecialDatesProperty, new Binding("SpecialDates"));
+            CalendarDates.SetBinding(Calendar.StartDateProperty, new Binding("CurrentDate"));
             AbsoluteLayout.SetLayoutBounds(CalendarDates, new Rectangle(0d, 0d, 1d, -1d));
             AbsoluteLayout.SetLayoutFlags(CalendarDates, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
             body.Children.Add(CalendarDates);

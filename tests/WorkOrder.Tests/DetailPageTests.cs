@@ -1,0 +1,157 @@
+using System;
+using System.Linq;
+using jalneRo.Forms;
+using WorkOrder.Model;
+using WorkOrder.ViewModel;
+using WorkOrder.Views.EditWorkOrder;
+using WorkOrder.Views.Home;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace WorkOrder.Tests
+{
+    // The work order detail page (WODetailPage + WODetailPageVM) and its recurrence page
+    // (WORecurringPage) on the real App against the server stand-in: the rows of a work order, the
+    // lists its rows open, and a schedule changed, saved and read back.
+    [Collection("Forms")]
+    public class DetailPageTests : IDisposable
+    {
+        public void Dispose() => AppHarness.Stop();
+
+        static T VM<T>(Page page) => (T)page.BindingContext;
+
+        // Signs in as the supervisor of North Campus and taps work order `id` on the home list.
+        static WODetailPage OpenDetail(string id)
+        {
+            AppHarness.Start();
+            Assert.True(Headless.Until(() => AppHarness.Find<ListView>()?.ItemsSource?.Cast<ServerModel>().Any(s => s.ClientSiteName == "North Campus") == true, 20000));
+            AppHarness.SignIn("North Campus", "supervisor", "super123");
+            Assert.True(Headless.Until(() => Headless.CurrentPage is WOHomePage, 20000));
+            var home = Headless.RunOnUi(() => VM<WOHomePageVM>(Headless.CurrentPage));
+            Assert.True(Headless.Until(() => home.WorkOrders.Any(w => w.ID == id), 20000));
+            Headless.RunOnUi(() => { home.SelectedItemCommand.Execute(home.WorkOrders.First(w => w.ID == id)); return 0; });
+            Assert.True(Headless.Until(() => Headless.CurrentPage is WODetailPage page && page.VM.CurrentWO?.ID == id, 20000));
+            return Headless.RunOnUi(() => (WODetailPage)Headless.CurrentPage);
+        }
+
+        // The row titled `title` (also inside Headless.Until, which runs on the UI thread).
+        static DetailPageItem Row(WODetailPage page, string title)
+        {
+            DetailPageItem Find() => page.VM.DataItems.SelectMany(g => g).FirstOrDefault(r => r.Title == title);
+            return Headless.IsUiThread ? Find() : Headless.RunOnUi(Find);
+        }
+
+        [Fact]
+        public void DetailShowsTheRowsOfTheWorkOrderAndItsPermit()
+        {
+            var page = OpenDetail("102");
+            Assert.Equal("102", Row(page, "Work Order").Text);
+            Assert.Equal("Replace lab light fixtures", Row(page, "Description").Text);
+            Assert.False(string.IsNullOrEmpty(Row(page, "Requester").Text));
+            Assert.False(string.IsNullOrEmpty(Row(page, "Building").Text));
+            Assert.True(Headless.Until(() => Row(page, "FS Permit")?.Text == "Lab open day", 20000));
+            Assert.NotNull(Row(page, "Staff"));
+        }
+
+        [Fact]
+        public void PermitRowOpensThePermitList()
+        {
+            var page = OpenDetail("102");
+            Assert.True(Headless.Until(() => Row(page, "FS Permit")?.Allow == true, 20000));
+            var permit = Row(page, "FS Permit");
+            Headless.RunOnUi(() => { page.VM.ItemSelected(permit); return 0; });
+            Assert.True(Headless.Until(() => Headless.CurrentPage is WOListPage, 20000));
+            var items = Headless.RunOnUi(() => VM<WOListPageVM>(Headless.CurrentPage).Items.ToList());
+            Assert.Contains(items, i => i.Title == "Permit#" && i.Detail == "P-2026-014");
+        }
+        // Opens the Schedule row's recurrence page in edit mode.
+        static WORecurringPage OpenSchedule(WODetailPage page)
+        {
+            Headless.RunOnUi(() => { page.VM.EditCommand.Execute(null); return 0; });
+            Assert.True(Headless.Until(() => Row(page, "Schedule")?.Allow == true, 20000));
+            var schedule = Row(page, "Schedule");
+            Headless.RunOnUi(() => { page.VM.ItemSelected(schedule); return 0; });
+            Assert.True(Headless.Until(() => Headless.CurrentPage is WORecurringPage, 20000));
+            return Headless.RunOnUi(() => (WORecurringPage)Headless.CurrentPage);
+        }
+
+        // Done on the detail page answered with "Save"; then the home list is loaded again from the
+        // server and the work order opened anew.
+        static WODetailPage SaveAndReopen(WODetailPage page, string id)
+        {
+            Assert.True(Headless.Until(() => Headless.CurrentPage == page, 20000));
+            void Save(Dialog d) { if (d.Choices?.Contains("Save") == true) d.Reply("Save"); }
+            Headless.Asked += Save;
+            try
+            {
+                Headless.RunOnUi(() => { page.VM.EditCommand.Execute(null); return 0; });
+                Assert.True(Headless.Until(() => !page.VM.IsEdit && !page.VM.IsLoading, 20000));
+                Headless.WaitIdle();
+            }
+            finally { Headless.Asked -= Save; }
+            Headless.RunOnUi(() => Headless.CurrentPage.Navigation.PopAsync());
+            Assert.True(Headless.Until(() => Headless.CurrentPage is WOHomePage, 20000));
+            var home = VM<WOHomePageVM>(Headless.CurrentPage);
+            Headless.RunOnUi(() => { home.WorkOrders.Clear(); home.LoadDataCommand.Execute(null); return 0; });
+            Assert.True(Headless.Until(() => home.WorkOrders.Any(w => w.ID == id), 20000));
+            Headless.RunOnUi(() => { home.SelectedItemCommand.Execute(home.WorkOrders.First(w => w.ID == id)); return 0; });
+            Assert.True(Headless.Until(() => Headless.CurrentPage is WODetailPage p && p.VM.CurrentWO?.ID == id, 20000));
+            return Headless.RunOnUi(() => (WODetailPage)Headless.CurrentPage);
+        }
+
+        [Fact]
+        public void WeeklyRepeatOnChosenDaysEndingAfterFiveIsSavedAndReadBack()
+        {
+            var recurring = OpenSchedule(OpenDetail("104"));
+            Assert.True(Headless.Until(() => recurring.VM.Recurrings.Count == 2, 20000));
+            Headless.RunOnUi(() => { ((WoRecurringModel)recurring.VM.Recurrings[0][0]).ItemAction(); return 0; });
+            Assert.True(Headless.Until(() => Headless.CurrentPage is SearchPage sp && sp.VM.Selections.Any(), 20000));
+            Headless.RunOnUi(() => { var vm = ((SearchPage)Headless.CurrentPage).VM; vm.SelectedItemCommand.Execute(vm.Selections.First(s => s.Text == "Weekly")); return 0; });
+            Assert.True(Headless.Until(() => Headless.CurrentPage == recurring && recurring.VM.Recurrings.Count == 2 && recurring.VM.Recurrings[0].OfType<RepeatOnTemplate>().Any(), 20000));
+            Headless.RunOnUi(() =>
+            {
+                var days = recurring.VM.Recurrings[0].OfType<RepeatOnTemplate>().First();
+                days.Monday = true;
+                days.Wednesday = true;
+                var ends = recurring.VM.Recurrings[1].OfType<SegmentedTemplate>().First();
+                ends.SelectedIndex = 1;
+                ends.EndAfter = 5;
+                recurring.VM.SaveCommand.Execute(null);
+                return 0;
+            });
+            var page = SaveAndReopen(Headless.RunOnUi(() => (WODetailPage)Headless.ShownPages.OfType<CarouselPage>().Last().CurrentPage), "104");
+            var text = Row(page, "Schedule").Text;
+            Assert.Contains("Repeat Type: Weekly", text);
+            Assert.Contains("At: Monday,Wednesday", text);
+            Assert.Contains("Ends On: after 5 occurrence", text);
+        }
+
+        [Fact]
+        public void IrregularDatesAreSavedAndABlackoutDateIsRefused()
+        {
+            var recurring = OpenSchedule(OpenDetail("104"));
+            Headless.RunOnUi(() => { recurring.VM.SelectedRecurringTypeIndex = 1; return 0; });
+            var calendar = Headless.RunOnUi(() => ((AbsoluteLayout)((StackLayout)recurring.Content).Children[1]).Children.OfType<XamForms.Controls.Calendar>().First());
+            Assert.True(Headless.Until(() => calendar.IsVisible, 20000));
+            // Forward to the next December whose 25th (Christmas, a blackout that allows no bookings) is still ahead.
+            var christmas = new DateTime(DateTime.Today.Year, 12, 25);
+            if (christmas <= DateTime.Today) christmas = christmas.AddYears(1);
+            for (var m = DateTime.Today; m.Month != 12 || m.Year != christmas.Year; m = m.AddMonths(1))
+                Headless.RunOnUi(() => { ((IButtonController)((Grid)calendar.Content).Children.OfType<Button>().First(b => b.Text == ">")).SendClicked(); return 0; });
+            Headless.WaitIdle();
+            foreach (var day in new[] { 28, 29, 25 })
+            {
+                Headless.RunOnUi(() => { ((IButtonController)((Grid)calendar.Content).Children.OfType<Button>().First(b => b.Text == $"{day}")).SendClicked(); return 0; });
+                Headless.WaitIdle();
+            }
+            Assert.Equal(new[] { 28, 29 }, Headless.RunOnUi(() => recurring.VM.IrregularSelected.Values.Select(d => d.Day).OrderBy(d => d).ToArray()));
+            Headless.RunOnUi(() => { recurring.VM.SaveCommand.Execute(null); return 0; });
+            var page = SaveAndReopen(Headless.RunOnUi(() => (WODetailPage)Headless.ShownPages.OfType<CarouselPage>().Last().CurrentPage), "104");
+            var text = Row(page, "Schedule").Text;
+            Assert.StartsWith("Irregular Dates:", text);
+            Assert.Contains(christmas.AddDays(3).ToString("MM/dd/yyyy"), text);
+            Assert.Contains(christmas.AddDays(4).ToString("MM/dd/yyyy"), text);
+        }
+    }
+}
