@@ -206,7 +206,8 @@ namespace WorkOrder
                 woDetailPage.LoadMore += (res) =>
                 {
                     LoadMore = res;
-                    LoadNextWO.Execute(null);
+                    if (WorkOrders.LastOrDefault()?.ItemType == ItemType.Load)
+                        LoadNextWO.Execute(null);
                 };
 
                 await PageService.PushAsync(woDetailPage, false, true);

@@ -79,8 +79,10 @@ namespace WorkOrder {
         Supervisor = WORoleSupervisor, Approver = WORoleSupervisor, Employee = WORoleSupervisor, DISPATCHER = WORoleSupervisor,
         Requester = WORoleRequester, Staff = WORoleWorker, TECHNICIAN = WORoleWorker,
         Admin = WORoleAdmin, Administrator = WORoleAdmin, SystemAdministrator = WORoleAdmin, SuperAdmin = WORoleAdmin, SITE_MANAGER = WORoleAdmin, Edit = WORoleAdmin,
+        // the create flow's recurring step: the same two roles the home page offers recurring creates to
+        Logistics = WORoleAdmin, SDManager = WORoleSupervisor,
         // roles the server does not give (0: no user type in the user info)
-        No_Role = 0, Vendor = 5, Supplier, Contractor, Logistics, SDManager, Completed
+        No_Role = 0, Vendor = 5, Supplier, Contractor, Completed
     }
 
     /// <summary>

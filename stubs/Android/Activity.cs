@@ -133,14 +133,12 @@ namespace Android.App
 
 	public class Notification
 	{
-		public string ChannelId, Title, Text, Group, BigText;
+		public string ChannelId, Title, Text, BigText;
 		public PendingIntent ContentIntent;
-		public bool AutoCancel, GroupSummary;
-		public int Priority, Color, SmallIcon;
 		public override string ToString() => $"[{ChannelId}] {Title}: {BigText ?? Text}";
 	}
 
-	public enum NotificationImportance { Default = 3, High = 4 }
+	public enum NotificationImportance { Default = 3 }
 
 	public class NotificationChannel
 	{
@@ -173,16 +171,12 @@ namespace Android.App
 		}
 	}
 
-	[Flags] public enum PendingIntentFlags { OneShot = 1073741824, UpdateCurrent = 134217728 }
+	[Flags] public enum PendingIntentFlags { OneShot = 1073741824 }
 
 	public class PendingIntent : Java.Lang.Object
 	{
 		public Intent Intent { get; private set; }
-		public int RequestCode { get; private set; }
-		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
-			new PendingIntent { Intent = intent, RequestCode = requestCode };
-		/// <summary>What tapping the notification does.</summary>
-		public void Send() => Application.Context.StartActivity(Intent);
+		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { Intent = intent };
 	}
 }
 
@@ -202,7 +196,7 @@ namespace Android.Content
 	}
 
 	[Flags]
-	public enum ActivityFlags { ClearTop = 67108864, NewTask = 268435456, SingleTop = 536870912 }
+	public enum ActivityFlags { ClearTop = 67108864 }
 
 	public class Intent : Java.Lang.Object
 	{
@@ -210,7 +204,6 @@ namespace Android.Content
 		public const string ActionSend = "android.intent.action.SEND";
 		public const string ActionChooser = "android.intent.action.CHOOSER";
 		public const string CategoryDefault = "android.intent.category.DEFAULT";
-		public const string CategoryLauncher = "android.intent.category.LAUNCHER";
 		public const string ExtraStream = "android.intent.extra.STREAM";
 		public const string ExtraText = "android.intent.extra.TEXT";
 		public const string ExtraIntent = "android.intent.extra.INTENT";
@@ -246,7 +239,7 @@ namespace Android.Content
 namespace Android.Content.PM
 {
 	[Flags] public enum ConfigChanges { Orientation = 128, ScreenSize = 1024 }
-	public enum ScreenOrientation { Unspecified = -1, Portrait = 1 }
+	public enum ScreenOrientation { Portrait = 1 }
 	public enum Permission { Denied = -1, Granted = 0 }
 
 	public class PackageManager : Java.Lang.Object
@@ -298,7 +291,7 @@ namespace Android.OS
 		public override string ToString() => "Bundle[" + string.Join(", ", _map.Select(kv => kv.Key + "=" + kv.Value)) + "]";
 	}
 
-	public enum BuildVersionCodes { Lollipop = 21, O = 26, R = 30 }
+	public enum BuildVersionCodes { O = 26, R = 30 }
 
 	public static class Build
 	{

@@ -4,11 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms.Platform.Android;
 
-namespace Android
-{
-	public static class Manifest { public static class Permission { public const string Camera = "android.permission.CAMERA"; } }
-}
-
 namespace Android.Runtime
 {
 	[AttributeUsage(AttributeTargets.All)]

@@ -25,16 +25,16 @@ namespace AndroidX.Core.App
 			readonly Notification _n = new Notification();
 			public Builder(Context context, string channelId) => _n.ChannelId = channelId;
 			public Builder SetWhen(long when) => this;
-			public Builder SetPriority(int priority) { _n.Priority = priority; return this; }
+			public Builder SetPriority(int priority) => this;
 			public Builder SetDefaults(int defaults) => this;
-			public Builder SetSmallIcon(int icon) { _n.SmallIcon = icon; return this; }
-			public Builder SetColor(int argb) { _n.Color = argb; return this; }
+			public Builder SetSmallIcon(int icon) => this;
+			public Builder SetColor(int argb) => this;
 			public Builder SetContentIntent(PendingIntent intent) { _n.ContentIntent = intent; return this; }
-			public Builder SetGroup(string group) { _n.Group = group; return this; }
+			public Builder SetGroup(string group) => this;
 			public Builder SetContentTitle(string title) { _n.Title = title; return this; }
-			public Builder SetGroupSummary(bool summary) { _n.GroupSummary = summary; return this; }
+			public Builder SetGroupSummary(bool summary) => this;
 			public Builder SetContentText(string text) { _n.Text = text; return this; }
-			public Builder SetAutoCancel(bool autoCancel) { _n.AutoCancel = autoCancel; return this; }
+			public Builder SetAutoCancel(bool autoCancel) => this;
 			public Builder SetLargeIcon(Bitmap icon) => this;
 			public Builder SetStyle(Style style) { _n.BigText = (style as BigTextStyle)?.Text; return this; }
 			public Notification Build() => _n;

@@ -15,16 +15,16 @@ namespace Xamarin.Forms
 {
 	public static class Forms
 	{
-		public static bool IsInitialized { get; private set; }
+		static bool _initialized;
 
 		public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle)
 		{
-			if (IsInitialized) return;
+			if (_initialized) return;
 			var p = new FormsPlatform();
 			Device.PlatformServices = p;
 			Device.SetIdiom(TargetIdiom.Phone);
 			DependencyService.RegisterSingleton<ISystemResourcesProvider>(p);
-			IsInitialized = true;
+			_initialized = true;
 		}
 	}
 }
@@ -77,6 +77,7 @@ namespace Xamarin.Forms.Platform.Android
 			MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(app, Page.ActionSheetSignalName);
 			MessagingCenter.Unsubscribe<Page, PromptArguments>(app, Page.PromptSignalName);
 			foreach (var p in Enumerable.Reverse(_shown)) p.SendDisappearing();
+			Headless.Open.Clear();          // its dialogs go with the window, unanswered
 			_app = null;
 			_shown = new List<Page>();
 		}

@@ -41,7 +41,6 @@ namespace Xamarin.Forms.Platform.Android
 		/// <summary>Exceptions nothing caught on the UI thread (on a phone each would end the app).</summary>
 		public static readonly List<Exception> Errors = new List<Exception>();
 
-		public static Thread UiThread { get { Start(); return _ui; } }
 		public static bool IsUiThread => Thread.CurrentThread == _ui;
 
 		static void Start()
@@ -83,6 +82,11 @@ namespace Xamarin.Forms.Platform.Android
 
 		public static T RunOnUi<T>(Func<Task<T>> f, int timeoutMs = 60000)
 		{
+			if (IsUiThread)     // already there (a dialog handler, a callback): waiting on the queue would wait for itself
+			{
+				var t = f();
+				return t.IsCompleted ? t.GetAwaiter().GetResult() : throw new InvalidOperationException("RunOnUi on the UI thread cannot wait for unfinished work");
+			}
 			var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
 			Post(async () => { try { done.SetResult(await f()); } catch (Exception e) { done.SetException(e); } });
 			if (!((IAsyncResult)done.Task).AsyncWaitHandle.WaitOne(timeoutMs)) throw new TimeoutException("UI work did not finish in " + timeoutMs + " ms");

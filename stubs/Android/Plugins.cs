@@ -27,8 +27,8 @@ namespace FFImageLoading.Forms.Platform
 {
 	public static class CachedImageRenderer
 	{
-		public static bool IsInitialized { get; private set; }
-		public static void Init(bool? enableFastRenderer) => IsInitialized = true;
+		/// <summary>Registers the cached-image renderer; no image is drawn here.</summary>
+		public static void Init(bool? enableFastRenderer) { }
 	}
 }
 

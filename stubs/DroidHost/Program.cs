@@ -236,7 +236,8 @@ static class DroidHost
 			case ContentView cvw when cvw.Content != null: if (tap != null) Numbered(TapTarget(), d, "(" + e.GetType().Name + ")", () => Walk(cvw.Content, d)); else Walk(cvw.Content, d); return;
 			case Layout<View> lay: if (tap != null) Numbered(TapTarget(), d, "(" + e.GetType().Name + ")", () => { foreach (var c in lay.Children) Walk(c, d); }); else foreach (var c in lay.Children) Walk(c, d); return;
 			case Layout lay2: foreach (var c in ((IElementController)lay2).LogicalChildren) Walk(c, d); return;
-			case Image _: case BoxView _: return;
+			case Image im: if (tap != null) Line(d, Tappable($"(icon {(im.Source as FileImageSource)?.File})")); return;
+			case BoxView _: return;
 			default: if (tap != null) Line(d, Tappable("(" + e.GetType().Name + ")")); return;
 		}
 	}

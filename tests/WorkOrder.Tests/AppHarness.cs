@@ -68,12 +68,11 @@ namespace WorkOrder.Tests
         public static Page SignIn(string siteName, string user, string password)
         {
             if (Headless.CurrentPage is WOServerPage)
-                Headless.RunOnUi(() =>
-                {
-                    var list = Find<ListView>();
-                    list.SelectedItem = list.ItemsSource.Cast<ServerModel>().Single(s => s.ClientSiteName == siteName);
-                    return 0;
-                });
+            {
+                ServerModel Site() => Find<ListView>()?.ItemsSource?.Cast<ServerModel>().FirstOrDefault(s => s.ClientSiteName == siteName);
+                Assert.True(Headless.Until(() => Site() != null, 20000), "no site " + siteName);
+                Headless.RunOnUi(() => Find<ListView>().SelectedItem = Site());
+            }
             Assert.True(Headless.Until(() => Headless.CurrentPage is WOLoginPage, 20000), "no login page");
             Headless.RunOnUi(() =>
             {

@@ -51,9 +51,10 @@ namespace WorkOrder.Tests
         static void SaveQuery(string user, string password, string name, string building) =>
             Call(user, password, "getworkordersearchworkorderadvance", new Dictionary<string, string> { ["page"] = "1", ["limit"] = "25", ["building_id"] = building, ["is_default_setting"] = "1", ["query_name"] = name });
 
-        void SignIn(string user, string password)
+        void SignIn(string user, string password, bool start = true)
         {
-            AppHarness.Start();
+            if (start) AppHarness.Start();
+            Assert.True(Headless.Until(() => All(Headless.CurrentPage).OfType<ListView>().Any(l => l.ItemsSource?.Cast<object>().Any() == true), 20000), "no sites");
             home = (WOHomePage)AppHarness.SignIn("North Campus", user, password);
             Headless.WaitIdle();
         }
@@ -115,7 +116,7 @@ namespace WorkOrder.Tests
         {
             AppHarness.Start();
             for (int i = 0; i < 22; i++) Call("supervisor", "super123", "saveworkorder", new Dictionary<string, string> { ["description"] = "Extra " + i, ["building_id"] = "1" });
-            home = (WOHomePage)AppHarness.SignIn("North Campus", "supervisor", "super123");
+            SignIn("supervisor", "super123", false);
             var all = Ids(Orders("supervisor", "super123"));
             var rows = ShowsOrders(all.Take(25), true);
             Assert.Equal(ItemType.LoadMore, rows.Last().ItemType);
@@ -180,6 +181,20 @@ namespace WorkOrder.Tests
             Assert.True(Headless.RunOnUi(() => FilterValue(10).IsSelected));
         }
 
+        [Fact] // J12b as a requester: approver and sort rows (a requester's first filter has no date range yet)
+        public void RequesterFiltersByApprover()
+        {
+            SignIn("requester", "req123");
+            var expected = Orders("requester", "req123").Where(o => o["workorder_routes"] is JsonArray r && r.Any(x => F((JsonObject)x, "wor_user_id") == "1"));
+            Select(Menu(Hub(), m => m.RowTitle == "Filter parameters"));
+            Shows<WOSearchFilterPage>();
+            FilterRow("Approver"); Pick("Sam Super");
+            FilterRow("Sort by date submited"); Pick("Newest to Oldest");
+            Tool("Go");
+            ShowsOrders(Ids(expected));
+            Assert.NotEmpty(Ids(expected));
+        }
+
         [Fact] // J12c: advanced options with view by; as default it needs a name, then the server keeps it and the next start shows it
         public void AdvancedSearchAsDefaultNeedsANameAndIsTheListOnTheNextStart()
         {
@@ -217,7 +232,7 @@ namespace WorkOrder.Tests
             AppHarness.Start();
             SaveQuery("admin", "admin123", "Main", "1");
             SaveQuery("admin", "admin123", "Science", "2");
-            home = (WOHomePage)AppHarness.SignIn("North Campus", "admin", "admin123");
+            SignIn("admin", "admin123", false);
             var hub = Hub();
             Select(Menu(hub, m => m.RowTitle == "Saved Query"));
             Shows<SearchPage>();
@@ -256,7 +271,7 @@ namespace WorkOrder.Tests
             AppHarness.Start();
             var all = Ids(Orders("admin", "admin123"));
             SaveQuery("admin", "admin123", "Science", "2");
-            home = (WOHomePage)AppHarness.SignIn("North Campus", "admin", "admin123");
+            SignIn("admin", "admin123", false);
             ShowsOrders(Ids(Orders("admin", "admin123")));
             Assert.NotEqual(all.Length, Headless.RunOnUi(Shown).Length);
 

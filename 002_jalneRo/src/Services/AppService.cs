@@ -10,7 +10,7 @@ namespace jalneRo.Services {
 			if (path.IsEmpty()) {
 				return null;
 			}
-			string folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+			string folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
 			if (folder.EndsWith("/", StringComparison.CurrentCultureIgnoreCase)) {
 				folder = folder.Substring(0, folder.Length - 1);
 			}

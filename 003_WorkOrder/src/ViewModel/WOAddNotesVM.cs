@@ -369,9 +369,10 @@ namespace WorkOrder.ViewModel
                 }
             }
 
-            // Completion rules apply only when completion is shown. A required start date also
-            // needs a Completion object to exist.
-            if (Session.IsShowCompletion())
+            // Completion rules apply only when completion is shown, and not to a recurring order,
+            // whose schedule stands in for it (as the detail page checks). A required start date
+            // also needs a Completion object to exist.
+            if (Session.IsShowCompletion() && !WorkOrder.IsRecurring)
             {
                 if (Session.OptsRequired(FormOption.Completion) && WorkOrder.Completion == null)
                 {

@@ -103,10 +103,9 @@ namespace WorkOrder.ViewModel
                     SortedBy = FilterParam.SortBy ?? SortedBy;
                 }
                 DateRange = FilterParam.DateRange ?? DateRange;
-                // A date range other than "0" ("All") marks the filter as the default view. This
-                // assumes DateRange is non-null here, either from the filter or from an earlier
-                // assignment.
-                if (DateRange.ID != "0")
+                // A date range other than "0" ("All") marks the filter as the default view; none
+                // chosen yet (a requester's first filter) counts as "All".
+                if ((DateRange?.ID ?? "0") != "0")
                     IsDefault = true;
             }
             else

@@ -17,16 +17,12 @@ namespace WorkOrder.Views.EditWorkOrder
 
       public WODetailCarouselVM(BindList<Model.WorkOrder> data)
       {
-        this.MData = new BindList<Model.WorkOrder>(data);
+        // Only the work-order rows are kept (the list's trailing load/end row is not an order),
+        // and each gets one page, so pages and orders pair by position.
+        this.MData = new BindList<Model.WorkOrder>(data.Where(item => item.ItemType == ItemType.Task));
           BindingBase.EnableCollectionSynchronization(MData, new object(), CollectionSync);
-          // The copy drops its last entry, so MData holds one fewer order than the caller's list;
-          // an empty list makes this throw.
-          this.MData.RemoveAt(data.Count - 1);
 
-          // Only Task entries get a page, yet pages are indexed by MData position, so page and
-          // order indexes line up only when every remaining entry is a Task.
-          this.Items = new BindList<WODetailPageVM>(this.MData.Where(item => item.ItemType == ItemType.Task)
-              .Select(item => new WODetailPageVM()));
+          this.Items = new BindList<WODetailPageVM>(this.MData.Select(item => new WODetailPageVM()));
               BindingBase.EnableCollectionSynchronization(Items, new object(), CollectionSync);
       }
 
@@ -99,11 +95,11 @@ namespace WorkOrder.Views.EditWorkOrder
 						// swipe and would otherwise stack duplicate callbacks.
 						if (!page.HasCallback)
 						{
-							// Each handler captures currentIndex at the time the page first
-							// appeared; after an earlier page is deleted, a later page's handler
-							// still points at its old position.
+							// Each handler looks up the page's position when it runs, so it still
+							// pairs with its order after an earlier page has been deleted.
 							page.SetEditCallback((wo, isDelete) =>
 							{
+								var currentIndex = GetIndex(page);
 								if (isDelete)
 								{
 									// MData and Items are removed at the same index together so
@@ -130,6 +126,7 @@ namespace WorkOrder.Views.EditWorkOrder
 						{
                             page.SetSupplyPartUpdated(d => 
 							{
+								var currentIndex = GetIndex(page);
                                 VM.MData[currentIndex].SupplyAndParts.Clear();
                                 VM.MData[currentIndex].SupplyAndParts.AddRange(d, false);
                                 VM.MData[currentIndex].SupplyPartUpdated = true;
@@ -141,6 +138,7 @@ namespace WorkOrder.Views.EditWorkOrder
 						{
 							page.SetPermitCallback(permit => 
 							{
+								var currentIndex = GetIndex(page);
                                 VM.MData[currentIndex].FSPermit = permit;
                                 PermitCallback?.Invoke(currentIndex, permit);
 							});
@@ -175,7 +173,7 @@ namespace WorkOrder.Views.EditWorkOrder
 			};
 						
             VM = new WODetailCarouselVM(data);
-            // The index counts pages, so it must be below the number of Task entries.
+            // The index counts pages, so it must be below the number of orders.
             SelectedItem = VM.Items[index];
 
             this.SetBinding(ItemsSourceProperty, "Items");
