@@ -10,6 +10,7 @@ namespace jalneRo.Controls
     {
         public static readonly BindableProperty EnableScrollingProperty = BindableProperty.Create(nameof(EnableScrolling), typeof(bool), typeof(ExtListView), true);
         public static readonly BindableProperty EmptyCellColorProperty = BindableProperty.Create(nameof(EmptyCellColor), typeof(Color), typeof(ExtListView), Color.Default);
+        public static readonly BindableProperty ActionModeCommandProperty = BindableProperty.Create(nameof(ActionModeCommand), typeof(System.Windows.Input.ICommand), typeof(ExtListView));
 
         public bool EnableScrolling
         {
@@ -21,6 +22,13 @@ namespace jalneRo.Controls
         {
             get => (Color)GetValue(EmptyCellColorProperty);
             set => SetValue(EmptyCellColorProperty, value);
+        }
+
+        /// <summary>Run by the platform when a row is long-pressed (Android's action mode), with the row's position.</summary>
+        public System.Windows.Input.ICommand ActionModeCommand
+        {
+            get => (System.Windows.Input.ICommand)GetValue(ActionModeCommandProperty);
+            set => SetValue(ActionModeCommandProperty, value);
         }
 
         /// <summary>Rebuilds the rows from ItemsSource, e.g. after items were added to a group.</summary>

@@ -278,7 +278,8 @@ static class DroidHost
 			if (SeenRows.Add(cell.BindingContext ?? cell)) lv.SendCellAppearing(cell);
 			var actions = cell.ContextActions.ToList();
 			WalkCell(cell, d, () => { if (g < 0) lv.NotifyRowTapped(i, cell); else lv.NotifyRowTapped(g, i, cell); },
-				actions.Count == 0 ? null : async () =>
+				lv is jalneRo.Controls.ExtListView { ActionModeCommand: { } am } ? () => am.Execute(new jalneRo.Model.ActionModeModel { Started = true, Position = i })
+				: actions.Count == 0 ? null : async () =>
 				{
 					var r = await Headless.Ask("row actions", null, null, "Cancel", actions.Select(a => a.Text).Append("Cancel").ToArray());
 					((IMenuItemController)actions.FirstOrDefault(a => a.Text == r))?.Activate();

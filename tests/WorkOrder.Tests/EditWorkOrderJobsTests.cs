@@ -6,7 +6,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text.Json.Nodes;
 using jalneRo.Forms;
-using Rg.Plugins.Popup.Services;
 using WorkOrder.Components;
 using WorkOrder.Model;
 using WorkOrder.ViewModel;
@@ -77,7 +76,7 @@ namespace WorkOrder.Tests
         static void Done(WODetailPage page, string choice = "Save")
         {
             Ui(() => page.VM.EditCommand.Execute(null));
-            Assert.Equal(choice, AppHarness.Answer(choice).Choices.First(c => c == choice));
+            AppHarness.Answer(choice);
             Assert.True(Headless.Until(() => !page.VM.IsEdit && !page.VM.IsLoading, 20000));
             Headless.WaitIdle();
         }

@@ -238,7 +238,7 @@ namespace WorkOrder.Tests
             Shows<SearchPage>();
             var page = (SearchPage)Headless.RunOnUi(() => Headless.CurrentPage);
             Assert.True(Headless.Until(() => page.VM.Selections.Count == 2, 20000));
-            Ui(() => page.VM.StartActionModeCommand.Execute(new ActionModeModel { Started = true, Position = page.VM.Selections.ToList().FindIndex(s => s.Text == "Science") }));   // a long press
+            Ui(() => AppHarness.Find<jalneRo.Controls.ExtListView>().ActionModeCommand.Execute(new ActionModeModel { Started = true, Position = page.VM.Selections.ToList().FindIndex(s => s.Text == "Science") }));   // a long press
             Tool("Delete");
             AppHarness.Answer("Yes");
             Assert.True(Headless.Until(() => page.VM.Selections.Select(s => s.Text).SequenceEqual(new[] { "Main" }), 20000));
