@@ -21,6 +21,10 @@ namespace WorkOrder.Tests
     public static class AppHarness
     {
         static Microsoft.AspNetCore.Builder.WebApplication server;
+
+        // Every test of this process keeps the app's store and preferences in a folder of its own, not the user's.
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void IsolateData() => Environment.SetEnvironmentVariable("WORKORDER_DATA", Directory.CreateTempSubdirectory("wo-tests").FullName);
         public static string ServerUrl { get; private set; }
         public static string DataFolder { get; private set; }
 
@@ -85,6 +89,17 @@ namespace WorkOrder.Tests
             Assert.True(Headless.Until(() => Headless.ShownPages.OfType<WOMasterPage>().Any() || Headless.Open.Count > 0, 30000), "sign-in did not finish");
             Headless.WaitIdle();
             return Headless.CurrentPage;
+        }
+
+        /// <summary>Runs an action on the UI thread and waits for it.</summary>
+        public static void Ui(Action a) => Headless.RunOnUi(() => { a(); return 0; });
+
+        /// <summary>Waits until a page of type T is in view and the app is idle, and returns it.</summary>
+        public static T On<T>() where T : Page
+        {
+            Assert.True(Headless.Until(() => Headless.CurrentPage is T, 20000), $"not on {typeof(T).Name} but {Headless.CurrentPage?.GetType().Name}");
+            Headless.WaitIdle();
+            return Headless.RunOnUi(() => (T)Headless.CurrentPage);
         }
 
         /// <summary>Waits for the next dialog the app opens (alert, confirm, action sheet, prompt, picker).</summary>

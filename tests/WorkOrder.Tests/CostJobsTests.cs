@@ -14,6 +14,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
+using static WorkOrder.Tests.AppHarness;
+
 namespace WorkOrder.Tests
 {
     // The cost groups of the work order detail (issue 15): staff and their working time, materials, inventory items
@@ -24,13 +26,6 @@ namespace WorkOrder.Tests
         public void Dispose() => AppHarness.Stop();
 
         static readonly HttpClient Http = new HttpClient();
-        static void Ui(Action a) => Headless.RunOnUi(() => { a(); return 0; });
-        static T On<T>() where T : Page
-        {
-            Assert.True(Headless.Until(() => Headless.CurrentPage is T, 20000), $"not on {typeof(T).Name}");
-            Headless.WaitIdle();
-            return Headless.RunOnUi(() => (T)Headless.CurrentPage);
-        }
 
         // Signs in as the North Campus supervisor, taps work order `id` on the home list and turns on edit.
         static WODetailPage OpenDetail(string id)

@@ -12,6 +12,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
+using static WorkOrder.Tests.AppHarness;
+
 namespace WorkOrder.Tests
 {
     // Creating a work order from the home toolbar's Add (issue 16), regular and recurring, as the North Campus
@@ -21,14 +23,7 @@ namespace WorkOrder.Tests
     {
         public void Dispose() => AppHarness.Stop();
 
-        static void Ui(Action a) => Headless.RunOnUi(() => { a(); return 0; });
 
-        static T On<T>() where T : Page
-        {
-            Assert.True(Headless.Until(() => Headless.CurrentPage is T, 20000), $"not on {typeof(T).Name} but {Headless.CurrentPage?.GetType().Name}");
-            Headless.WaitIdle();
-            return Headless.RunOnUi(() => (T)Headless.CurrentPage);
-        }
 
         static TVM VM<TVM>(Page page) => (TVM)page.BindingContext;
 

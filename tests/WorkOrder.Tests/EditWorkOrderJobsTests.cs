@@ -16,6 +16,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
+using static WorkOrder.Tests.AppHarness;
+
 namespace WorkOrder.Tests
 {
     // Editing a work order from its detail page (issue 13): fields saved or reverted, completion date, equipment,
@@ -26,13 +28,6 @@ namespace WorkOrder.Tests
         public void Dispose() => AppHarness.Stop();
 
         static readonly HttpClient Http = new HttpClient();
-        static void Ui(Action a) => Headless.RunOnUi(() => { a(); return 0; });
-        static T On<T>() where T : Page
-        {
-            Assert.True(Headless.Until(() => Headless.CurrentPage is T, 20000), $"not on {typeof(T).Name}");
-            Headless.WaitIdle();
-            return Headless.RunOnUi(() => (T)Headless.CurrentPage);
-        }
 
         static WOHomePageVM home;
 

@@ -14,6 +14,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
+using static WorkOrder.Tests.AppHarness;
+
 namespace WorkOrder.Tests
 {
     // Issue 11: the home list (paging, pull to refresh), the Reset bar, and the searches of the search hub, driven
@@ -26,7 +28,6 @@ namespace WorkOrder.Tests
         static readonly HttpClient Http = new HttpClient();
         WOHomePage home;
 
-        static void Ui(Action a) => Headless.RunOnUi(() => { a(); return 0; });
         static void Tool(string text) => Ui(() => ((IMenuItemController)Headless.CurrentPage.ToolbarItems.First(t => t.Text == text)).Activate());
         static IEnumerable<Element> All(Element e) => new[] { e }.Concat((e is TableView t ? t.Root.SelectMany(s => s).OfType<ViewCell>().Select(c => (Element)c.View)
             : ((IElementController)e).LogicalChildren).SelectMany(All));

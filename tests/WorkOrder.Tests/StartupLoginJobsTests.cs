@@ -9,6 +9,8 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
+using static WorkOrder.Tests.AppHarness;
+
 namespace WorkOrder.Tests
 {
     // Issue 10: start-up and routing, pick a site, log in (password, Google), forgot password, change server,
@@ -18,7 +20,6 @@ namespace WorkOrder.Tests
     {
         public void Dispose() => AppHarness.Stop();
 
-        static void Ui(Action a) => Headless.RunOnUi(() => { a(); return 0; });
 
         static IEnumerable<Element> All(Element e) => new[] { e }.Concat((e is TableView t
             ? t.Root.SelectMany(s => s).OfType<ViewCell>().Select(c => (Element)c.View)
