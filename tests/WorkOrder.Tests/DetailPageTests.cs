@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using jalneRo.Forms;
 using WorkOrder.Model;
@@ -21,10 +22,11 @@ namespace WorkOrder.Tests
 
         static T VM<T>(Page page) => (T)page.BindingContext;
 
-        // Signs in as the supervisor of North Campus and taps work order `id` on the home list.
-        static WODetailPage OpenDetail(string id)
+        // Signs in as the supervisor of North Campus (after `seed` has run on the server) and taps work order `id` on the home list.
+        static WODetailPage OpenDetail(string id, Action seed = null)
         {
             AppHarness.Start();
+            seed?.Invoke();
             Assert.True(Headless.Until(() => AppHarness.Find<ListView>()?.ItemsSource?.Cast<ServerModel>().Any(s => s.ClientSiteName == "North Campus") == true, 20000));
             AppHarness.SignIn("North Campus", "supervisor", "super123");
             Assert.True(Headless.Until(() => Headless.CurrentPage is WOHomePage, 20000));
@@ -52,6 +54,21 @@ namespace WorkOrder.Tests
             Assert.False(string.IsNullOrEmpty(Row(page, "Building").Text));
             Assert.True(Headless.Until(() => Row(page, "FS Permit")?.Text == "Lab open day", 20000));
             Assert.NotNull(Row(page, "Staff"));
+        }
+
+        [Fact] // J13: with 22 more orders the list holds two pages of 25; 104 ends the first, 102, 103 and 106 make the second
+        public void SwipingShowsTheNextOrdersOwnDetailAndLoadsMoreAtTheEnd()
+        {
+            var page = OpenDetail("104", () => { for (int i = 0; i < 22; i++) ListSearchJobsTests.Call("supervisor", "super123", "saveworkorder", new Dictionary<string, string> { ["description"] = "Extra " + i, ["building_id"] = "1" }); });
+            var carousel = Headless.RunOnUi(() => (CarouselPage)page.Parent);
+            Assert.True(Headless.Until(() => carousel.Children.Count >= 28, 20000), "the carousel did not load the next page");
+            Headless.WaitIdle();
+            Assert.Equal(28, Headless.RunOnUi(() => carousel.Children.Count));
+            foreach (var id in new[] { "102", "103", "106" })
+            {
+                AppHarness.Ui(() => carousel.CurrentPage = carousel.Children[carousel.Children.IndexOf(carousel.CurrentPage) + 1]);   // swipe left
+                Assert.True(Headless.Until(() => Row((WODetailPage)carousel.CurrentPage, "Work Order")?.Text == id, 20000), "not the detail of " + id);
+            }
         }
 
         [Fact]

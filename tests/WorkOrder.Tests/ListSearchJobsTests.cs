@@ -35,7 +35,7 @@ namespace WorkOrder.Tests
         static void Shows<T>() { Assert.True(Headless.Until(() => Headless.CurrentPage is T, 20000), $"on {Headless.RunOnUi(() => Headless.CurrentPage)?.GetType().Name}, not on {typeof(T).Name}"); Headless.WaitIdle(); }
 
         /// <summary>A call to the server as that user (setup, and what the server holds).</summary>
-        static string Call(string user, string password, string path, Dictionary<string, string> form = null)
+        internal static string Call(string user, string password, string path, Dictionary<string, string> form = null)
         {
             var site = AppHarness.ServerUrl.TrimEnd('/') + "/north/";
             var login = Http.PostAsync(site + "oauth2/usercredential", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["username"] = user, ["password"] = password })).Result;

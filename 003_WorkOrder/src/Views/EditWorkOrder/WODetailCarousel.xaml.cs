@@ -156,17 +156,17 @@ namespace WorkOrder.Views.EditWorkOrder
 						{
 							IsLoadingMore = true;
 
-							LoadMore?.Invoke(newData =>
+							// Posted, so that a carousel opened on the last order asks once its opener listens.
+							Device.BeginInvokeOnMainThread(() => LoadMore?.Invoke(newData =>
 							{
                                 Device.BeginInvokeOnMainThread(() =>
 								{	
-									VM.MData.AddRange(newData, false);
-									// One page model is added per new order, with no Task filter
-									// here, unlike the constructor.
-									VM.Items.AddRange(newData.Select(item => new WODetailPageVM()), false);
+									// As in the constructor, only the orders get pages (the home list's marker row is in newData by now).
+									VM.MData.AddRange(newData.Where(item => item.ItemType == ItemType.Task), false);
+									VM.Items.AddRange(newData.Where(item => item.ItemType == ItemType.Task).Select(item => new WODetailPageVM()), false);
                                     IsLoadingMore = false;
 								});
-							});
+							}));
 						}
 					}
 				}
