@@ -133,6 +133,7 @@ namespace WorkOrder
 					return;
 				}
 
+				pick.FileObject = null;
 				pick.FilePath = filePath;
 				return;
 			}

@@ -110,6 +110,12 @@ namespace Android.App
 			act.Stop();
 			act.Destroy();
 		}
+
+		/// <summary>The user leaves for the home screen: the top activity is paused and stopped.</summary>
+		public static void Home() { if (Top?.Resumed != true) return; Top.Pause(); Top.Stop(); }
+
+		/// <summary>The user comes back to the app: its top activity is started and resumed again.</summary>
+		public static void Return() { if (Top == null || Top.Resumed) return; Top.Start(); Top.Resume(); }
 	}
 
 	public class Application : Context

@@ -1,6 +1,6 @@
 // The device, for the Android head: launches the activity marked MainLauncher as Android does and is its screen.
 // After each change it prints the page in view as text, with numbered things to act on, and reads commands on stdin:
-//   tap N | type N text | pick N choice | hold N | scroll | scroll up | refresh | swipe left|right | back | menu | quit
+//   tap N | type N text | pick N choice | hold N | scroll | scroll up | refresh | swipe left|right | back | menu | home | resume | quit
 //   push TITLE|BODY (a Firebase message for the app's messaging service). Dialogs are answered by number or text.
 // Pop-ups (Rg.Plugins.Popup stand-in) are modal pages; back closes them. Piped commands run a job without a person; end of input = quit.
 using System;
@@ -122,7 +122,9 @@ static class DroidHost
 				case "swipe": Swipe(parts.ElementAtOrDefault(1) == "left" ? 1 : -1); break;
 				case "menu": var fp = Headless.ShownPages.OfType<FlyoutPage>().LastOrDefault() ?? throw new Exception("no menu here"); fp.IsPresented = !fp.IsPresented; break;
 				case "back": Back(); break;
-				default: throw new Exception("commands: tap N, type N text, pick N choice, hold N, scroll [up], refresh, swipe left|right, back, menu, push TITLE|BODY, quit");
+				case "home": ActivityStack.Home(); break;
+				case "resume": ActivityStack.Return(); break;
+				default: throw new Exception("commands: tap N, type N text, pick N choice, hold N, scroll [up], refresh, swipe left|right, back, menu, home, resume, push TITLE|BODY, quit");
 			}
 			return 0;
 		});

@@ -42,6 +42,7 @@ namespace jalneRo.Forms
             // Android action mode reaches the page only through this event. The page then swaps
             // the back button for a Delete toolbar item.
             VM.OnActionModeStarted += ActionModeStarted;
+            VM.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(VM.ActionModeEnded) && VM.ActionModeEnded) Device.BeginInvokeOnMainThread(OnActionModeEnded); };
 
             if(useSearchBar)
             {

@@ -1111,7 +1111,7 @@ namespace WorkOrder.ViewModel
                     // Buildings list.
                     if (CurrentWO.Building.Locations.IsEmpty)
                     {
-                        if (Buildings == null)
+                        if (Buildings.IsEmpty)
                         {
                             var res = await DataService.GetBuildings(Session);
 

@@ -304,11 +304,12 @@ namespace WorkOrder.ViewModel
                     return;
                 // Blackout lists are cached per month under an "MMyyyy" key, so each month is
                 // fetched at most once for the life of this view model.
-                if (!BlackoutDates.ContainsKey(CurrentDate.ToString("MMyyyy")))
+                var date = CurrentDate;
+                if (!BlackoutDates.ContainsKey(date.ToString("MMyyyy")))
                 {
                     IsLoading = true;
-                    var data = await DataService.GetBlackoutDates(CurrentDate, Session);
-                    BlackoutDates.Add(CurrentDate.ToString("MMyyyy"), data);
+                    var data = await DataService.GetBlackoutDates(date, Session);
+                    BlackoutDates[date.ToString("MMyyyy")] = data;
                     IsLoading = false;
                 }
             });
@@ -470,10 +471,9 @@ namespace WorkOrder.ViewModel
                             EveryChanged = every => { RepeatEvery = every; },
                             EveryValue = () => RepeatEvery ?? 1
                         });
-                        HeadItems.Add(new RepeatOnTemplate(RepeatOn)
-                        {
-                            RepeatOnChanged = (repeatOn) => { RepeatOn = repeatOn; }
-                        });
+                        var repeatOnItem = RepeatOn == null ? new RepeatOnTemplate() : new RepeatOnTemplate(RepeatOn);
+                        repeatOnItem.RepeatOnChanged = (repeatOn) => { RepeatOn = repeatOn; };
+                        HeadItems.Add(repeatOnItem);
                         break;
                     case (int) WORecurringType.Yearly:
                         HeadItems.Add(new RepeatEveryTemplate(3)

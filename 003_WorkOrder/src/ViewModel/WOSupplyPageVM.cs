@@ -96,7 +96,8 @@ namespace WorkOrder.ViewModel {
 					await DataService.GetExpenses(Session, (s, d, m) => {
 						Expenses.AddRange(d, false);
 					});
-				} else Get(get);
+				}
+				Get(get);
 			});
 			await PageService.PushAsync(search);
 		});}

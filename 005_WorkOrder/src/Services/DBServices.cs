@@ -764,9 +764,9 @@ namespace WorkOrder.Services
       try
       {
         var data = await SessionTableDB().GetData(1);
+        newSession?.DBReference(1, this);
         if (data == null)
         {
-          newSession.DBReference(1, this);
           await SessionTableDB().InsertOne(new SessionTable()
           {
             JsonValue = JsonConvert.SerializeObject(newSession),
