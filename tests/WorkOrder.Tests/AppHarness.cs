@@ -60,11 +60,14 @@ namespace WorkOrder.Tests
             Android.App.Application.Context.StartActivity(new Intent(Android.App.Application.Context, launcher));
         }
 
-        /// <summary>Finishes every activity (MainActivity.OnDestroy disposes the app).</summary>
+        /// <summary>Finishes every activity (MainActivity.OnDestroy disposes the app), and fails the test that left an
+        /// exception nothing caught on the UI thread (on a phone it would have ended the app).</summary>
         public static void Stop()
         {
             Headless.RunOnUi(() => { foreach (var a in ActivityStack.All.Reverse().ToList()) a.Finish(); return 0; });
             Headless.WaitIdle();
+            var errors = Headless.RunOnUi(() => { var e = Headless.Errors.ToList(); Headless.Errors.Clear(); return e; });
+            Assert.True(errors.Count == 0, "the app crashed: " + string.Join("\n", errors));
         }
 
         /// <summary>From the site list or the login page: picks the site by its name, signs in, and returns the page

@@ -105,16 +105,25 @@ namespace WorkOrder.Tests
             // The supervisor is one of the roles the create flow sends through the recurring order's step.
             Run<WOAddRecurringPageVM>(On<WOAddRecurringPage>(), vm => vm.NextCommand);
             var notes = VM<WOAddNotesVM>(On<WOAddNotesPage>());
-            var file = Path.Combine(AppHarness.DataFolder, "photo.png");
-            File.WriteAllBytes(file, new byte[] { 137, 80, 78, 71 });
+            var plan = Path.Combine(AppHarness.DataFolder, "plan.pdf");
+            var photo = Path.Combine(AppHarness.DataFolder, "photo.png");
+            File.WriteAllText(plan, "%PDF plan");
+            File.WriteAllText(photo, "PNG photo");
             Ui(() => { notes.PostNotes = "Bring a ladder"; notes.AttachCommand.Execute(null); });
             AppHarness.Answer("Pick File");
-            AppHarness.Answer(file);
+            AppHarness.Answer(plan);
             Assert.True(Headless.Until(() => notes.FilePath != null, 10000));
+            Ui(() => notes.AttachCommand.Execute(null));    // then changed to a photo from the gallery
+            AppHarness.Answer("Pick Image");
+            AppHarness.Answer("Gallery");
+            for (var d = AppHarness.NextDialog(); d.Title == "Permission"; d = AppHarness.NextDialog()) AppHarness.Answer("Allow");
+            AppHarness.Answer(photo);
+            Assert.True(Headless.Until(() => notes.FilePath == photo, 10000));
 
             var created = Submit();
             Assert.Equal(("W" + created.ID, "Tap leaks", "Lobby", WOStatus.WOStatusAssigned),
                 (created.TypeID, created.Description, created.Location?.Name, created.Status));
+            Assert.Equal("PNG photo", ListSearchJobsTests.Call("supervisor", "super123", "downloadfilefromworkorder?workorder_id=" + created.ID));
         }
 
         [Fact]

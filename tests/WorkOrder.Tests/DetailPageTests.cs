@@ -122,10 +122,13 @@ namespace WorkOrder.Tests
         {
             var recurring = OpenSchedule(OpenDetail("104"));
             Assert.True(Headless.Until(() => recurring.VM.Recurrings.Count == 2, 20000));
-            Headless.RunOnUi(() => { ((WoRecurringModel)recurring.VM.Recurrings[0][0]).ItemAction(); return 0; });
-            Assert.True(Headless.Until(() => Headless.CurrentPage is SearchPage sp && sp.VM.Selections.Any(), 20000));
-            Headless.RunOnUi(() => { var vm = ((SearchPage)Headless.CurrentPage).VM; vm.SelectedItemCommand.Execute(vm.Selections.First(s => s.Text == "Weekly")); return 0; });
-            Assert.True(Headless.Until(() => Headless.CurrentPage == recurring && recurring.VM.Recurrings.Count == 2 && recurring.VM.Recurrings[0].OfType<RepeatOnTemplate>().Any(), 20000));
+            foreach (var (repeat, row) in new[] { ("Quarterly", typeof(RepeatOnLabelTemplate)), ("Weekly", typeof(RepeatOnTemplate)) })   // a weekly schedule after a quarterly one
+            {
+                Headless.RunOnUi(() => { ((WoRecurringModel)recurring.VM.Recurrings[0][0]).ItemAction(); return 0; });
+                Assert.True(Headless.Until(() => Headless.CurrentPage is SearchPage sp && sp.VM.Selections.Any(), 20000));
+                Headless.RunOnUi(() => { var vm = ((SearchPage)Headless.CurrentPage).VM; vm.SelectedItemCommand.Execute(vm.Selections.First(s => s.Text == repeat)); return 0; });
+                Assert.True(Headless.Until(() => Headless.CurrentPage == recurring && recurring.VM.Recurrings.Count == 2 && recurring.VM.Recurrings[0].Any(r => r.GetType() == row), 20000), repeat);
+            }
             Headless.RunOnUi(() =>
             {
                 var days = recurring.VM.Recurrings[0].OfType<RepeatOnTemplate>().First();
@@ -144,27 +147,24 @@ namespace WorkOrder.Tests
             Assert.Contains("Ends On: after 5 occurrence", text);
         }
 
-        [Fact]
+        [Fact] // R105's irregular schedule opens on the month of its latest date (January 2027)
         public void IrregularDatesAreSavedAndABlackoutDateIsRefused()
         {
-            var recurring = OpenSchedule(OpenDetail("104"));
-            Headless.RunOnUi(() => { recurring.VM.SelectedRecurringTypeIndex = 1; return 0; });
+            var recurring = OpenSchedule(OpenDetail("105"));
             var calendar = Headless.RunOnUi(() => ((AbsoluteLayout)((StackLayout)recurring.Content).Children[1]).Children.OfType<XamForms.Controls.Calendar>().First());
             Assert.True(Headless.Until(() => calendar.IsVisible, 20000));
-            // Forward to the next December whose 25th (Christmas, a blackout that allows no bookings) is still ahead.
-            var christmas = new DateTime(DateTime.Today.Year, 12, 25);
-            if (christmas <= DateTime.Today) christmas = christmas.AddYears(1);
-            for (var m = DateTime.Today; m.Month != 12 || m.Year != christmas.Year; m = m.AddMonths(1))
-                Headless.RunOnUi(() => { ((IButtonController)((Grid)calendar.Content).Children.OfType<Button>().First(b => b.Text == ">")).SendClicked(); return 0; });
+            // Back to December 2026, whose 25th (Christmas, a blackout every year that allows no bookings) is refused.
+            var christmas = new DateTime(2026, 12, 25);
+            Headless.RunOnUi(() => { ((IButtonController)((Grid)calendar.Content).Children.OfType<Button>().First(b => b.Text == "<")).SendClicked(); return 0; });
             Headless.WaitIdle();
             foreach (var day in new[] { 28, 29, 25 })
             {
                 Headless.RunOnUi(() => { ((IButtonController)((Grid)calendar.Content).Children.OfType<Button>().First(b => b.Text == $"{day}")).SendClicked(); return 0; });
                 Headless.WaitIdle();
             }
-            Assert.Equal(new[] { 28, 29 }, Headless.RunOnUi(() => recurring.VM.IrregularSelected.Values.Select(d => d.Day).OrderBy(d => d).ToArray()));
+            Assert.Equal(new[] { 15, 20, 28, 29 }, Headless.RunOnUi(() => recurring.VM.IrregularSelected.Values.Select(d => d.Day).OrderBy(d => d).ToArray()));
             Headless.RunOnUi(() => { recurring.VM.SaveCommand.Execute(null); return 0; });
-            var page = SaveAndReopen(Headless.RunOnUi(() => (WODetailPage)Headless.ShownPages.OfType<CarouselPage>().Last().CurrentPage), "104");
+            var page = SaveAndReopen(Headless.RunOnUi(() => (WODetailPage)Headless.ShownPages.OfType<CarouselPage>().Last().CurrentPage), "105");
             var text = Row(page, "Schedule").Text;
             Assert.StartsWith("Irregular Dates:", text);
             Assert.Contains(christmas.AddDays(3).ToString("MM/dd/yyyy"), text);

@@ -100,6 +100,8 @@ namespace WorkOrder.Tests
         {
             var page = OpenDetail("101");
             EditDescription(page, "Sink fixed, washer replaced");
+            Tap(page, "Location");      // before the building's locations were ever loaded
+            Choose(page, "Boiler Room");
             Tap(page, "Building");
             Choose(page, "Science Center");
             Tap(page, "Location");

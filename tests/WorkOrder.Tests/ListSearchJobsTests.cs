@@ -239,13 +239,17 @@ namespace WorkOrder.Tests
             Shows<SearchPage>();
             var page = (SearchPage)Headless.RunOnUi(() => Headless.CurrentPage);
             Assert.True(Headless.Until(() => page.VM.Selections.Count == 2, 20000));
-            Ui(() => AppHarness.Find<jalneRo.Controls.ExtListView>().ActionModeCommand.Execute(new ActionModeModel { Started = true, Position = page.VM.Selections.ToList().FindIndex(s => s.Text == "Science") }));   // a long press
+            void Hold(string text) => Ui(() => AppHarness.Find<jalneRo.Controls.ExtListView>().ActionModeCommand.Execute(new ActionModeModel { Started = true, Position = page.VM.Selections.ToList().FindIndex(s => s.Text == text) }));   // a long press
+            Hold("Main");
+            Hold("Main");   // the same row again ends the action
+            Assert.True(Headless.Until(() => page.ToolbarItems.Count == 0, 5000));
+            Hold("Science");
             Tool("Delete");
             AppHarness.Answer("Yes");
             Assert.True(Headless.Until(() => page.VM.Selections.Select(s => s.Text).SequenceEqual(new[] { "Main" }), 20000));
             Assert.DoesNotContain("Science", Call("admin", "admin123", "getsavequerylist"));
+            Assert.True(Headless.Until(() => page.ToolbarItems.Count == 0 && NavigationPage.GetHasBackButton(page), 5000));
 
-            Ui(() => page.VM.EndActionMode.Execute(null));
             Pick("Main");
             Shows<WOSearchNewPage>();
             Assert.True(Headless.Until(() => Menu(hub, m => m.RowTitle == "Saved Query").RowDetail == "Main", 20000));

@@ -17,13 +17,11 @@ namespace WorkOrder.Tests
         [Fact]
         public void FirstStartShowsTheSiteList()
         {
-            var errors = Headless.Errors.Count;
             var page = AppHarness.Start();
 
             Assert.IsType<WorkOrder.Droid.MainActivity>(ActivityStack.Top);
             var sites = Headless.RunOnUi(() => ((WOServerPageVM)page.BindingContext).Servers.Select(s => s.ClientSiteName).ToArray());
             Assert.Equal(new[] { "North Campus", "South Campus" }, sites);
-            Assert.Equal(errors, Headless.Errors.Count);
         }
 
         [Fact]

@@ -157,10 +157,26 @@ namespace WorkOrder.Tests
             Assert.IsType<WOLoginPage>(AppHarness.Restart());
         }
 
-        [Fact] // J9: a server that no longer knows the stored tokens refuses the refresh; the app logs out
-        public void FailedTokenRefreshLogsOut()
+        [Fact] // N2, J9: each expiry is met by a refresh whose token is sent and stored; a server that no longer knows the stored tokens refuses the refresh, the app logs out
+        public void ExpiredTokenIsRefreshedEachTimeAndAFailedRefreshLogsOut()
         {
-            SignIn();
+            Environment.SetEnvironmentVariable("WORKORDER_TOKEN_SECONDS", "3");
+            try { SignIn(); } finally { Environment.SetEnvironmentVariable("WORKORDER_TOKEN_SECONDS", null); }
+            var refit = DependencyService.Get<WorkOrder.Services.Refit.IRefitServices>();
+            refit.DoRefreshToken = (Func<SessionModel, System.Threading.Tasks.Task<WorkOrder.Services.Refit.RefreshResult>>)refit.DoRefreshToken.GetInvocationList().Last();   // as in a new process: this start's refresh hook only
+            for (var i = 0; i < 2; i++)
+            {
+                System.Threading.Thread.Sleep(3500);
+                var list = Find<ListView>(_ => true);
+                Ui(() => list.BeginRefresh());
+                Assert.True(Headless.Until(() => !list.IsRefreshing, 20000) && Headless.WaitIdle());
+                Assert.Empty(Headless.RunOnUi(() => Headless.Open.Select(d => d.Message).ToList()));
+                Assert.True(ShowsHome());
+            }
+            var store = new WorkOrder.Services.DBServices();     // the refresh token stored last is the live one
+            store.Init(System.IO.Path.Combine(AppHarness.DataFolder, "rwo.db"), "DATABASE_ENCRYPT_KEY_PLACEHOLDER");
+            var refresh = new Dictionary<string, string> { ["grant_type"] = "refresh_token", ["refresh_token"] = store.GetSession().Result.RefreshToken };
+            Assert.Contains("access_token", new System.Net.Http.HttpClient().PostAsync(AppHarness.ServerUrl.TrimEnd('/') + "/north/oauth2/usercredential", new System.Net.Http.FormUrlEncodedContent(refresh)).Result.Content.ReadAsStringAsync().Result);
             AppHarness.Stop();
             using var other = WorkOrderServer.Server.Build("--urls=http://127.0.0.1:0");
             other.StartAsync().Wait();
