@@ -54,9 +54,9 @@ namespace WorkOrderServer
             return new JsonObject { ["access_token"] = a, ["expires_in"] = TokenSeconds, ["token_type"] = "Bearer", ["scope"] = user["info"].S("role"), ["refresh_token"] = r };
         }
 
-        /// <summary>A refresh token is spent once; a new pair replaces it.</summary>
+        /// <summary>A refresh token stays valid after use, so several calls may refresh with it; each refresh hands out a new pair, which works too.</summary>
         public JsonObject Refresh(Site site, string token) =>
-            token != null && refresh.Remove(token, out var t) && t.Site == site ? Issue(site, t.User) : null;
+            token != null && refresh.TryGetValue(token, out var t) && t.Site == site ? Issue(site, t.User) : null;
 
         /// <summary>The user of a live access token for this site, else null (unknown, expired or other site).</summary>
         public JsonObject User(Site site, string bearer) =>

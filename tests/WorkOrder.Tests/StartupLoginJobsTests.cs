@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using jalneRo.Controls;
 using WorkOrder.Model;
+using WorkOrder.Views.EditWorkOrder;
 using WorkOrder.Views.Home;
 using WorkOrder.Views.Main;
 using Xamarin.Forms;
@@ -157,13 +158,11 @@ namespace WorkOrder.Tests
             Assert.IsType<WOLoginPage>(AppHarness.Restart());
         }
 
-        [Fact] // N2, J9: each expiry is met by a refresh whose token is sent and stored; a server that no longer knows the stored tokens refuses the refresh, the app logs out
+        [Fact] // N2, J9: each expiry is met by a refresh whose token is sent and stored, also when a page makes several calls at once; a server that no longer knows the stored tokens refuses the refresh, the app logs out
         public void ExpiredTokenIsRefreshedEachTimeAndAFailedRefreshLogsOut()
         {
             Environment.SetEnvironmentVariable("WORKORDER_TOKEN_SECONDS", "3");
             try { SignIn(); } finally { Environment.SetEnvironmentVariable("WORKORDER_TOKEN_SECONDS", null); }
-            var refit = DependencyService.Get<WorkOrder.Services.Refit.IRefitServices>();
-            refit.DoRefreshToken = (Func<SessionModel, System.Threading.Tasks.Task<WorkOrder.Services.Refit.RefreshResult>>)refit.DoRefreshToken.GetInvocationList().Last();   // as in a new process: this start's refresh hook only
             for (var i = 0; i < 2; i++)
             {
                 System.Threading.Thread.Sleep(3500);
@@ -173,6 +172,13 @@ namespace WorkOrder.Tests
                 Assert.Empty(Headless.RunOnUi(() => Headless.Open.Select(d => d.Message).ToList()));
                 Assert.True(ShowsHome());
             }
+            System.Threading.Thread.Sleep(3500);     // E103's detail page makes several calls at once; each 401 refreshes with the same stored token
+            var home = Headless.RunOnUi(() => ((WOHomePage)Headless.CurrentPage).VM);
+            Ui(() => home.SelectedItemCommand.Execute(home.WorkOrders.First(w => w.ID == "103")));
+            Assert.True(Headless.Until(() => Headless.CurrentPage is WODetailPage page && page.VM.DataItems.SelectMany(g => g).Any(r => r.Title == "Work Order"), 20000) && Headless.WaitIdle());
+            System.Threading.Thread.Sleep(2000);
+            Assert.Empty(Headless.RunOnUi(() => Headless.Open.Select(d => d.Message).ToList()));
+            Assert.True(Headless.RunOnUi(() => Application.Current.MainPage is WOMasterPage && Headless.CurrentPage is WODetailPage));
             var store = new WorkOrder.Services.DBServices();     // the refresh token stored last is the live one
             store.Init(System.IO.Path.Combine(AppHarness.DataFolder, "rwo.db"), "DATABASE_ENCRYPT_KEY_PLACEHOLDER");
             var refresh = new Dictionary<string, string> { ["grant_type"] = "refresh_token", ["refresh_token"] = store.GetSession().Result.RefreshToken };
