@@ -176,7 +176,6 @@ namespace WorkOrder.Tests
             var home = Headless.RunOnUi(() => ((WOHomePage)Headless.CurrentPage).VM);
             Ui(() => home.SelectedItemCommand.Execute(home.WorkOrders.First(w => w.ID == "103")));
             Assert.True(Headless.Until(() => Headless.CurrentPage is WODetailPage page && page.VM.DataItems.SelectMany(g => g).Any(r => r.Title == "Work Order"), 20000) && Headless.WaitIdle());
-            System.Threading.Thread.Sleep(2000);
             Assert.Empty(Headless.RunOnUi(() => Headless.Open.Select(d => d.Message).ToList()));
             Assert.True(Headless.RunOnUi(() => Application.Current.MainPage is WOMasterPage && Headless.CurrentPage is WODetailPage));
             var store = new WorkOrder.Services.DBServices();     // the refresh token stored last is the live one
