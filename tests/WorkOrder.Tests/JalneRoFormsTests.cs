@@ -85,5 +85,69 @@ namespace WorkOrder.Tests
             Assert.Equal(new[] { "Pump", "Boiler" }, done.Select(r => r.Text));
             Assert.True(Headless.Until(() => Headless.CurrentPage != page, 5000));
         }
+
+        [Fact]
+        public void SelectionTableShowsRowsLoadedLaterAndHandsBackEachTickOnceAfterAReload()
+        {
+            var app = Headless.Load(() => new PickerApp());
+            BindList<SelectionModel> done = null;
+            System.Action<BindList<SelectionModel>> load = null;
+            var page = Headless.RunOnUi(() =>
+            {
+                var p = new SelectionPage();
+                p.SetData("Choose Status", r => done = r, (reload, result) => load = result);    // the rows come later
+                app.MainPage = new NavigationPage(new ContentPage());
+                app.MainPage.Navigation.PushAsync(p);
+                return p;
+            });
+            BindList<SelectionModel> Ticked() { var rows = Rows(); rows[0].IsSelected = true; return rows; }
+            ViewCell[] Cells() => ((TableView)page.Content).Root.SelectMany(s => s).OfType<ViewCell>().ToArray();
+            load(Ticked());
+            load(Ticked());     // loaded again, with Pump still ticked
+            Assert.True(Headless.Until(() => Cells().Select(c => ((SelectionModel)c.BindingContext).Text).SequenceEqual(new[] { "Boiler", "Lift", "Pump" }), 5000));
+
+            Headless.RunOnUi(() =>
+            {
+                var table = (TableView)page.Content;
+                ((ITableViewController)table).Model.RowSelected(Cells().First(c => ((SelectionModel)c.BindingContext).Text == "Lift"));
+                page.ToolbarItems.Single(t => t.Text == "Done").Command.Execute(null);
+                return 0;
+            });
+            Assert.True(Headless.Until(() => done != null, 5000));
+            Assert.Equal(new[] { "Pump", "Lift" }, done.Select(r => r.Text));
+        }
+
+        [Fact]
+        public void PageServiceAnimatesOnlyWhenAskedAndSwapsTheDrawersDetail()
+        {
+            var app = Headless.Load(() => new PickerApp());
+            var pages = app.PageService;
+            var animated = new System.Collections.Generic.List<bool>();
+            Headless.RunOnUi(async () =>
+            {
+                var nav = new NavigationPage(new ContentPage());
+                var c = (INavigationPageController)nav;
+                c.PushRequested += (s, e) => animated.Add(e.Animated);
+                c.PopRequested += (s, e) => animated.Add(e.Animated);
+                c.PopToRootRequested += (s, e) => animated.Add(e.Animated);
+                app.MainPage = nav;
+                await pages.PushAsync(new ContentPage());
+                await pages.PushAsync(new ContentPage(), true);
+                await pages.PopAsync();
+                await pages.PopToRootAsync();
+            });
+            Assert.Equal(new[] { false, true, false, false }, animated);
+
+            var drawer = Headless.RunOnUi(() =>
+            {
+                var d = new MasterDetailPage { Master = new ContentPage { Title = "Menu" }, Detail = new ContentPage(), IsPresented = true };
+                app.MainPage = d;
+                return d;
+            });
+            var next = new ContentPage();
+            Headless.RunOnUi(() => { pages.ChangeDrawerDetail(next); return 0; });
+            Assert.Same(next, Headless.RunOnUi(() => ((NavigationPage)drawer.Detail).CurrentPage));
+            Assert.False(drawer.IsPresented);
+        }
     }
 }

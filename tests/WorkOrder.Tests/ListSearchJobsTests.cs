@@ -243,6 +243,7 @@ namespace WorkOrder.Tests
             Hold("Main");
             Hold("Main");   // the same row again ends the action
             Assert.True(Headless.Until(() => page.ToolbarItems.Count == 0, 5000));
+            Assert.True(Headless.RunOnUi(() => page.VM.ActionModeEnded));
             Hold("Science");
             Tool("Delete");
             AppHarness.Answer("Yes");

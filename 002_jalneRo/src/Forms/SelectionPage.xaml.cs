@@ -24,6 +24,9 @@ namespace jalneRo.Forms
             this.BackgroundColor = (Color)Xamarin.Forms.Application.Current.Resources["backgroundColor"];
             this.VM.UseSearchBar = useSearchBar;
             UseSearchBar = useSearchBar;
+            // The table has no binding, so it is drawn again when a loader hands over its data.
+            if (!useSearchBar)
+                this.VM.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(VM.DataSource)) Device.BeginInvokeOnMainThread(DrawView); };
         }
         public void SetData(string title, Action<BindList<SelectionModel>> callback, BindList<SelectionModel> dataSource)
         {
@@ -105,9 +108,9 @@ namespace jalneRo.Forms
 
                 TableSection section = new TableSection();
 
-                // The table is built once from DataSource as it stands when DrawView runs. There
-                // is no binding here, so items added or replaced later are not shown.
-                foreach (SelectionModel data in VM.DataSource)
+                // The table is built from DataSource as it stands when DrawView runs, which is
+                // null while a loader is still fetching; a new DataSource draws it again.
+                foreach (SelectionModel data in VM.DataSource ?? new BindList<SelectionModel>())
                 {
                     section.Add(DrawCell(data));
                 }

@@ -13,37 +13,27 @@ namespace jalneRo.Services {
 			// nothing is popped.
 			_pushed = false;
 			var d = DisplayedPage;
-			if (d != null) {
-				if (animated)
-					await d.Navigation.PopAsync(animated);
-				else
-					await d.Navigation.PopAsync();
-			}
+			if (d != null)
+				await d.Navigation.PopAsync(animated);
 		}
 
 		public async Task PopModalAsync(bool animated = false) {
 			_pushed = false;
 			var d = DisplayedPage;
-			if (animated)
-				await d.Navigation.PopModalAsync(animated);
-			else
-				await d.Navigation.PopModalAsync();
+			await d.Navigation.PopModalAsync(animated);
 		}
 
 		public async Task PushAsync( Page page, bool animated = false, bool showToolbar=true) {
 			_pushed = true;
 			var d = DisplayedPage;
-			if (animated)
-				await d.Navigation.PushAsync(page, animated);
-			else
-				await d.Navigation.PushAsync(page);
+			await d.Navigation.PushAsync(page, animated);
 		}
 
 		public void ChangeDrawerDetail(Page page) {
 			Page p = Xamarin.Forms.Application.Current.MainPage;
-			// Only strict subclasses match here, whereas the displayed page lookup also accepts a
-			// plain MasterDetailPage.
-			if (p.GetType().IsSubclassOf(typeof(MasterDetailPage))) {
+			// A plain MasterDetailPage matches as well as its subclasses, as in the displayed page
+			// lookup.
+			if (p.GetType().IsSubclassOf(typeof(MasterDetailPage)) || p.GetType()==typeof(MasterDetailPage)) {
 				MasterDetailPage md = p as MasterDetailPage;
 				// The new detail is wrapped in its own navigation page and the drawer is closed
 				// afterwards.
@@ -55,10 +45,7 @@ namespace jalneRo.Services {
 		public async Task PushModalAsync(Page page, bool animated = false) {
 			_pushed = true;
 			var d = DisplayedPage;
-			if (animated)
-				await d.Navigation.PushModalAsync(page, animated);
-			else
-				await d.Navigation.PushModalAsync(page);
+			await d.Navigation.PushModalAsync(page, animated);
 		}
 
 		public void InsertPageBeforeCurrent(Page page) {
@@ -80,8 +67,7 @@ namespace jalneRo.Services {
 
 		public async Task PopToRootAsync(bool animated = false) {
 			_pushed=false;
-			// The animated argument is ignored here.
-			await DisplayedPage.Navigation.PopToRootAsync();
+			await DisplayedPage.Navigation.PopToRootAsync(animated);
 		}
 
 		public void ChangeMainPage(Page page) {

@@ -216,6 +216,9 @@ namespace jalneRo.ViewModel
                     var current = Selections[obj.Position];
                     ActionSelected.Add(current);
                     UpdateActionSelectedView(current);
+                    // Holding the grey row again ended action mode above, so it is not restarted.
+                    if (!ActionModeStarted)
+                        return;
                     OnActionModeStarted?.Invoke();
                     ActionModeEnded = false;
                 }

@@ -50,10 +50,11 @@ namespace jalneRo.ViewModel
             MData.Clear();
             if (dataSource != null)
             {
-                // The list is sorted by Text. Selected is not cleared here, so rows that were
-                // already selected are added to it again.
+                // The list is sorted by Text.
                 MData.AddRange(new BindList<SelectionModel>(dataSource.OrderBy(p => p.Text)), false);
             }
+            // Selected is rebuilt from the new rows, so a reload does not add rows twice.
+            Selected.Clear();
             AddToSelected();
             DataSource = new BindList<SelectionModel>(MData);
         }
