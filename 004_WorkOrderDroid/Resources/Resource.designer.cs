@@ -39,5 +39,10 @@ namespace WorkOrder.Droid
 			public const int MainTheme = 0x7f100000;
 			public const int SplashTheme = 0x7f100001;
 		}
+
+		public partial class Xml
+		{
+			public const int file_paths = 0x7f130000;
+		}
 	}
 }

@@ -202,7 +202,7 @@ namespace Android.Content
 	}
 
 	[Flags]
-	public enum ActivityFlags { ClearTop = 67108864 }
+	public enum ActivityFlags { GrantReadUriPermission = 1, ClearTop = 67108864 }
 
 	public class Intent : Java.Lang.Object
 	{

@@ -1,4 +1,5 @@
-// Stand-in for the AndroidX bindings (Xamarin.AndroidX.*, not served): AppCompatActivity, notifications, colours, package info.
+// Stand-in for the AndroidX bindings (Xamarin.AndroidX.*, not served): AppCompatActivity, notifications, colours, package info,
+// the FileProvider's content URIs.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -82,6 +83,21 @@ namespace AndroidX.Core.Content
 				return (int)uint.Parse(hex.Length == 6 ? "FF" + hex : hex, NumberStyles.HexNumber);
 			}
 			throw new Android.Content.Res.Resources.NotFoundException("Resource ID #0x" + id.ToString("x"));
+		}
+	}
+}
+
+namespace AndroidX.Core.Content
+{
+	public class FileProvider : Java.Lang.Object
+	{
+		/// <summary>A content:// URI for the file, from the provider the app's manifest declares for the authority.</summary>
+		public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
+		{
+			XNamespace a = "http://schemas.android.com/apk/res/android";
+			if (Android.App.Application.Manifest?.Descendants("provider").Any(p => (string)p.Attribute(a + "authorities") == authority) != true)
+				throw new Java.Lang.Exception("Couldn't find meta-data for provider with authority " + authority);
+			return Android.Net.Uri.Parse("content://" + authority + "/" + file.Name);
 		}
 	}
 }

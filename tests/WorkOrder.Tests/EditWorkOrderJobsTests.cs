@@ -231,7 +231,7 @@ namespace WorkOrder.Tests
             Headless.Recorded += Record;
             try { Ui(() => image.VM.ShareCommand.Execute(null)); Headless.WaitIdle(); }
             finally { Headless.Recorded -= Record; }
-            Assert.Contains(shared, s => s.Contains("type=image/png"));
+            Assert.Contains(shared, s => s.Contains("type=image/png") && s.Contains("STREAM=content://com.melrivex.rwo.fileprovider/leak.png"));
             Ui(() => page.Navigation.PopAsync());
             Assert.True(Headless.Until(() => Headless.CurrentPage == page, 20000));
 

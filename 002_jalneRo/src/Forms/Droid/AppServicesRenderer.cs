@@ -55,7 +55,10 @@ namespace jalneRo.Forms.Droid {
 			// are not read.
 			intent.SetType(URLConnection.GuessContentTypeFromName(newFile.Name));
 
-			intent.PutExtra(Intent.ExtraStream, Android.Net.Uri.Parse("file://" + newFile.AbsolutePath));
+			// Android 7 and later refuse a file:// URI handed to another app, so the file goes out as a
+			// content:// URI of the app's FileProvider, which the receiving app may read.
+			intent.PutExtra(Intent.ExtraStream, AndroidX.Core.Content.FileProvider.GetUriForFile(CurrentActivity, CurrentActivity.PackageName + ".fileprovider", newFile));
+			intent.AddFlags(ActivityFlags.GrantReadUriPermission);
 
 			intent.PutExtra(Intent.ExtraText, "Sharing " + message);
 
