@@ -177,7 +177,7 @@ namespace Android.App
 		}
 	}
 
-	[Flags] public enum PendingIntentFlags { OneShot = 1073741824 }
+	[Flags] public enum PendingIntentFlags { Immutable = 67108864, UpdateCurrent = 134217728, OneShot = 1073741824 }
 
 	public class PendingIntent : Java.Lang.Object
 	{

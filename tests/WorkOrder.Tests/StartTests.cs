@@ -34,7 +34,12 @@ namespace WorkOrder.Tests
             {
                 AppHarness.Start();
                 Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage("Pump 3", "Order 42 closed")).Wait();
-                Assert.Equal(new[] { "#100 [my_notification_channel] Pump 3: Order 42 closed" }, shown);
+                Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage(null, null,       // data only
+                    new System.Collections.Generic.Dictionary<string, string> { ["title"] = "Pump 4", ["body"] = "Order 43 closed" })).Wait();
+                Headless.RunOnUi(() => { ActivityStack.Home(); return 0; });
+                Firebase.Messaging.FirebaseMessaging.Deliver(new Firebase.Messaging.RemoteMessage("Pump 5", "Order 44 closed")).Wait();   // app in the background
+                Assert.Equal(new[] { "#100 [my_notification_channel] Pump 3: Order 42 closed", "#100 [my_notification_channel] Pump 4: Order 43 closed",
+                    "#100 [my_notification_channel] Pump 5: Order 44 closed" }, shown);
             }
             finally { Headless.Recorded -= Record; }
         }

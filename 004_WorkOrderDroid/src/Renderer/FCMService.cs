@@ -72,11 +72,11 @@ namespace WorkOrder.Droid.Renderer
             var icon = "";
             var banner = "";
 
-            // Data "title"/"body" replace the notification text only when the notification itself
-            // had a non-empty value; otherwise they are just copied as extras.
+            // Data "title"/"body" replace the notification text, and carry it when the message has
+            // data only.
             foreach (string key in data.Keys)
             {
-                if (title.IsNotEmpty() && key == "title")
+                if (key == "title")
                 {
                     // overriding push title
                     intent.PutExtra(key, data[key]);
@@ -84,7 +84,7 @@ namespace WorkOrder.Droid.Renderer
                     continue;
                 }
 
-                if (body.IsNotEmpty() && key == "body")
+                if (key == "body")
                 {
                     intent.PutExtra(key, data[key]);
                     body = data[key];
@@ -105,8 +105,9 @@ namespace WorkOrder.Droid.Renderer
             }
 
             // OneShot means the pending intent can be used only once; the fixed request code means
-            // a later notification reuses it with its own extras.
-            var pendingNotificationIntent = PendingIntent.GetActivity(this, MainActivity.NOTIFICATION_ID, intent, PendingIntentFlags.OneShot);
+            // a later notification reuses it, and UpdateCurrent gives it that notification's extras.
+            // Immutable is required from Android 12 on.
+            var pendingNotificationIntent = PendingIntent.GetActivity(this, MainActivity.NOTIFICATION_ID, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             // Marking every notification as the group summary with a fixed id means each new
             // message replaces the one before.
@@ -179,23 +180,12 @@ namespace WorkOrder.Droid.Renderer
                 notificationBuilder.SetStyle(rootStyle);
             }
 
-            // When no state is stored it defaults to "FOREGROUND", so the notification is posted
-            // normally.
-            var state = Preferences.Get("APP_STATE", "FOREGROUND", "APP_LIFE");
-
             Log.Verbose(TAG, "displaying notification...");
 
-            if (state == "FOREGROUND")
-            {
-                NotificationManagerCompat.From(this)
-                    .Notify(MainActivity.NOTIFICATION_ID, notificationBuilder.Build());
-            }
-            else
-            {
-                // Outside the foreground the notification is shown through StartForeground
-                // instead, using the same id.
-                StartForeground(MainActivity.NOTIFICATION_ID, notificationBuilder.Build());
-            }
+            // The notification is posted the same way whatever the app's state: the messaging
+            // service is not made a foreground service, whose notification goes when it stops.
+            NotificationManagerCompat.From(this)
+                .Notify(MainActivity.NOTIFICATION_ID, notificationBuilder.Build());
         }
     }
 
