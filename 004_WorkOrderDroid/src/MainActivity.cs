@@ -52,6 +52,11 @@ namespace WorkOrder.Droid
 
 		private bool IsCrashReportEnable { get; set; }
 
+		// The process-wide error handlers of this activity, removed again when it is destroyed.
+		EventHandler<RaiseThrowableEventArgs> _runtimeErrors;
+		UnhandledExceptionEventHandler _unhandledErrors;
+		EventHandler<UnobservedTaskExceptionEventArgs> _asyncErrors;
+
 		#region Life Cycle Methods
 
 		protected override void OnCreate(Bundle bundle)
@@ -77,17 +82,17 @@ namespace WorkOrder.Droid
 			#region Firebase Crashlytics Implementation
 
 			// Handle runtime errors
-			AndroidEnvironment.UnhandledExceptionRaiser += (sender, e) => {
+			AndroidEnvironment.UnhandledExceptionRaiser += _runtimeErrors = (sender, e) => {
 				ReportError(e.Exception);
 			};
 
 			// Handle unhandled errors
-			AppDomain.CurrentDomain.UnhandledException += (sender, e) => {
+			AppDomain.CurrentDomain.UnhandledException += _unhandledErrors = (sender, e) => {
 				ReportError(e.ExceptionObject as Exception);
 			};
 
 			// Handle async errors
-			TaskScheduler.UnobservedTaskException += (sender, e) => {
+			TaskScheduler.UnobservedTaskException += _asyncErrors = (sender, e) => {
 				ReportError(e.Exception);
 			};
 
@@ -201,6 +206,9 @@ namespace WorkOrder.Droid
 		protected override void OnDestroy()
 		{
 			(Xamarin.Forms.Application.Current as IDisposable)?.Dispose();
+			AndroidEnvironment.UnhandledExceptionRaiser -= _runtimeErrors;
+			AppDomain.CurrentDomain.UnhandledException -= _unhandledErrors;
+			TaskScheduler.UnobservedTaskException -= _asyncErrors;
 
 			base.OnDestroy();
 			AppExtensions.DebugPrint("Activity Destroyed");
