@@ -51,9 +51,10 @@ namespace WorkOrder
 			{
 				e.PrintStackTrace();
 			}
-			// Not reached on the early return above, so IsSilent stays set after a silent call
-			// that finds no login.
-			IsSilent = false;
+			finally
+			{
+				IsSilent = false;
+			}
 		}
 
 		public static bool IsLoggedIn => CrossGoogleClient.Current ?. IsLoggedIn ?? false;
@@ -85,9 +86,11 @@ namespace WorkOrder
 				if (!silent)
 					ShowMessage?.Invoke("Log in failure: " + e.Message);
 			}
+			finally
+			{
+				IsSilent = false;
+			}
 
-			// Reached only on failure; the success path returns without clearing IsSilent.
-			IsSilent = false;
 			return default;
 		}
 	}
