@@ -839,9 +839,10 @@ namespace WorkOrder.Model
                     return;
                 }
 
+                // The previous delegate is detached first, so only the one assigned last receives
+                // edits.
+                TextChanged -= _changed;
                 _changed = value;
-                // Each new delegate is added to TextChanged without removing the previous one, so
-                // every delegate assigned here stays subscribed and keeps receiving edits.
                 TextChanged += _changed;
                 OnPropertyChanged();
             }
