@@ -219,7 +219,7 @@ namespace WorkOrder.ViewModel {
 
         /// <summary>
         /// Async void: callers cannot await it or catch its exceptions. It changes the main page
-        /// only if the session was stored in the database; otherwise loading stays on.
+        /// only if the session was stored in the database; otherwise the login error is shown.
         /// </summary>
         private async void OnLoginSuccess(SessionModel user) {
             if (user != null) {
@@ -233,6 +233,8 @@ namespace WorkOrder.ViewModel {
                     IsLoading = false;
 
                     PageService.ChangeMainPage(new WOMasterPage());
+                } else {
+                    this.ReLoginMessage();
                 }
             } else {
                 this.IsLoading = false;
