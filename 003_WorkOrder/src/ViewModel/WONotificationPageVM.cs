@@ -116,12 +116,12 @@ namespace WorkOrder.ViewModel
                         return;
 
                     if (admin) {
-                        // In admin mode the picks are appended, not replacing, so repeated
-                        // selections can add the same ID more than once.
+                        // The picker opens with the current IDs already selected, so its
+                        // selection replaces them rather than being added again.
+                        SendToIds.Clear();
                         SendToIds.AddRange(selected?.Select(fields => fields.ID)
                                                    .ToList());
-                        // AnotherAdmin shows only the latest selection's names, comma-joined, even
-                        // though SendToIds keeps earlier picks.
+                        // AnotherAdmin shows the selection's names, comma-joined.
                         AnotherAdmin = selected?.Select(item => item.Text)
                                                 .ToList()
                                                 .Joined(",");
