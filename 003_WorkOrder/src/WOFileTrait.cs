@@ -85,9 +85,8 @@ namespace WorkOrder
 			if (counter <= 1)
 				return true;
 
-			// At megabyte scale or above, accepts up to 4 units; because of rounding, values a
-			// little over 4 MB can still pass.
-			return number <= 4;
+			// Only at megabyte scale are up to 4 units accepted; gigabytes and above never pass.
+			return counter == 2 && number <= 4;
 		}
 
 		/// <summary>
