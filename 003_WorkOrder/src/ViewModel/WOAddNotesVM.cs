@@ -116,8 +116,8 @@ namespace WorkOrder.ViewModel
         private NotesUpdateDelegate OnNotesUpdate { get => _onNotesUpdate; set { if (Equals(_onNotesUpdate, value)) return; _onNotesUpdate = value; OnPropertyChanged(nameof(OnNotesUpdate)); } }
 
         /// <summary>
-        /// Sums can come out negative and are shown as zero. The "#,#.00" format turns 1234.5 into
-        /// "$ 1,234.50". Zero has no digit before the point, so it shows as "$ .00".
+        /// Sums can come out negative and are shown as zero. The "#,0.00" format turns 1234.5 into
+        /// "$ 1,234.50" and zero into "$ 0.00".
         /// </summary>
         private void UpdateCostAndHours()
         {
@@ -128,16 +128,16 @@ namespace WorkOrder.ViewModel
             {
                 tmpStaffCost += worker.TotalCost;
             }
-            StaffCost = $"$ {(tmpStaffCost <= 0 ? 0 : tmpStaffCost):#,#.00}";
+            StaffCost = $"$ {(tmpStaffCost <= 0 ? 0 : tmpStaffCost):#,0.00}";
 
             var tmpMaterialCost = 0.0;
             foreach (var material in WorkOrder.Materials)
             {
                 tmpMaterialCost += material.Cost;
             }
-            MaterialCost = $"$ {(tmpMaterialCost <= 0 ? 0 : tmpMaterialCost):#,#.00}";
+            MaterialCost = $"$ {(tmpMaterialCost <= 0 ? 0 : tmpMaterialCost):#,0.00}";
             var totalCost = tmpMaterialCost + tmpStaffCost;
-            TotalCost = $"$ {(totalCost <= 0 ? 0 : totalCost):#,#.00}";
+            TotalCost = $"$ {(totalCost <= 0 ? 0 : totalCost):#,0.00}";
         }
 
         [Reactive] public string PostNotes { get => _postNotes; set { if(Equals(_postNotes, value)) return; _postNotes = value; OnPostNotesChanged(); OnPropertyChanged(nameof(PostNotes)); } }
@@ -201,11 +201,16 @@ namespace WorkOrder.ViewModel
                         ShowMessage(result["message"], "Error");
                     }
                 }
+                else
+                {
+                    ShowMessage("Failed while submitting work order.", "Error");
+                }
                 InventoryCategories?.Clear();
             }
             catch (Exception e)
             {
                 e.PrintStackTrace();
+                ShowMessage("Failed while submitting work order.", "Error");
             }
 
             IsLoading = false;
