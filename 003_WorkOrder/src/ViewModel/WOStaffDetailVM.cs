@@ -558,9 +558,8 @@ namespace WorkOrder.ViewModel
         public ICommand TimeChangedCommand => new Command<bool>(edited =>
         {
 
-            // Hours and minutes are summed separately, and the minutes are never carried into
-            // hours. With 2 h 40 min and 1 h 30 min the label reads "3 Hrs 70 Mins", while the
-            // cost still uses 3 + 70/60 hours.
+            // Hours and minutes are summed separately, then whole hours are carried out of the
+            // minutes. With 2 h 40 min and 1 h 30 min the label reads "4 Hrs 10 Mins".
             double hours = 0, mins = 0;
             foreach (var item in WorkTimes)
             {
@@ -568,6 +567,8 @@ namespace WorkOrder.ViewModel
                 hours += item.Hours <= 0 ? double.Parse("0") : double.Parse($"{item.Hours}");
                 mins += item.Minutes <= 0 ? double.Parse("0") : double.Parse($"{item.Minutes}");
             }
+            hours += Math.Floor(mins / 60);
+            mins %= 60;
             var totalText = "";
             // Only totals above one get the plural. Zero and one read "0 Hr" and "1 Hr", and a
             // fractional total such as 1.5 reads "1.5 Hrs".
@@ -595,9 +596,9 @@ namespace WorkOrder.ViewModel
             }
             else
             {
-                // The "#,#.00" format gives a group separator and two decimals. A value below one
-                // has no leading digit, so 0.5 shows as "$ .50".
-                TotalCost = $"$ {(SelectedWorkType.HourlyRate * convertedHours):#,#.00}";
+                // The "#,0.00" format gives a group separator, two decimals and a leading digit, so
+                // 0.5 shows as "$ 0.50".
+                TotalCost = $"$ {(SelectedWorkType.HourlyRate * convertedHours):#,0.00}";
             }
 
             if (!DetailSource.IsEmpty)
