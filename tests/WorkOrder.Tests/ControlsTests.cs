@@ -1,13 +1,19 @@
 using System.Linq;
 using System.Threading.Tasks;
+using jalneRo;
 using jalneRo.Controls;
+using WorkOrder.Components;
+using WorkOrder.Model;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace WorkOrder.Tests
 {
     // The controls the jobs rest on: the navigation page telling a page it left the stack
-    // (pages save or cancel there), and a tapped icon button running its command.
+    // (pages save or cancel there), a tapped icon button running its command, and the staff
+    // time and notes views drawing the list bound to them.
+    [Collection("Forms")]
     public class ControlsTests
     {
         class EventPage : ContentPage, IPageEvent
@@ -39,6 +45,35 @@ namespace WorkOrder.Tests
                 tap.SendTapped(button);
             Assert.Equal(1, clicked);
             Assert.Equal(1, ran);
+        }
+
+        [Fact] // a cell given another list (or none) draws the new list's changes, and the old list no longer redraws it
+        public void StaffAndNotesViewsFollowTheListBoundToThem()
+        {
+            Headless.Load(() => new Application());
+            Headless.RunOnUi(() =>
+            {
+                var (firstDates, dates) = (new BindList<WorkDateModel> { new WorkDateModel() }, new BindList<WorkDateModel> { new WorkDateModel() });
+                var staff = new StaffView { ItemSources = firstDates };
+                staff.ItemSources = dates;
+                dates.Add(new WorkDateModel());
+                Assert.Equal(2, ((Grid)staff.Content).Children.Count);
+                staff.ItemSources = null;
+                firstDates.Add(new WorkDateModel());
+                dates.Add(new WorkDateModel());
+                Assert.Empty(((Grid)staff.Content).Children);
+
+                var (firstNotes, notes) = (new BindList<WONotesModel> { new WONotesModel() }, new BindList<WONotesModel> { new WONotesModel() });
+                var view = new WorkOrderNotesHtml { Sources = firstNotes };
+                view.Sources = notes;
+                notes.Add(new WONotesModel());
+                Assert.Equal(2, ((Grid)view.Content).Children.Count);
+                view.Sources = null;
+                firstNotes.Add(new WONotesModel());
+                notes.Add(new WONotesModel());
+                Assert.Empty(((Grid)view.Content).Children);
+                return 0;
+            });
         }
     }
 }

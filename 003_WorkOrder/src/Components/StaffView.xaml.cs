@@ -1,5 +1,6 @@
 using jalneRo;
 using System;
+using System.Collections.Specialized;
 using System.Linq;
 using WorkOrder.Model;
 using Xamarin.Forms;
@@ -45,10 +46,15 @@ namespace WorkOrder.Components
         /// </summary>
         private static void ItemSourceChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            // Only the first non-null collection gets a CollectionChanged handler; the flag is set
-            // once and never cleared, so later assignments only redraw.
+            // The CollectionChanged handler follows the assigned collection: it leaves the old one,
+            // so only the collection in view redraws the grid.
             if (bindable is StaffView staff)
             {
+                if (oldValue is BindList<WorkDateModel> oldList && staff._addedListener)
+                {
+                    oldList.CollectionChanged -= staff.ItemsChanged;
+                    staff._addedListener = false;
+                }
                 // A null source leaves an empty view; the rows definitions are left as they were.
                 if (staff.ItemSources == null)
                 {
@@ -60,14 +66,16 @@ namespace WorkOrder.Components
                 {
                     // Every add, remove or reset in the collection rebuilds the whole grid, not
                     // just the changed row.
-                    staff.ItemSources.CollectionChanged += (sender, e) =>
-                        {
-                            DrawItem(staff);
-                        };
+                    staff.ItemSources.CollectionChanged += staff.ItemsChanged;
                     staff._addedListener = true;
                 }
             }
 
+        }
+
+        private void ItemsChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            DrawItem(this);
         }
 
         public static readonly BindableProperty ScrollToLastProperty = BindableProperty.Create(

@@ -69,21 +69,29 @@ namespace WorkOrder.Components
             var control = bindable as WorkOrderNotesHtml;
             if (control == null)
                 return;
+            // The collection listener follows the bound list: it leaves the old list, so only the
+            // list in view redraws the grid.
+            if (oldValue is BindList<WONotesModel> oldList && control.IsListenerAdded)
+            {
+                oldList.CollectionChanged -= control.SourcesChanged;
+                control.IsListenerAdded = false;
+            }
             control.DataGrid.Children.Clear();
             if (control.Sources == null)
                 return;
 
             DrawItem(control);
-            // The collection listener is attached at most once per control, tracked by
-            // IsListenerAdded.
+            // The collection listener is attached once per list, tracked by IsListenerAdded.
             if (!control.IsListenerAdded)
             {
-                control.Sources.CollectionChanged += (object sender, NotifyCollectionChangedEventArgs e) =>
-                {
-                    DrawItem(control);
-                };
+                control.Sources.CollectionChanged += control.SourcesChanged;
                 control.IsListenerAdded = true;
             }
+        }
+
+        void SourcesChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            DrawItem(this);
         }
 
         /// <summary>
