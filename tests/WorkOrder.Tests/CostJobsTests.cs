@@ -27,10 +27,11 @@ namespace WorkOrder.Tests
 
         static readonly HttpClient Http = new HttpClient();
 
-        // Signs in as the North Campus supervisor, taps work order `id` on the home list and turns on edit.
-        static WODetailPage OpenDetail(string id)
+        // Signs in as the North Campus supervisor (after `seed` has run on the server), taps work order `id` on the home list and turns on edit.
+        static WODetailPage OpenDetail(string id, Action seed = null)
         {
             AppHarness.Start();
+            seed?.Invoke();
             Assert.True(Headless.Until(() => AppHarness.Find<ListView>()?.ItemsSource?.Cast<ServerModel>().Any() == true, 20000));
             AppHarness.SignIn("North Campus", "supervisor", "super123");
             var home = On<WOHomePage>().VM;
@@ -189,6 +190,28 @@ namespace WorkOrder.Tests
             var item = Stored("102")["workorder_user_inventory_items"]["200"];
             Assert.Equal(("2", "12", "2"), (item["item_quantity"].ToString(), item["item_cost"].ToString(), item["expensecode_id"].ToString()));
             Assert.Equal("$ 24.00", Row(page, "Inventory").Text);
+        }
+
+        [Fact] // a line whose item is not the first of its sub-category, opened again, is checked against that item's stock
+        public void EditedInventoryLineIsCheckedAgainstItsOwnItemsStock()
+        {
+            var page = OpenDetail("107", () => ListSearchJobsTests.Call("supervisor", "super123", "saveworkorder", new Dictionary<string, string> { ["description"] = "Filter change", ["building_id"] = "1", ["location_id"] = "12" }));
+            Tap(page, "Inventory");
+            var inventory = On<WOInventoryPage>();
+            Ui(() => inventory.VM.CategoryCommand.Execute(null));
+            Choose(inventory, "Filters");
+            Ui(() => inventory.VM.InventoryItemCommand.Execute(null));
+            Choose(inventory, "Filter 20x25");
+            Assert.True(Headless.Until(() => inventory.VM.QTY == 12 && inventory.VM.Cost == 5.25, 20000));    // its stock and price
+            Ui(() => inventory.VM.ExpenseCommand.Execute(null));
+            Choose(inventory, "MAT");
+            Ui(() => inventory.VM.SaveCommand.Execute(null));
+            Assert.True(Headless.Until(() => Headless.CurrentPage == page, 20000));
+
+            Tap(page, "Filter 20x25");
+            inventory = On<WOInventoryPage>();
+            Ui(() => inventory.VM.QTY = 25);     // 12 on hand and the 12 of this unsaved line allow 24
+            Assert.Equal("Quantity entered should be less than inventory quantity on hand", AppHarness.Answer("OK").Message);
         }
 
         [Fact]

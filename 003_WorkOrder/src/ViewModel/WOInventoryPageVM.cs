@@ -660,6 +660,7 @@ namespace WorkOrder.ViewModel
         async Task GetItemCostAndQTY()
         {
             IsLoading = true;
+            var item = SelectedInventoryItem;
             var res = await DataService.InventoryCostandQTY(new InventoryParameter
             {
                 IsAddItem = true,
@@ -670,6 +671,13 @@ namespace WorkOrder.ViewModel
                 ItemID = SelectedInventoryItem?.ID
             }, Session);
 
+            // A reply for an item no longer selected (a default that SetSelected or a later pick
+            // replaced) is dropped, so it cannot overwrite the selected item's price and stock.
+            if (!Equals(item, SelectedInventoryItem))
+            {
+                IsLoading = false;
+                return;
+            }
             CurrentInventoryCostQTY = res;
 
             // Defaults are applied only when no user or stored cost and quantity exist. Setting
