@@ -221,6 +221,8 @@ namespace WorkOrder.Tests
             Tap(page, "Supply/Parts");
             var supply = On<WOSupplyPage>();
             Ui(() => { supply.VM.MaterialName = "Gasket"; supply.VM.SizeText = "M"; supply.VM.QtyText = 3; supply.VM.Notes = "spare"; supply.VM.CostValue = 4.25; supply.VM.ExpenseCommand.Execute(null); });
+            var expenses = On<SearchPage>().VM;
+            Ui(() => expenses.IsRefreshing = true);     // pulled to reload the expenses
             Choose(supply, "MAT");
             Ui(() => supply.VM.AddCommand.Execute(null));
             Assert.True(Headless.Until(() => Headless.CurrentPage == page, 20000));
