@@ -203,6 +203,14 @@ namespace WorkOrder.Tests
             var expected = Ids(Orders("admin", "admin123").Where(o => F(o, "workorder_building_id") == "2" && int.Parse(F(o, "workorder_id")) is >= 102 and <= 104));
             Select(Menu(Hub(), m => m.RowTitle == "Edit viewing options"));
             Shows<WOSearchFilterPage>();
+            for (int i = 0; i < 2; i++)     // the second time the categories come from the cache
+            {
+                FilterRow("Category of Request");
+                Shows<SearchPage>();
+                Assert.True(Headless.Until(() => ((SearchPage)Headless.CurrentPage).VM.Selections?.Select(c => c.Text).SequenceEqual(new[] { "Electrical", "HVAC", "Plumbing" }) == true, 20000));
+                Ui(() => Application.Current.MainPage.SendBackButtonPressed());
+                Shows<WOSearchFilterPage>();
+            }
             FilterRow("Building"); Pick("Science Center");
             FilterRow("View by"); Pick("#ID Range");
             Shows<WOViewBy>();

@@ -555,11 +555,11 @@ namespace WorkOrder.ViewModel
                 {
                     try
                     {
-                        // When reload is true, fetched buildings are appended without clearing the
-                        // list first, so repeated reloads can list a building more than once.
+                        // When reload is true, the fetched buildings replace the cached ones.
                         if (Buildings.IsEmpty || reload)
                         {
                             var buildings = await DataService.GetBuildings(Session);
+                            if (reload) Buildings.Clear();
                             Buildings.AddRange(buildings);
                         }
 
@@ -1072,8 +1072,7 @@ namespace WorkOrder.ViewModel
                 },
                 async (reload, result) =>
                 {
-                    // If the cache is full and reload is false, result is never invoked, so
-                    // reopening the picker supplies no list from this loader.
+                    // A full cache without reload is handed back as it is, with no fetch.
                     if (CategoryRequesters.IsEmpty | reload)
                     {
                         CategoryRequesters.Clear();
@@ -1102,6 +1101,13 @@ namespace WorkOrder.ViewModel
                             result?.Invoke(null);
                         }, Session);
                     }
+                    else
+                        result?.Invoke(new BindList<SelectionModel>(CategoryRequesters.Select(item => new SelectionModel
+                        {
+                            ID = item.ID,
+                            Text = item.RC_Name,
+                            IsSelected = item.ID == SelectedCategoryRequester?.ID
+                        })));
                 });
 
             await PageService.PushAsync(searchPage, false);
