@@ -39,10 +39,12 @@ namespace WorkOrder.ViewModel {
         private ICommand LoadDataCommand {
             get {
                 return new Command(async () => {
-                    // A busy view model skips loading, but IsRefreshing is still reset at the end,
-                    // which stops the pull-to-refresh spinner.
-                    if (this.IsBusy)
+                    // A busy view model skips loading, but IsRefreshing is still reset, which stops
+                    // the pull-to-refresh spinner.
+                    if (this.IsBusy) {
+                        this.IsRefreshing = false;
                         return;
+                    }
 
                     this.Servers.Clear();
 
