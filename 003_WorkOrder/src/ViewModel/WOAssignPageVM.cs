@@ -88,10 +88,8 @@ namespace WorkOrder.ViewModel
             }
             HMaterial = Materials.Count <= 0 ? 0 : Materials.Count * ItemHeight;
 
-            // Totals are recomputed only when something was loaded. With both lists empty,
-            // TotalStaffCost and TotalMaterialCost keep their current values.
-            if (!Staffs.IsEmpty || !Materials.IsEmpty)
-                UpdateCostCommand.Execute(null);
+            // Totals are recomputed from the lists just loaded; with both lists empty they are 0.
+            UpdateCostCommand.Execute(null);
         }
 
         Action<jalneRo.BindList<WorkerDetailModel>> OnWorkerUpdate
