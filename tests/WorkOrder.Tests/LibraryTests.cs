@@ -46,6 +46,15 @@ namespace WorkOrder.Tests
             Assert.Equal("Plumbing", wo.CategoryRequester.RC_Name);
             Assert.Equal(("Main Hall", "Lobby"), (wo.Building.Name, wo.Location.Name));
             Assert.Equal("Rita Requester", wo.Requester.FullName);
+
+            // fields the server sends as null are read as absent
+            wo = @"{""workorder_id"":""16"",""requester_first_name"":""Rob"",""requester_contact_information"":null,
+                ""workorder_routes"":null,""workers"":null,""materials"":null,""workorder_user_inventory_items"":null}".ParseWorkOrder();
+            Assert.Equal("Rob", wo.Requester.FirstName);
+            Assert.Empty(wo.ApprovalRoutes);
+            Assert.Empty(wo.Workers);
+            Assert.Empty(wo.Materials);
+            Assert.Empty(wo.Inventory);
         }
 
         [Fact]

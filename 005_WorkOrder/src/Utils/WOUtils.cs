@@ -73,7 +73,7 @@ namespace WorkOrder.Utils
             // Clearing first means the list holds only the routes parsed here and never
             // duplicates.
             result.ApprovalRoutes.Clear ();
-            if (wo ["workorder_routes"] != null)
+            if (!wo ["workorder_routes"].IsNull())
             {
                 var jsonAppr = wo ["workorder_routes"].ToString ();
                 result.ApprovalRoutes.AddRange (ParseApprover (jsonAppr));
@@ -127,7 +127,7 @@ namespace WorkOrder.Utils
             var staffId = wo["scheduled_maintenance_requester_id"].ParseInt();
             // A nested contact object gives a full requester with its ID. The flat fallback has
             // first and last name only and leaves ID unset.
-            if (jRC != null)
+            if (!jRC.IsNull())
             {
                 reqFname = jRC["first_name"];
                 reqLname = jRC["last_name"];
@@ -193,7 +193,7 @@ namespace WorkOrder.Utils
 
             result.Workers.Clear();
 
-            if (wo.ContainsKey("workers"))
+            if (!wo["workers"].IsNull())
             {
                 var workerToken = wo["workers"];
                 // Workers arrive either as an array or as an object of worker objects. The array
@@ -221,7 +221,7 @@ namespace WorkOrder.Utils
                 }
             }
 
-            if (wo["materials"] != null)
+            if (!wo["materials"].IsNull())
             {
                 // Each material must carry wom_expense_code and ec_short_name, because ToString on
                 // a missing key throws. The short name fills both Code and Name.
@@ -296,7 +296,7 @@ namespace WorkOrder.Utils
 				result.Equipment = equipment;
 			}
 
-            if (wo.ContainsKey("workorder_user_inventory_items"))
+            if (!wo["workorder_user_inventory_items"].IsNull())
             {
                 var userInventoryItem = wo["workorder_user_inventory_items"];
                 // In the array form, inventory items get no item ID. In the object form, each
@@ -491,9 +491,9 @@ namespace WorkOrder.Utils
             };
             result.WorkType = workType;
 
-            // A missing dates value is treated as "[]". Any dates text containing "[]" anywhere is
-            // skipped. Otherwise it must be an object keyed per date.
-            string wDates = jsWorker["dates"] == null ? "[]" : jsWorker["dates"].ToString();
+            // A missing or null dates value is treated as "[]". Any dates text containing "[]"
+            // anywhere is skipped. Otherwise it must be an object keyed per date.
+            string wDates = jsWorker["dates"].IsNull() ? "[]" : jsWorker["dates"].ToString();
 
             if (!wDates.Contains("[]"))
             {
