@@ -63,6 +63,12 @@ namespace WorkOrder.Tests
         public async Task SavedOrderShowsInTheListAndReadsBackAfterTheTokenIsRefreshed()
         {
             var app = await Login("south", "requester", "req123");
+            // an order whose material has no expense code is not posted, by either service
+            var broken = new PostWorkOrder { Description = "Hinge" };
+            broken.Materials.Add(new MaterialModel { MaterialName = "Hinge", Cost = 4 });
+            Assert.Null(await app.Data.PostWorkOrder(broken, app.Session));
+            Assert.Null(await app.Refit.For<IWorkOrderServices>().PostWorkOrder(broken));
+
             var saved = await app.Data.PostWorkOrder(new PostWorkOrder
             {
                 Building = new BuildingModel { ID = "1" }, Location = new LocationModel { ID = "12" },

@@ -380,6 +380,8 @@ namespace WorkOrder.Services
             }
 
             var resStr = await PostRequest<string>(API.PostNotificationURL, param, session).ConfigureAwait(false);
+            if (resStr.Data.IsEmpty())
+                return new DataServiceModel<string>(false, null, resStr.Message);
             var res = JsonConvert.DeserializeObject<JObject>(resStr.Data);
             if (!res["status_flag"].ParseBoolean(false))
             {
@@ -1869,9 +1871,8 @@ namespace WorkOrder.Services
             catch (Exception ex)
             {
                 ex.PrintStackTrace();
+                throw;
             }
-
-            return new List<PostModel>();
         }
 
         public async Task<Dictionary<string, string>> UpdateWorkOrder(WorkOrder.Model.WorkOrder wo, SessionModel session, bool isDeleteAttachment = false, bool recurringUpdate = false)

@@ -254,8 +254,8 @@ namespace WorkOrder.Services.Refit
             catch (Exception ex)
             {
                 ex.PrintStackTrace();
+                throw;
             }
-            return new Dictionary<string, string>();
         }
 
         public static async Task<Dictionary<string, string>> UpdateWorkOrder(this IWorkOrderServices refit, Model.WorkOrder wo, bool isDeleteAttachment = false, bool recurringUpdate = false)
@@ -383,6 +383,8 @@ namespace WorkOrder.Services.Refit
             }
 
             var resp = await refit.SaveWorkOrderNotification(param);
+            if (resp.IsEmpty())
+                return new DataServiceModel<string>(false, null, "failed to save notification");
             var result = JsonConvert.DeserializeObject<JObject>(resp);
 
             return result["status_flag"].ParseBoolean() ? new DataServiceModel<string>(true, result["message"].ParseString())
@@ -529,9 +531,8 @@ namespace WorkOrder.Services.Refit
             
             try
             {
-                // Values are joined into the query string without URL encoding, so values
-                // containing '&' or '=' change the query.
-                var stringParam = param.Select(item => $"{item.Key}={item.Value}").Joined("&");
+                // Values are URL-encoded, so values containing '&' or '=' keep the query intact.
+                var stringParam = param.Select(item => $"{item.Key}={Uri.EscapeDataString($"{item.Value}")}").Joined("&");
                 var resp = await refit.GetWorkOrders("?" + stringParam);
 
                 var data = WOUtils.MappingWO(resp);
