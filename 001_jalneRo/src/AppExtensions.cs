@@ -358,7 +358,7 @@ namespace jalneRo
 
         public static void OnPlatform(Action iOS, Action Android)
         {
-            Xamarin.Forms.Device.OnPlatform<Action>(iOS, Android, null);
+            Xamarin.Forms.Device.OnPlatform<Action>(iOS, Android, null)?.Invoke();
         }
     }
 }

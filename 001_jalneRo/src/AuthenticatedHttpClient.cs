@@ -95,6 +95,7 @@ namespace jalneRo
                         String refreshedToken = await this.refreshToken().ConfigureAwait(false);
                         request.Headers.Authorization = new AuthenticationHeaderValue(authenticationHeaderValue.Scheme, refreshedToken);
                         "Recall Request".DebugPrint(DebugWithRefit ? "Refit" : "");
+                        httpResponseMessage.Dispose();
                         httpResponseMessage = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
                     }
                 }

@@ -14,6 +14,10 @@ namespace jalneRo
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, Newtonsoft.Json.JsonSerializer serializer)
         {
+            // A date the reader has already parsed is taken as it is.
+            if (reader.TokenType == JsonToken.Date)
+                return base.ReadJson(reader, objectType, existingValue, serializer);
+
             string text = reader.Value as string;
 
 			// All-zero dates map to null rather than failing.
@@ -36,8 +40,8 @@ namespace jalneRo
                 }
             }
 
-            // Reached only after no format matched. Non-string token values leave text null and
-            // also end here as null.
+            // Reached only after no format matched. Other non-string token values leave text null
+            // and also end here as null.
             if (text.IsEmpty())
                 return null;
             throw new JsonException("Unable to parse \"" + text + "\" as a date.");

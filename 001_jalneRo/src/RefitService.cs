@@ -78,7 +78,7 @@ namespace jalneRo
 			var converter = new JsonDateTimeConverter
 			{
 				DateTimeFormat = res.ToList()[0],// Init DateTimeFomat, if want extend different DateTIme format convert as default, use [DateTimeFormat] after initiate this Class instance
-			Culture = System.Globalization.CultureInfo.CurrentCulture
+			Culture = System.Globalization.CultureInfo.InvariantCulture
 			};
 			converter.DateTimeFormats.AddRange(res);
 

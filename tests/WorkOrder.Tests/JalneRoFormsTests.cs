@@ -55,6 +55,15 @@ namespace WorkOrder.Tests
         }
 
         [Fact]
+        public void OnPlatformRunsTheActionOfThisPlatform()
+        {
+            Headless.Load(() => new PickerApp());
+            var ran = "";
+            jalneRo.Extensions.OnPlatform(() => ran = "iOS", () => ran = "Android");
+            Assert.Equal("Android", ran);
+        }
+
+        [Fact]
         public void SelectionPageFiltersAndHandsBackTheTickedRowsOnDone()
         {
             var app = Headless.Load(() => new PickerApp());

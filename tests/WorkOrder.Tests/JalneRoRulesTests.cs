@@ -1,4 +1,6 @@
+using System;
 using jalneRo;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace WorkOrder.Tests
@@ -29,6 +31,14 @@ namespace WorkOrder.Tests
             Assert.Equal(7, "7".ParseInt());
             Assert.Equal(3, "abc".ParseInt(3));
             Assert.True("TRUE".ParseBoolean());
+        }
+
+        [Fact]
+        public void DateConverterKeepsADateTheReaderAlreadyParsed()
+        {
+            var converter = new JsonDateTimeConverter { DateTimeFormat = "yyyy-MM-dd HH:mm:ss" };
+            converter.DateTimeFormats.AddRange(new[] { "yyyy-MM-dd HH:mm:ss", "MM/dd/yyyy" });
+            Assert.Equal(new DateTime(2026, 12, 14, 10, 30, 0), JsonConvert.DeserializeObject<DateTime?>("\"2026-12-14T10:30:00\"", converter));
         }
     }
 }
