@@ -255,10 +255,10 @@ namespace WorkOrder
         /// <summary>
         /// Requesters and workers still see equipment and supply parts on equipment orders.
         /// </summary>
-        private bool HideEquipment() => (Role == WORole.WORoleRequester || Role == WORole.WORoleWorker) && !CurrentWO.IsEquipment;
+        private bool HideEquipment() => (Role == WORole.WORoleRequester || Role == WORole.WORoleWorker) && !(HasWO && CurrentWO.IsEquipment);
 
         private bool HideInventory() => Role == WORole.WORoleRequester || Role == WORole.WORoleWorker;
 
-        private bool HideSupplyPart() => (Role == WORole.WORoleRequester || Role == WORole.WORoleWorker) && !CurrentWO.IsEquipment;
+        private bool HideSupplyPart() => (Role == WORole.WORoleRequester || Role == WORole.WORoleWorker) && !(HasWO && CurrentWO.IsEquipment);
     }
 }

@@ -28,9 +28,13 @@ namespace WorkOrder.Model
             return false;
         }
 
+        /// <summary>
+        /// Filter-parameter searches match each other whatever their keywords, and keyword searches
+        /// by keyword, so only a constant hash agrees with Equals for every pair.
+        /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return 0;
         }
     }
 }

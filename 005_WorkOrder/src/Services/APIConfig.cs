@@ -10,7 +10,7 @@ namespace WorkOrder.Services
 
         public static string GRANT_TYPE => "grant_type";
         public static string GRANT_PASSWORD => "password";
-        public static string GRANT_REFRESH => "password";
+        public static string GRANT_REFRESH => "refresh_token";
         public static string AUTHORIZATION => "Authorization";
         public static string REFRESH_TOKEN => "refresh_token";
         public static string CLIENT_ID => "client_id";

@@ -1,4 +1,5 @@
 using Refit;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -7,8 +8,8 @@ namespace WorkOrder.Services.Refit
   public static class AuthServiceExtension
   {
     /// <summary>
-    /// Joins the pairs as key=value with "&amp;" and no URL encoding. For example, {a:1, b:2} gives
-    /// "a=1&amp;b=2", and an empty dictionary gives an empty string.
+    /// Joins the pairs as key=value with "&amp;", each value URL-encoded. For example, {a:1, b:2}
+    /// gives "a=1&amp;b=2", and an empty dictionary gives an empty string.
     /// </summary>
     public static string GetUrlParam(this Dictionary<string, string> param)
     {
@@ -17,7 +18,7 @@ namespace WorkOrder.Services.Refit
 
     static string GetUrlParam(this IEnumerable<KeyValuePair<string, string>> param)
     {
-      return string.Join("&", param.Select(item => item.Key + "=" + item.Value));
+      return string.Join("&", param.Select(item => item.Key + "=" + Uri.EscapeDataString(item.Value ?? "")));
     }
   }
 }

@@ -22,7 +22,7 @@ namespace WorkOrder.Services.Refit
 
 		public Func<SessionModel, Task<RefreshResult>> DoRefreshToken { get; set; }
 
-		public async Task<SessionModel> InvokeRefreshToken(SessionModel session) => (await DoRefreshToken?.Invoke(session))?.Session;
+		public async Task<SessionModel> InvokeRefreshToken(SessionModel session) => DoRefreshToken == null ? null : (await DoRefreshToken(session))?.Session;
 
 		public override async Task<string> GetAccessToken()
 		{
@@ -34,9 +34,7 @@ namespace WorkOrder.Services.Refit
 
 		public override async Task<KeyValuePair<bool, string>> RefreshToken()
 		{
-			// With DoGetToken unset, awaiting the null from ?.Invoke throws NullReferenceException
-			// rather than returning the "Token not exists." pair.
-			var session = await DoGetToken?.Invoke();
+			var session = DoGetToken == null ? null : await DoGetToken();
 			if (session == null || DoRefreshToken == null)
 				return new KeyValuePair<bool, string>(false, "Token not exists.");
 			var result = await DoRefreshToken?.Invoke(session);
