@@ -35,9 +35,9 @@ namespace jalneRo
 
         public static JsonDateTimeConverter Converter {
             get {
-                // Writes with the first format but uses the current culture, unlike ParseDateTime,
-                // which always uses en-US.
-                JsonDateTimeConverter converter = new JsonDateTimeConverter() { DateTimeFormat = Utils.AllowedDateTimeFormat[0], Culture = CultureInfo.CurrentCulture };
+                // Writes with the first format, in the invariant culture the formats are matched
+                // with.
+                JsonDateTimeConverter converter = new JsonDateTimeConverter() { DateTimeFormat = Utils.AllowedDateTimeFormat[0], Culture = CultureInfo.InvariantCulture };
                 converter.DateTimeFormats.AddRange(Utils.AllowedDateTimeFormat);
                 return converter;
             }

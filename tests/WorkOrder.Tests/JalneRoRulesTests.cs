@@ -36,9 +36,7 @@ namespace WorkOrder.Tests
         [Fact]
         public void DateConverterKeepsADateTheReaderAlreadyParsed()
         {
-            var converter = new JsonDateTimeConverter { DateTimeFormat = "yyyy-MM-dd HH:mm:ss" };
-            converter.DateTimeFormats.AddRange(new[] { "yyyy-MM-dd HH:mm:ss", "MM/dd/yyyy" });
-            Assert.Equal(new DateTime(2026, 12, 14, 10, 30, 0), JsonConvert.DeserializeObject<DateTime?>("\"2026-12-14T10:30:00\"", converter));
+            Assert.Equal(new DateTime(2026, 12, 14, 10, 30, 0), JsonConvert.DeserializeObject<DateTime?>("\"2026-12-14T10:30:00\"", jalneRo.Utils.Converter));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -55,6 +56,13 @@ namespace WorkOrder.Tests
             Assert.Empty(wo.Workers);
             Assert.Empty(wo.Materials);
             Assert.Empty(wo.Inventory);
+
+            // a phone set to the Thai calendar still reads the server's dates as they are
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try { wo = @"{""workorder_id"":""17"",""workorder_calendar_date"":""2026-12-10 00:00:00""}".ParseWorkOrder(); }
+            finally { CultureInfo.CurrentCulture = culture; }
+            Assert.Equal(new DateTime(2026, 12, 10), wo.WorkOrderDate);
         }
 
         [Fact]

@@ -614,12 +614,12 @@ namespace WorkOrder.Utils
             get
             {
                 // A new converter is built on each access. It uses the first format as its main
-                // format and accepts the whole list. It is set to the device's current culture,
-                // unlike ParseDateTime's en-US.
+                // format and accepts the whole list. It reads with the invariant culture it matches
+                // the formats with, whatever the device's culture.
                 var result = new JsonDateTimeConverter();
 
                 result.DateTimeFormat = AllowedDateTimeFormat[0];
-                result.Culture = CultureInfo.CurrentCulture;
+                result.Culture = CultureInfo.InvariantCulture;
                 result.DateTimeFormats.AddRange(AllowedDateTimeFormat);
 
                 return result;
