@@ -117,6 +117,7 @@ namespace jalneRo
                         return new DataServiceModel<T>(false, default, ExpiredMessage) { TokenExpired = true };
                     }
 
+                    response.Dispose();
                     (response, body) = await Send(client, request, renewed.AccessToken);
                 }
 
