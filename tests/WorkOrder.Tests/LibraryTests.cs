@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -46,6 +47,22 @@ namespace WorkOrder.Tests
             Assert.Equal("Plumbing", wo.CategoryRequester.RC_Name);
             Assert.Equal(("Main Hall", "Lobby"), (wo.Building.Name, wo.Location.Name));
             Assert.Equal("Rita Requester", wo.Requester.FullName);
+
+            // fields the server sends as null are read as absent
+            wo = @"{""workorder_id"":""16"",""requester_first_name"":""Rob"",""requester_contact_information"":null,
+                ""workorder_routes"":null,""workers"":null,""materials"":null,""workorder_user_inventory_items"":null}".ParseWorkOrder();
+            Assert.Equal("Rob", wo.Requester.FirstName);
+            Assert.Empty(wo.ApprovalRoutes);
+            Assert.Empty(wo.Workers);
+            Assert.Empty(wo.Materials);
+            Assert.Empty(wo.Inventory);
+
+            // a phone set to the Thai calendar still reads the server's dates as they are
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try { wo = @"{""workorder_id"":""17"",""workorder_calendar_date"":""2026-12-10 00:00:00""}".ParseWorkOrder(); }
+            finally { CultureInfo.CurrentCulture = culture; }
+            Assert.Equal(new DateTime(2026, 12, 10), wo.WorkOrderDate);
         }
 
         [Fact]
