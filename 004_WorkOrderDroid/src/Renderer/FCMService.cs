@@ -180,12 +180,25 @@ namespace WorkOrder.Droid.Renderer
                 notificationBuilder.SetStyle(rootStyle);
             }
 
+            // When no state is stored it defaults to "FOREGROUND", so the notification is posted
+            // normally.
+            var state = Preferences.Get("APP_STATE", "FOREGROUND", "APP_LIFE");
+
             Log.Verbose(TAG, "displaying notification...");
 
-            // The notification is posted the same way whatever the app's state: the messaging
-            // service is not made a foreground service, whose notification goes when it stops.
-            NotificationManagerCompat.From(this)
-                .Notify(MainActivity.NOTIFICATION_ID, notificationBuilder.Build());
+            if (state == "FOREGROUND")
+            {
+                NotificationManagerCompat.From(this)
+                    .Notify(MainActivity.NOTIFICATION_ID, notificationBuilder.Build());
+            }
+            else
+            {
+                // Outside the foreground the notification is posted as well, with the same id: the
+                // messaging service is not made a foreground service, whose notification goes
+                // when it stops.
+                NotificationManagerCompat.From(this)
+                    .Notify(MainActivity.NOTIFICATION_ID, notificationBuilder.Build());
+            }
         }
     }
 
