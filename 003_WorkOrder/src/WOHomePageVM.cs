@@ -203,9 +203,11 @@ namespace WorkOrder
 
                 // When the carousel reaches its end, it supplies a callback that receives the next
                 // page. The page is then loaded through the same path as scrolling on this screen.
+                // The callback is dropped once it has had its page, so a closed carousel is not fed
+                // the pages scrolled in later.
                 woDetailPage.LoadMore += (res) =>
                 {
-                    LoadMore = res;
+                    LoadMore = data => { LoadMore = null; res(data); };
                     if (WorkOrders.LastOrDefault()?.ItemType == ItemType.Load)
                         LoadNextWO.Execute(null);
                 };
@@ -296,14 +298,13 @@ namespace WorkOrder
                     }
                 }
 
-                // The request always sends ascending order, whatever Paging.OrderType holds. Only
-                // the order field and the page come from Paging.
+                // The order field, order type and page come from Paging, as in the searches.
                 var pairs = new Dictionary<string, object>
                 {
                     { APIConfig.ORDER_FIELD, Paging.OrderField },
                     { APIConfig.LIMIT, Paging.Limit },
                     { APIConfig.PAGE, Paging.Page },
-                    { APIConfig.ORDER_TYPE, APIConfig.ASCENDING }
+                    { APIConfig.ORDER_TYPE, Paging.OrderType }
                 };
 
                 if (Constants.UseRefit)
@@ -612,10 +613,11 @@ namespace WorkOrder
                                 {
                                     if (!success)
                                     {
-                                        FinishLoading();
+                                        FinishLoading(message);
                                         return;
                                     }
 
+                                    LoadMore?.Invoke(data);
                                     AssignLoadWorkOrdersResult(data);
                                 },
                                 Session);
@@ -628,10 +630,11 @@ namespace WorkOrder
                                 {
                                     if (!success)
                                     {
-                                        FinishLoading();
+                                        FinishLoading(message);
                                         return;
                                     }
 
+                                    LoadMore?.Invoke(data);
                                     AssignLoadWorkOrdersResult(data);
                                 },
                                 Session);
@@ -649,10 +652,11 @@ namespace WorkOrder
                                 {
                                     if (!success)
                                     {
-                                        FinishLoading();
+                                        FinishLoading(message);
                                         return;
                                     }
 
+                                    LoadMore?.Invoke(data);
                                     AssignLoadWorkOrdersResult(data);
                                 },
                                 Session);
@@ -665,10 +669,11 @@ namespace WorkOrder
                                 {
                                     if (!success)
                                     {
-                                        FinishLoading();
+                                        FinishLoading(message);
                                         return;
                                     }
 
+                                    LoadMore?.Invoke(data);
                                     AssignLoadWorkOrdersResult(data);
                                 },
                                 Session);
@@ -729,7 +734,7 @@ namespace WorkOrder
                                     {
                                         if (!success)
                                         {
-                                            FinishLoading();
+                                            FinishLoading(message);
                                             return;
                                         }
 
@@ -748,6 +753,7 @@ namespace WorkOrder
                                             UpdateSession(Session);
                                         }
 
+                                        LoadMore?.Invoke(data);
                                         AssignLoadWorkOrdersResult(data);
                                     },
                                     Session, true);
@@ -761,10 +767,11 @@ namespace WorkOrder
                                 {
                                     if (!success)
                                     {
-                                        FinishLoading();
+                                        FinishLoading(message);
                                         return;
                                     }
                                     
+                                    LoadMore?.Invoke(data);
                                     AssignLoadWorkOrdersResult(data);
                                 },
                                 Session, true);
@@ -782,11 +789,11 @@ namespace WorkOrder
             /// <param name="newOrders">Orders.</param>
             void AssignLoadWorkOrdersResult(BindList<Model.WorkOrder> newOrders)
             {
-                // Every page gets one trailing marker row: Empty when nothing came back,
-                // LoadComplete when fewer than Paging.Limit rows arrived, and LoadMore otherwise.
-                // For example, with a limit of 20, a page of 12 becomes 13 rows ending in
+                // Every page gets one trailing marker row: Empty when the first page came back
+                // empty, LoadComplete when fewer than Paging.Limit rows arrived, and LoadMore
+                // otherwise. For example, with a limit of 20, a page of 12 becomes 13 rows ending in
                 // LoadComplete, while a full page of 20 becomes 21 rows ending in LoadMore.
-                if (newOrders.IsEmpty)
+                if (newOrders.IsEmpty && Paging.Page == 1)
                 {
                     newOrders.Add(new Model.WorkOrder{ ItemType = ItemType.Empty });
                 }
@@ -831,9 +838,10 @@ namespace WorkOrder
                     }
                 } 
 
-                // A count of 1 or less means only the marker added above is present. The whole
-                // list is then replaced with a single Empty row, even on pages after the first.
-                if (newOrders.Count <= 1)
+                // A count of 1 or less on the first page means only the Empty marker is present.
+                // The whole list is then replaced with a single Empty row; an empty later page
+                // only appends its LoadComplete marker to the rows already shown.
+                if (newOrders.Count <= 1 && Paging.Page == 1)
                 {
                     var empty = new BindList<Model.WorkOrder>();
                     empty.Add(new Model.WorkOrder{ ItemType = ItemType.Empty });
@@ -855,6 +863,9 @@ namespace WorkOrder
             /// </summary>
             void FinishLoading(string errorMessage = null)
             {
+                // A next page that failed is asked for again on the next scroll, not skipped.
+                if (errorMessage != null && LoadingNextWO && Paging.Page > 1)
+                    Paging.Page--;
                 LoadingNextWO = false;
                 WoRefreshing = false;
                 IsBusy = false;

@@ -6,6 +6,7 @@ using WorkOrder.Model;
 using WorkOrder.ViewModel;
 using WorkOrder.Views.EditWorkOrder;
 using WorkOrder.Views.Home;
+using WorkOrder.Views.SearchWorkOrder;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -56,19 +57,30 @@ namespace WorkOrder.Tests
             Assert.NotNull(Row(page, "Staff"));
         }
 
-        [Fact] // J13: with 22 more orders the list holds two pages of 25; 104 ends the first, 102, 103 and 106 make the second
+        [Fact] // J13: with 22 more orders (107 to 128) the list holds two pages of 25, status descending; 108 ends the first, 107, 105 and 101 make the second
         public void SwipingShowsTheNextOrdersOwnDetailAndLoadsMoreAtTheEnd()
         {
-            var page = OpenDetail("104", () => { for (int i = 0; i < 22; i++) ListSearchJobsTests.Call("supervisor", "super123", "saveworkorder", new Dictionary<string, string> { ["description"] = "Extra " + i, ["building_id"] = "1" }); });
+            var page = OpenDetail("108", () => { for (int i = 0; i < 22; i++) ListSearchJobsTests.Call("supervisor", "super123", "saveworkorder", new Dictionary<string, string> { ["description"] = "Extra " + i, ["building_id"] = "1" }); });
             var carousel = Headless.RunOnUi(() => (CarouselPage)page.Parent);
             Assert.True(Headless.Until(() => carousel.Children.Count >= 28, 20000), "the carousel did not load the next page");
             Headless.WaitIdle();
             Assert.Equal(28, Headless.RunOnUi(() => carousel.Children.Count));
-            foreach (var id in new[] { "102", "103", "106" })
+            foreach (var id in new[] { "107", "105", "101" })
             {
                 AppHarness.Ui(() => carousel.CurrentPage = carousel.Children[carousel.Children.IndexOf(carousel.CurrentPage) + 1]);   // swipe left
                 Assert.True(Headless.Until(() => Row((WODetailPage)carousel.CurrentPage, "Work Order")?.Text == id, 20000), "not the detail of " + id);
             }
+
+            // the same from a keyword search's results ("1": every order, status ascending): 104 ends their first page
+            AppHarness.Ui(() => carousel.Navigation.PopAsync());
+            var home = AppHarness.On<WOHomePage>().VM;
+            AppHarness.Ui(() => home.SearchCommand.Execute(null));
+            ListSearchJobsTests.Keyword(AppHarness.On<WOSearchNewPage>().VM, "1", false);
+            Assert.True(Headless.Until(() => Headless.CurrentPage is WOHomePage && home.WorkOrders.Count(w => w.ItemType == ItemType.WO) == 25, 20000));
+            AppHarness.Ui(() => home.SelectedItemCommand.Execute(home.WorkOrders.First(w => w.ID == "104")));
+            page = AppHarness.On<WODetailPage>();
+            carousel = Headless.RunOnUi(() => (CarouselPage)page.Parent);
+            Assert.True(Headless.Until(() => carousel.Children.Count >= 28, 20000), "the carousel did not load the next page of the search");
         }
 
         [Fact]

@@ -43,9 +43,9 @@ namespace WorkOrder.Tests
             req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", JsonNode.Parse(login.Content.ReadAsStringAsync().Result)["access_token"].ToString());
             return Http.Send(req).Content.ReadAsStringAsync().Result;
         }
-        /// <summary>The orders the server lists for the user (status ascending, as the app asks), each as the order object.</summary>
+        /// <summary>The orders the server lists for the user (status descending, as the app asks for every role but the worker), each as the order object.</summary>
         static JsonObject[] Orders(string user, string password) =>
-            JsonNode.Parse(Call(user, password, "getworkorderlist?order_field=status_id&limit=500&page=1&order_type=asc")).AsArray().Select(e => (JsonObject)((JsonObject)e).First().Value).ToArray();
+            JsonNode.Parse(Call(user, password, "getworkorderlist?order_field=status_id&limit=500&page=1&order_type=desc")).AsArray().Select(e => (JsonObject)((JsonObject)e).First().Value).ToArray();
         static string[] Ids(IEnumerable<JsonObject> orders) => orders.Select(o => o["workorder_id"].ToString()).ToArray();
         static string F(JsonObject o, string key) => o[key]?.ToString() ?? "";
         /// <summary>Saves an advanced search as the user's default query on the server (setup for saved queries).</summary>
@@ -80,7 +80,7 @@ namespace WorkOrder.Tests
         }
         static SearchWoMenu Menu(WOSearchNewVM hub, Func<SearchWoMenu, bool> match) => hub.Menus.SelectMany(s => s).First(match);
         static void Select(object row) => Ui(() => Find<ListView>().SelectedItem = row);
-        static void Keyword(WOSearchNewVM hub, string keyword, bool withinFilters)
+        internal static void Keyword(WOSearchNewVM hub, string keyword, bool withinFilters)
         {
             var row = Headless.RunOnUi(() => Menu(hub, m => m.Type == 2));
             Ui(() => { row.Param = keyword; row.UseCurrentFilters = withinFilters; row.ItemCommand.Execute(row); });   // the Go label
@@ -112,24 +112,37 @@ namespace WorkOrder.Tests
             Headless.WaitIdle();
         }
 
-        [Fact] // J10: first page in the order asked, the load row brings the next page and then the end row; pull to refresh reloads
+        [Fact] // J10: first page in the order asked, the load row brings the next page (none: the end row stays under the list) and then the end row;
+               // pull to refresh reloads; a next page that failed comes with the next scroll
         public void HomeListPagesToTheEndThenShowsTheEndRowAndPullToRefreshReloads()
         {
             AppHarness.Start();
-            for (int i = 0; i < 22; i++) Call("supervisor", "super123", "saveworkorder", new Dictionary<string, string> { ["description"] = "Extra " + i, ["building_id"] = "1" });
+            for (int i = 0; i < 19; i++) Call("supervisor", "super123", "saveworkorder", new Dictionary<string, string> { ["description"] = "Extra " + i, ["building_id"] = "1" });
             SignIn("supervisor", "super123", false);
-            var all = Ids(Orders("supervisor", "super123"));
-            var rows = ShowsOrders(all.Take(25), true);
+            var all = Ids(Orders("supervisor", "super123"));      // 25: one full page, the next one empty
+            var rows = ShowsOrders(all, true);
             Assert.Equal(ItemType.LoadMore, rows.Last().ItemType);
 
             var list = Headless.RunOnUi(() => Find<ListView>());
             Ui(() => list.SendCellAppearing(list.TemplatedItems[25]));     // the load row scrolls into view
+            Headless.WaitIdle();
             rows = ShowsOrders(all, true);
             Assert.Same(home.Resources["endTemplate"], Headless.RunOnUi(() => ((DataTemplateSelector)list.ItemTemplate).SelectTemplate(rows.Last(), list)));
 
-            Call("supervisor", "super123", "saveworkorder", new Dictionary<string, string> { ["description"] = "After refresh", ["building_id"] = "1" });
+            for (int i = 0; i < 3; i++) Call("supervisor", "super123", "saveworkorder", new Dictionary<string, string> { ["description"] = "After refresh " + i, ["building_id"] = "1" });
             Ui(() => list.BeginRefresh());
-            ShowsOrders(Ids(Orders("supervisor", "super123")).Take(25), true);
+            all = Ids(Orders("supervisor", "super123"));
+            ShowsOrders(all.Take(25), true);
+
+            Environment.SetEnvironmentVariable("WORKORDER_SERVER", AppHarness.ServerUrl.TrimEnd('/') + "/unreachable");   // the network is gone
+            try
+            {
+                Ui(() => list.SendCellAppearing(list.TemplatedItems[25]));
+                Assert.Equal("Offline", AppHarness.Answer("OK").Title);
+            }
+            finally { Environment.SetEnvironmentVariable("WORKORDER_SERVER", AppHarness.ServerUrl); }
+            Ui(() => list.SendCellAppearing(list.TemplatedItems[25]));     // and back: the load row scrolls into view again
+            ShowsOrders(all, true);
         }
 
         [Fact] // J11: the Reset bar clears the active query and reloads the plain list
