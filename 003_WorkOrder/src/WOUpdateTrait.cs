@@ -116,9 +116,7 @@ namespace WorkOrder
 				if (vm.FileUpdated)
 				{
 					jalneRo.AppExtensions.DebugPrint("Updating File...");
-					// ConfigureAwait(false) means the rest of the method, including the view-model
-					// property updates, may run off the UI thread.
-					var woFileUploaded = await vm.UpdateWOFile(woID).ConfigureAwait(false);
+					var woFileUploaded = await vm.UpdateWOFile(woID);
 					if (woFileUploaded)
 					{
 						// Clearing the path after a successful upload stops the same file from
@@ -169,7 +167,8 @@ namespace WorkOrder
 			catch (Exception ex)
 			{
 				ex.PrintStackTrace();
-				// The loading flags are not reset on this path.
+				vm.IsUpdating = false;
+				vm.IsLoading = false;
 				return new WOUpdate(false, default, ex.Message);
 			}
 		}

@@ -31,10 +31,11 @@ namespace WorkOrder.Tests
 
         static WOHomePageVM home;
 
-        // Signs in to North Campus as `user`, taps work order `id` on the home list, and turns on edit when asked.
-        static WODetailPage OpenDetail(string id, string user = "admin", string password = "admin123", bool edit = true)
+        // Signs in to North Campus as `user` (after `seed` has run on the server), taps work order `id` on the home list, and turns on edit when asked.
+        static WODetailPage OpenDetail(string id, string user = "admin", string password = "admin123", bool edit = true, Action seed = null)
         {
             AppHarness.Start();
+            seed?.Invoke();
             Assert.True(Headless.Until(() => AppHarness.Find<ListView>()?.ItemsSource?.Cast<ServerModel>().Any() == true, 20000));
             AppHarness.SignIn("North Campus", user, password);
             home = On<WOHomePage>().VM;
@@ -115,6 +116,16 @@ namespace WorkOrder.Tests
             var row = Headless.RunOnUi(() => home.WorkOrders.First(w => w.ID == "101"));
             Assert.Equal("Sink fixed, washer replaced", row.Description);
             Assert.Equal("Science Center", row.Building.Name);
+
+            // the description of the order before it, edited next, is that order's alone
+            var carousel = Headless.RunOnUi(() => (CarouselPage)page.Parent);
+            Ui(() => carousel.CurrentPage = carousel.Children[carousel.Children.IndexOf(page) - 1]);   // swipe right
+            var other = Headless.RunOnUi(() => (WODetailPage)carousel.CurrentPage);
+            Ui(() => other.VM.EditCommand.Execute(null));
+            Assert.True(Headless.Until(() => other.VM.IsEdit, 20000));
+            EditDescription(other, "Windows too");
+            Assert.Equal("Windows too", Row(other, "Description").Text);
+            Assert.Equal("Sink fixed, washer replaced", Row(page, "Description").Text);
         }
 
         [Fact]
@@ -168,17 +179,18 @@ namespace WorkOrder.Tests
             Assert.Equal("09:30:00", wo["scheduled_maintenance_scheduled_time_start"].ToString());
         }
 
-        [Fact]
+        [Fact] // on an equipment order that has no equipment yet (107)
         public void EquipmentTypeAndItemAreSaved()
         {
-            var page = OpenDetail("103", "supervisor", "super123");
+            var page = OpenDetail("107", "supervisor", "super123", seed: () => ListSearchJobsTests.Call("supervisor", "super123", "saveworkorder",
+                new Dictionary<string, string> { ["description"] = "Chiller check", ["building_id"] = "1", ["location_id"] = "12", ["category_of_request_id"] = "3", ["sm_is_scheduled"] = "2" }));
             Tap(page, "Equip Type");
             Choose(page, "Air handlers");
             Tap(page, "Equipment");
             Choose(page, "Rooftop Unit");
             Done(page);
 
-            Assert.Equal("2", Stored("103")["workorder_equipment_id"].ToString());
+            Assert.Equal("2", Stored("107")["workorder_equipment_id"].ToString());
             Assert.Equal("Rooftop Unit", Row(page, "Equipment").Text);
         }
 
@@ -203,12 +215,25 @@ namespace WorkOrder.Tests
             Assert.Equal("2 recipient(s)", Row(page, "Notifications").Text);
         }
 
-        [Fact]
+        // Attaches a file to order `id` on the server, as its requester does from elsewhere.
+        static void Attach(string id, string name, byte[] bytes)
+        {
+            var site = AppHarness.ServerUrl.TrimEnd('/') + "/north/";
+            var login = Http.PostAsync(site + "oauth2/usercredential", new FormUrlEncodedContent(new Dictionary<string, string> { ["grant_type"] = "password", ["username"] = "requester", ["password"] = "req123" })).Result;
+            var req = new HttpRequestMessage(HttpMethod.Post, site + "api/addfiletoworkorder") { Content = new MultipartFormDataContent { { new StringContent(id), "workorder_id" }, { new ByteArrayContent(bytes), "uploadFile", name } } };
+            req.Headers.Authorization = new AuthenticationHeaderValue("Bearer", JsonNode.Parse(login.Content.ReadAsStringAsync().Result)["access_token"].ToString());
+            Http.Send(req);
+        }
+
+        [Fact] // 102, the requester's other order, holds a file of the same name
         public void FileIsUploadedListedOpenedSharedAndRemoved()
         {
-            var page = OpenDetail("101", "requester", "req123", edit: false);
+            var png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
+            var page = OpenDetail("101", "requester", "req123", edit: false, seed: () => Attach("102", "leak.png", png.Append((byte)0).ToArray()));
+            var offUi = new List<string>();     // the page's bound properties that changed off the UI thread (a phone's views allow none)
+            page.VM.PropertyChanged += (s, e) => { if (!Headless.IsUiThread) offUi.Add(e.PropertyName); };
             var path = Path.Combine(AppHarness.DataFolder, "leak.png");
-            File.WriteAllBytes(path, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg=="));
+            File.WriteAllBytes(path, png);
             void Reply(Dialog d) => d.Reply(d.TakesText ? path : d.Choices.Contains("Pick File") ? "Pick File" : d.Choices[0]);
             Headless.Asked += Reply;
             try
@@ -220,12 +245,22 @@ namespace WorkOrder.Tests
             Headless.WaitIdle();
             Assert.Equal("leak.png", Stored("101")["uploaded_file_filename"].ToString());
 
+            var carousel = Headless.RunOnUi(() => (CarouselPage)page.Parent);
+            Ui(() => carousel.CurrentPage = carousel.Children[carousel.Children.IndexOf(page) - 1]);   // swipe right, to 102
+            var other = Headless.RunOnUi(() => (WODetailPage)carousel.CurrentPage);
+            Assert.True(Headless.Until(() => Row(other, "File")?.Text == "leak.png", 20000));
+            Ui(() => ((DeletableDetailPageItemAction)Row(other, "File")).DownloadCommand.Execute(null));
+            Assert.Equal(png.Append((byte)0), File.ReadAllBytes(On<WOViewImagePage>().VM.ImagePath));
+            Ui(() => other.Navigation.PopAsync());
+            Ui(() => carousel.CurrentPage = page);
+            Assert.True(Headless.Until(() => Headless.CurrentPage == page, 20000));
+
             var file = (DeletableDetailPageItemAction)Row(page, "File");
             Assert.True(file.CanDeleteFile);
-            File.Delete(jalneRo.Services.AppService.MockService.PathCombine("leak.png") ?? "");
             Ui(() => file.DownloadCommand.Execute(null));
             var image = On<WOViewImagePage>();
             Assert.Equal("leak.png", image.Title);
+            Assert.Equal(png, File.ReadAllBytes(image.VM.ImagePath));
             var shared = new List<string>();
             void Record(string kind, string text) { if (kind == "intent") shared.Add(text); }
             Headless.Recorded += Record;
@@ -239,6 +274,18 @@ namespace WorkOrder.Tests
             Assert.True(Headless.Until(() => Row(page, "File")?.Text == "---", 20000));
             Headless.WaitIdle();
             Assert.Equal("0", Stored("101")["wo_uploaded_file_id"].ToString());
+
+            // in edit mode the file picked is uploaded by the save
+            File.WriteAllBytes(path = Path.Combine(AppHarness.DataFolder, "pipe.png"), png);
+            Ui(() => page.VM.EditCommand.Execute(null));
+            Assert.True(Headless.Until(() => page.VM.IsEdit, 20000));
+            Headless.Asked += Reply;
+            try { Tap(page, "File"); Assert.True(Headless.Until(() => Row(page, "File")?.Text == "pipe.png", 20000)); }
+            finally { Headless.Asked -= Reply; }
+            Done(page);
+            Assert.Equal("pipe.png", Stored("101")["uploaded_file_filename"].ToString());
+            Assert.Equal("pipe.png", Row(page, "File").Text);
+            Assert.Empty(offUi);
         }
 
         // The approve/reject button, its notes saved; then the status on the server and the home row.
@@ -282,23 +329,43 @@ namespace WorkOrder.Tests
             Assert.Equal("REJECTED", row.TextStatus);
             Assert.Equal(AppUtils.WoColor(WOStatus.WOStatusRejected).ToHex(), row.ColorStatus);
             Assert.Equal(((int)WOStatus.WOStatusRejected).ToString(), wo["workorder_status"].ToString());
+
+            // activated again (no notes asked): the page changes only on the UI thread, as a phone's views need
+            var offUi = new List<string>();
+            page.VM.PropertyChanged += (s, e) => { if (!Headless.IsUiThread) offUi.Add(e.PropertyName); };
+            var buttons = Buttons(page);
+            Assert.Equal("Activate", buttons.PositiveTitle);
+            Ui(() => buttons.PositiveCommand.Execute(null));
+            Assert.True(Headless.Until(() => Row(page, "Status")?.Text == "NEW", 20000));
+            Headless.WaitIdle();
+            Assert.Equal(((int)WOStatus.WOStatusNew).ToString(), Stored("105")["workorder_status"].ToString());
+            Assert.Empty(offUi);
         }
 
         [Fact]
         public void DeleteRemovesTheWorkOrderFromTheList()
         {
-            var page = OpenDetail("101", "requester", "req123", edit: false);
-            var buttons = Buttons(page);
-            Ui(() => buttons.NegativeCommand.Execute(null));
-            AppHarness.Answer("Remove WO");
-            AppHarness.Answer("Yes");
-            Assert.Equal("Delete WorkOrder #101 successfully.", AppHarness.Answer("OK").Message);
-            Headless.WaitIdle();
+            // the requester's 107 comes between 102 and 101, and goes first, after 101 has been seen
+            var page = OpenDetail("101", "requester", "req123", edit: false, seed: () => ListSearchJobsTests.Call("requester", "req123", "saveworkorder",
+                new Dictionary<string, string> { ["description"] = "Door sticks", ["building_id"] = "1" }));
+            void Delete(WODetailPage p, string id)
+            {
+                var buttons = Buttons(p);
+                Ui(() => buttons.NegativeCommand.Execute(null));
+                AppHarness.Answer("Remove WO");
+                AppHarness.Answer("Yes");
+                Assert.Equal($"Delete WorkOrder #{id} successfully.", AppHarness.Answer("OK").Message);
+                Headless.WaitIdle();
+            }
+            var carousel = Headless.RunOnUi(() => (CarouselPage)page.Parent);
+            Ui(() => carousel.CurrentPage = carousel.Children[carousel.Children.IndexOf(page) - 1]);   // swipe right, to 107
+            Delete(Headless.RunOnUi(() => (WODetailPage)carousel.CurrentPage), "107");
+            Ui(() => carousel.CurrentPage = page);
+            Delete(page, "101");
 
             Assert.Null(Stored("101"));
             var ids = Headless.RunOnUi(() => home.WorkOrders.Select(w => w.ID).Where(i => i != null).ToList());
-            Assert.DoesNotContain("101", ids);
-            Assert.Contains("102", ids);
+            Assert.Equal(new[] { "102" }, ids);
         }
     }
 }

@@ -2,6 +2,7 @@ using Acr.UserDialogs;
 using Plugin.FilePicker.Abstractions;
 using Plugin.GoogleClient;
 using ReactiveUI.Fody.Helpers;
+using Rg.Plugins.Popup.Events;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Services;
 using jalneRo;
@@ -268,11 +269,14 @@ namespace WorkOrder.ViewModel
                 Text = Description
             };
 
-            // This handler is added every time the command runs and is never removed, so after
-            // several edits one pop can run several handlers. The popup type and IsTextChanged
-            // check limit which of them do anything.
-            PopupNavigation.Instance.Popped += (sender, e) =>
+            // The handler is added every time the command runs, and removes itself when its own
+            // popup is popped.
+            EventHandler<PopupNavigationEventArgs> popped = null;
+            popped = (sender, e) =>
             {
+                if (e.Page != description)
+                    return;
+                PopupNavigation.Instance.Popped -= popped;
                 // Empty text is ignored, so the description cannot be cleared through this popup.
                 if (e.Page is EditDescriptionPopup popup && popup.IsTextChanged && popup.Text.IsNotEmpty())
                 {
@@ -282,6 +286,7 @@ namespace WorkOrder.ViewModel
                     UpdateItemsBinding();
                 }
             };
+            PopupNavigation.Instance.Popped += popped;
 
             await PageService.DisplayedPage.Navigation.PushPopupAsync(description);
         });
@@ -430,9 +435,7 @@ namespace WorkOrder.ViewModel
                 if (FileUpdated)
                 {
                     "Updating File...".DebugPrint();
-                    // ConfigureAwait(false) means the code after this point may run off the UI
-                    // thread, including the property changes and the SetData call further down.
-                    if (await UpdateWOFile(woID).ConfigureAwait(false) != null)
+                    if (await UpdateWOFile(woID) != null)
                     {
                         FilePath = null;
 
@@ -1991,9 +1994,7 @@ namespace WorkOrder.ViewModel
             {
                 IsLoading = true;
                 var id = CurrentWO.ID;
-                // ConfigureAwait(false) lets the code below run off the UI thread, which is why
-                // the rebinding is posted to the main thread.
-                var res = await DataService.ChangeStatus(id, status, Session, notes).ConfigureAwait(false);
+                var res = await DataService.ChangeStatus(id, status, Session, notes);
                 IsLoading = false;
                 if (res == null)
                 {
@@ -2055,7 +2056,7 @@ namespace WorkOrder.ViewModel
                 CurrentWO.WOFileDeleted = true;
                 CurrentWO.WOFile = null;
                 "Updating WO...".DebugPrint();
-                var res = await DataService.UpdateWorkOrder(CurrentWO, Session, isDeleteAttachment: true, recurringUpdate: CurrentWO.WOFileDeleted).ConfigureAwait(false);
+                var res = await DataService.UpdateWorkOrder(CurrentWO, Session, isDeleteAttachment: true, recurringUpdate: CurrentWO.WOFileDeleted);
 
                 if (res.ContainsKey("workorder_id"))
                 {
@@ -2096,9 +2097,10 @@ namespace WorkOrder.ViewModel
         ICommand DownloadCommand => new Command(async () =>
         {
             var uri = ImgPath;
-            // The local cache path is built from the attachment name, so the file is downloaded
-            // once and then reused.
-            var filePath = AppService.PathCombine(uri);
+            // The local cache path is built from the order ID and the attachment name, so the file
+            // is downloaded once and then reused, and another order's file of the same name is
+            // not shown instead.
+            var filePath = AppService.PathCombine($"{WoID}/{uri}");
 
             if (File.Exists(filePath))
             {
@@ -2111,6 +2113,7 @@ namespace WorkOrder.ViewModel
             else
             {
                 IsLoading = true;
+                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                 // int.Parse throws if the order ID is not numeric.
                 var api = $"{DataService.API.GetFileURL(int.Parse(WoID))}/{uri}";
                 ImgPath.DebugPrint("Download");
@@ -2230,7 +2233,7 @@ namespace WorkOrder.ViewModel
                         if (!IsEdit)
                         {
                             IsLoading = true;
-                            var updated = await UpdateWOFile(CurrentWO.ID).ConfigureAwait(false);
+                            var updated = await UpdateWOFile(CurrentWO.ID);
                             if (updated != null)
                             {
                                 ReachedMaxSize = false;
@@ -2813,8 +2816,8 @@ namespace WorkOrder.ViewModel
             var idCheck = SelectedEquipmentCategory == null ? (id == opt.Key) :
                                  withSelectedCategory ? (id == SelectedEquipmentCategory?.ID) : (id == opt.Key);
 
-            var optNameCheck = SelectedEquipmentCategory == null ? (name?.ToLower() == opt.Value.ToLower()) :
-                                 withSelectedCategory ? (name?.ToLower() == SelectedEquipmentCategory?.Text.ToLower()) : (name?.ToLower() == opt.Value.ToLower());
+            var optNameCheck = SelectedEquipmentCategory == null ? (name?.ToLower() == opt.Value?.ToLower()) :
+                                 withSelectedCategory ? (name?.ToLower() == SelectedEquipmentCategory?.Text.ToLower()) : (name?.ToLower() == opt.Value?.ToLower());
 
             if (idCheck || optNameCheck)
                 return true;
