@@ -1564,7 +1564,7 @@ namespace WorkOrder.ViewModel
             {
                 Title = "Staff",
                 Allow = Permission.CanEditWorkerCostHead,
-                Text = total != 0 ? $"$ {total:#,#.00}" : "$ 0.00",
+                Text = total != 0 ? $"$ {total:#,0.00}" : "$ 0.00",
                 ShowAmount = Role == WORole.Admin || Role == WORole.Supervisor,
                 ItemCommand = AddWorkerCommand
             });
@@ -1605,7 +1605,7 @@ namespace WorkOrder.ViewModel
             {
                 Title = "Materials",
                 Allow = Permission.CanEditMaterialCostHead,
-                Text = total != 0 ? $"$ {total:#,#.00}" : "$ 0.00",
+                Text = total != 0 ? $"$ {total:#,0.00}" : "$ 0.00",
                 ShowAmount = Role == WORole.Admin || Role == WORole.Supervisor,
                 ItemCommand = AddMaterialCommand
             });
@@ -1646,7 +1646,7 @@ namespace WorkOrder.ViewModel
             {
                 Title = "Inventory",
                 Allow = true,
-                Text = Role != WORole.Staff ? (total != 0 ? $"$ {total:#,#.00}" : "$ 0.00") : null,
+                Text = Role != WORole.Staff ? (total != 0 ? $"$ {total:#,0.00}" : "$ 0.00") : null,
                 ShowAmount = Role == WORole.Admin || Role == WORole.Supervisor,
                 ItemCommand = AddInventoryCommand
             });
@@ -3149,7 +3149,7 @@ namespace WorkOrder.ViewModel
             {
                 Title = "Supply/Parts",
                 Allow = true,
-                Text = total != 0 ? $"$ {total:#,#.00}" : "$ 0.00",
+                Text = total != 0 ? $"$ {total:#,0.00}" : "$ 0.00",
                 ShowAmount = Role == WORole.Admin || Role == WORole.Supervisor,
                 ItemCommand = AddSupplayPart
             });
