@@ -85,10 +85,7 @@ namespace AndroidX.Core.Content
 			throw new Android.Content.Res.Resources.NotFoundException("Resource ID #0x" + id.ToString("x"));
 		}
 	}
-}
 
-namespace AndroidX.Core.Content
-{
 	public class FileProvider : Java.Lang.Object
 	{
 		/// <summary>A content:// URI for the file, from the provider the app's manifest declares for the authority.</summary>
