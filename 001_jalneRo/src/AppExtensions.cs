@@ -144,12 +144,12 @@ namespace jalneRo
             if (source.ToList().Count <= 0)
                 return "";
 
-            string tmp = "";
+            string joined = "";
             // No separator is added while the result is still empty. ["", "a", "b"] with "," gives
             // "a,b".
             foreach (var item in source)
-                tmp += tmp.IsEmpty() ? item : seperateBy + item;
-            return tmp;
+                joined += joined.IsEmpty() ? item : seperateBy + item;
+            return joined;
         }
 
         public static int ParseInt(this string source, int defValue = 0)
@@ -343,8 +343,7 @@ namespace jalneRo
             int alpha = (int)(color.A * 255);
 
             // ARGB order, so opaque red gives "#FFFF0000".
-            var hex = $"#{alpha:X2}{red:X2}{green:X2}{blue:X2}";
-            return hex;
+            return $"#{alpha:X2}{red:X2}{green:X2}{blue:X2}";
         }
 
     }

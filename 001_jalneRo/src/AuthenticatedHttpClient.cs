@@ -37,12 +37,11 @@ namespace jalneRo
                 if (!isConnected.Key) {
                     // Offline requests never reach the network; callers get a synthetic 408 whose
                     // reason reads "OFFLINE - " plus the message from NetworkCheck.
-                    HttpResponseMessage _r = new HttpResponseMessage(HttpStatusCode.RequestTimeout)
+                    return new HttpResponseMessage(HttpStatusCode.RequestTimeout)
                     {
                         ReasonPhrase = String.Format("{0} - {1}", "OFFLINE", isConnected.Value),
                         RequestMessage = request,
                     };
-                    return _r;
                 }
             }
             request.RequestUri.AbsoluteUri.DebugPrint(DebugWithRefit ? "Refit-RequestURL" : "RequestURL");
@@ -53,20 +52,20 @@ namespace jalneRo
                 // Basic scheme takes the stored credential; any other scheme, such as Bearer, gets
                 // the current token.
                 if (authenticationHeaderValue.Scheme.ToLower() == "basic") {
-                    String basicAuth = (this.getBasicAuth?.Invoke());
-                    request.Headers.Authorization = new AuthenticationHeaderValue(authenticationHeaderValue.Scheme, (basicAuth).Coalesce());
+                    String basicAuth = this.getBasicAuth?.Invoke();
+                    request.Headers.Authorization = new AuthenticationHeaderValue(authenticationHeaderValue.Scheme, basicAuth.Coalesce());
                 } else {
-                    String token = (await this.getToken.Invoke().ConfigureAwait(false));
-                    request.Headers.Authorization = new AuthenticationHeaderValue(authenticationHeaderValue.Scheme, (token).Coalesce());
+                    String token = await this.getToken.Invoke().ConfigureAwait(false);
+                    request.Headers.Authorization = new AuthenticationHeaderValue(authenticationHeaderValue.Scheme, token.Coalesce());
                     (String.IsNullOrEmpty(token) ? "<none>" : "<set>").DebugPrint(DebugWithRefit ? "Refit-Token" : "Token");
                 }
             }
             if (request.Method == HttpMethod.Get) {
                 "GET".DebugPrint(DebugWithRefit ? "Refit-RequestMethod" : "RequestMethod");
             } else if (request.Method == HttpMethod.Post) {
-                if (request.Content is MultipartFormDataContent) {
+                if (request.Content is MultipartFormDataContent multipart) {
                     "POST-M".DebugPrint(DebugWithRefit ? "Refit-RequestMethod" : "RequestMethod");
-                    var contentType = (request.Content as MultipartFormDataContent)?.Headers?.ContentType;
+                    var contentType = multipart.Headers?.ContentType;
                     if (contentType != null) contentType.MediaType.DebugPrint("ContentType");
                 } else {
                     "POST".DebugPrint(DebugWithRefit ? "Refit-RequestMethod" : "RequestMethod");
@@ -79,8 +78,7 @@ namespace jalneRo
                     strParam.DebugPrint(DebugWithRefit ? "Refit-RequestParam" : "RequestParam");
                 }
             }
-            HttpResponseMessage httpResponseMessage;
-            httpResponseMessage = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
+            HttpResponseMessage httpResponseMessage = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
             try {
                 // The response body is read here and again below; this relies on the content being
                 // readable twice.

@@ -77,7 +77,7 @@ namespace jalneRo
 				res.AddRange(DateTimeFormat.Where(item => !AllowedDateTimeFormat.Contains(item)));
 			var converter = new JsonDateTimeConverter
 			{
-				DateTimeFormat = res.ToList()[0],// Init DateTimeFomat, if want extend different DateTIme format convert as default, use [DateTimeFormat] after initiate this Class instance
+				DateTimeFormat = res[0],// Init DateTimeFomat, if want extend different DateTIme format convert as default, use [DateTimeFormat] after initiate this Class instance
 			Culture = System.Globalization.CultureInfo.InvariantCulture
 			};
 			converter.DateTimeFormats.AddRange(res);

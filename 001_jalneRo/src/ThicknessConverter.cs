@@ -14,7 +14,7 @@ namespace jalneRo
 			
 			// Null, empty or whitespace input throws.
 			if (value.IsEmpty())
-				throw new NullReferenceException($"{nameof(value)}");
+				throw new NullReferenceException(nameof(value));
 			
 			string[] values = value.Split(',');
 			var index = 0;

@@ -8,7 +8,7 @@ namespace jalneRo.DB
 {
     /// <summary>
     /// One SQLite file in the app's data folder: $WORKORDER_DATA when set, else the local
-    /// application data folder. The served SQLite build (e_sqlite3) cannot encrypt, so the key is
+    /// application data folder. The bundled SQLite build (e_sqlite3) cannot encrypt, so the key is
     /// not used.
     /// </summary>
     public class SQLiteDatabase
