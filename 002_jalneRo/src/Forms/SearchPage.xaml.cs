@@ -136,10 +136,10 @@ namespace jalneRo.Forms
         {
             // Wraps the synchronous getter in the async delegate shape. The awaited task is
             // already complete, so getData runs synchronously on the calling thread.
-            VM.SetData(async (_) =>
+            VM.SetData(async reload =>
             {
                 await Task.FromResult("");
-                return getData(_);
+                return getData(reload);
             });
             VM.Title = title;
             // Callbacks is combined with +=, so each call adds a handler and earlier ones stay
@@ -172,10 +172,10 @@ namespace jalneRo.Forms
 		public void SetData<T>(string title, Func<SelectionModel, T> callback, Func<bool, BindList<SelectionModel>> getData,
             Action<SelectionModel> onDelete = null) where T : Page, ISearchPageCallback
         {
-            VM.SetData(async (_) =>
+            VM.SetData(async reload =>
             {
                 await Task.FromResult("");
-                return getData(_);
+                return getData(reload);
             });
             VM.Title = title;
             VM.Callbacks += (arg) =>
@@ -201,15 +201,15 @@ namespace jalneRo.Forms
                 {
                     NavigationPage.SetHasBackButton(this, false);
                 });
-                var toolbar1 = new ToolbarItem
+                var deleteItem = new ToolbarItem
                 {
                     Text = "Delete",
                     IsDestructive = true
                 };
-                toolbar1.Clicked += DeleteClicked;
+                deleteItem.Clicked += DeleteClicked;
                 // A new item is added each time action mode starts. ToolbarItems.Clear in
                 // OnActionModeEnded removes it.
-                ToolbarItems.Add(toolbar1);
+                ToolbarItems.Add(deleteItem);
             }
         }
 

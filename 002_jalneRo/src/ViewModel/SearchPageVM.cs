@@ -310,10 +310,10 @@ namespace jalneRo.ViewModel
                         await PageService.PopAsync(false);
                     }else if(action?.Key == SelectionItemAction.Push)
                     {
-                        var acb = action?.Value;
+                        var page = action?.Value;
                         // Marks only the pushed item as selected before pushing the page. The
                         // page's Callback pops it again once it is done.
-                        if (acb.PushedItem)
+                        if (page.PushedItem)
                         {
                             foreach (var item in MData)
                             {
@@ -323,9 +323,9 @@ namespace jalneRo.ViewModel
                                     item.IsSelected = false;
                             }
                             Selections = new BindList<SelectionModel>(MData);
-                            acb.Callback += async () => await PageService.PopAsync(false);
-                            acb.SelectedItem = o;
-                            await PageService.PushAsync(acb as Page, false, true);
+                            page.Callback += async () => await PageService.PopAsync(false);
+                            page.SelectedItem = o;
+                            await PageService.PushAsync(page as Page, false, true);
                         }
                         else
                             await PageService.PopAsync(false);

@@ -94,11 +94,11 @@ namespace jalneRo.ViewModel
             if (getData == null)
                 return;
             IsLoading = true;
-            getData(false, new Action<BindList<SelectionModel>>(load =>
+            getData(false, load =>
             {
                 SetData(load);
                 IsLoading = false;
-            }));
+            });
         }
 
         public BindList<SelectionModel> DataSource
