@@ -55,7 +55,6 @@ namespace WorkOrder.ViewModel
         public void Popped()
         {
         }
-#pragma warning restore CS1998
         #endregion
 
         #region Constructor
@@ -202,15 +201,15 @@ namespace WorkOrder.ViewModel
             }
         }
 
-        private WorkOrder.Model.WorkOrder _orderor;
+        private WorkOrder.Model.WorkOrder _workOrder;
         private WorkOrder.Model.WorkOrder WorkOrder
         {
-            get => _orderor;
+            get => _workOrder;
             set
             {
-                if (Equals(_orderor, value))
+                if (Equals(_workOrder, value))
                     return;
-                _orderor = value;
+                _workOrder = value;
                 OnPropertyChanged(nameof(UpdateLocalWoFile));
                 OnPropertyChanged(nameof(WorkOrder));
             }
@@ -321,16 +320,16 @@ namespace WorkOrder.ViewModel
             {
                 // This branch is never taken because UseNewUpdate is always false; the legacy path
                 // below is the one that runs.
-                var i = await WOUpdateTrait.UpdateWOApi(this, wo, Session);
+                var update = await WOUpdateTrait.UpdateWOApi(this, wo, Session);
 
-                if (i.Status)
+                if (update.Status)
                 {
-                    Callback?.Invoke(i.WO, false);
-                    SetData(i.WO, true);
+                    Callback?.Invoke(update.WO, false);
+                    SetData(update.WO, true);
                 }
                 else
                 {
-                    ShowMessage(i.Message);
+                    ShowMessage(update.Message);
                 }
             }
             else
@@ -351,19 +350,19 @@ namespace WorkOrder.ViewModel
                     "Updating WO...".DebugPrint();
                     // When only the file was deleted, the update is sent without a remark, so
                     // removing an attachment does not add a note.
-                    var workorder = await DataService.UpdateWorkOrder(wo, Session,
+                    var updateResult = await DataService.UpdateWorkOrder(wo, Session,
                                                             isDeleteAttachment: wo.WOFileDeleted,
                                                             recurringUpdate: updateRecurring);
                     // The server reply counts as a success only if it contains "workorder_id"; any
                     // other dictionary is treated as a failure and only logged.
-                    if (workorder.ContainsKey("workorder_id"))
+                    if (updateResult.ContainsKey("workorder_id"))
                     {
                         needLoadWo = true;
                         "Updating WO Success".DebugPrint();
                     }
                     else
                     {
-                        $"Updating WO failed: {workorder}".DebugPrint();
+                        $"Updating WO failed: {updateResult}".DebugPrint();
                     }
                 }
 
@@ -628,11 +627,9 @@ namespace WorkOrder.ViewModel
         {
             if (!FileUpdated && IsEdit)
                 return null;
-            var res = FileObject != null ?
+            return FileObject != null ?
                 await DataService.PostWoFile(woid, FileObject, FilePath, Session) :
                 await DataService.PostWoFile(woid, FilePath, Session);
-
-            return res;
         }
 
         #region Start edit & save
@@ -794,16 +791,16 @@ namespace WorkOrder.ViewModel
         /// </summary>
         private string Description => DecodeHtml(CurrentWO.Description.Coalesce("").Replace("<br/>", "\n"));
 
-        private string _imgPat;
+        private string _imgPath;
         private Action<bool> _editStarted;
         private string ImgPath
         {
-            get => _imgPat;
+            get => _imgPath;
             set
             {
-                if (string.Equals(_imgPat, value))
+                if (string.Equals(_imgPath, value))
                     return;
-                _imgPat = value;
+                _imgPath = value;
                 OnPropertyChanged(nameof(DeleteMaterialCommand));
                 OnPropertyChanged(nameof(UpdateLocalWoFile));
                 OnPropertyChanged(nameof(DeleteInventoryCommand));
@@ -868,8 +865,7 @@ namespace WorkOrder.ViewModel
                                 (int)Occurring.YEARLY => "Year",
                                 _ => ""
                             };
-                            var i = CurrentWO.RepeatEvery ?? "";
-                            storage.Add($"Every: {i} {repeatString}");
+                            storage.Add($"Every: {CurrentWO.RepeatEvery ?? ""} {repeatString}");
 
                             if (repeat == (int)Occurring.MONTHLY)
                             {
@@ -1025,8 +1021,8 @@ namespace WorkOrder.ViewModel
                     if (Buildings.IsEmpty || reload)
                     {
                         Buildings.Clear();
-                        var building = await DataService.GetBuildings(Session);
-                        Buildings.AddRange(building, false);
+                        var buildings = await DataService.GetBuildings(Session);
+                        Buildings.AddRange(buildings, false);
                     }
 
                     var storage = new BindList<SelectionModel>();
@@ -1960,8 +1956,7 @@ namespace WorkOrder.ViewModel
             if (Role != WORole.Requester)
             {
                 var res = await PageService.DisplayActionSheet("Choose status update", "Cancel", null, "Complete", "Follow Up Needed", "On Hold");
-                var statusUpdate = "";
-                statusUpdate = res switch
+                var statusUpdate = res switch
                 {
                     "Complete" => "complete",
                     "Follow Up Needed" => "followup",
@@ -2552,15 +2547,15 @@ namespace WorkOrder.ViewModel
                 {
                     // Codes: 2 means equipment, 3 means recurring, 0 means neither.
                     CurrentWO.ScheduleMaintenance = $"{(CurrentWO.IsEquipment ? 2 : CurrentWO.IsRecurring ? 3 : 0)}";
-                    if (recurring.ContainsKey(0))
+                    if (recurring.ContainsKey((int)WOSaveFields.RepeatType))
                     {
-                        CurrentWO.RepeatType = recurring[0] as string;
+                        CurrentWO.RepeatType = recurring[(int)WOSaveFields.RepeatType] as string;
 
                         if (CurrentWO.RepeatType == $"{(int)Occurring.WEEKLY}")
                         {
                             // The weekday keys run 0 = Monday to 5 = Saturday; any other key is
                             // Sunday.
-                            var weekList = recurring[2] as Dictionary<int /*Day*/, bool>;
+                            var weekList = recurring[(int)WOSaveFields.RepeatWeeklyOn] as Dictionary<int /*Day*/, bool>;
                             var toList = "";
                             foreach (var i in weekList.Keys)
                             {
@@ -2575,13 +2570,13 @@ namespace WorkOrder.ViewModel
                         {
                             // A positive value at key 4 means a weekday within the month;
                             // otherwise a fixed day of month.
-                            CurrentWO.RepeatMonthlyOn = (int)recurring[4] > 0 ? "week" : "month";
+                            CurrentWO.RepeatMonthlyOn = (int)recurring[(int)WOSaveFields.RepeatOn] > 0 ? "week" : "month";
                         }
                     }
 
-                    if (recurring.ContainsKey(1))
+                    if (recurring.ContainsKey((int)WOSaveFields.RepeatEvery))
                     {
-                        CurrentWO.RepeatEvery = recurring[1] as string;
+                        CurrentWO.RepeatEvery = recurring[(int)WOSaveFields.RepeatEvery] as string;
                     }
 
                     if (recurring.ContainsKey((int)RecurringOption.RepeatOnMonth))
@@ -2593,7 +2588,7 @@ namespace WorkOrder.ViewModel
                     // EndOn date. Unused fields are reset so stale values are not sent.
                     switch ((int)recurring[(int)RecurringOption.EndType])
                     {
-                        case 0:
+                        case (int)WORecurringEnd.Never:
                             CurrentWO.RepeatEndType = "never";
                             CurrentWO.RepeatEndOn = null;
                             CurrentWO.RepeatAfter = "0";
@@ -2645,13 +2640,13 @@ namespace WorkOrder.ViewModel
         }
         Page ShowCompletion(Action<string> callback)
         {
-            var SelectedCompletion = CurrentWO.Completion;
+            var selectedCompletion = CurrentWO.Completion;
 
-            var eventPage = new AddWOPage(SelectedCompletion);
+            var eventPage = new AddWOPage(selectedCompletion);
             eventPage.SetCallback((obj) =>
             {
-                SelectedCompletion = obj;
-                CurrentWO.Completion = SelectedCompletion;
+                selectedCompletion = obj;
+                CurrentWO.Completion = selectedCompletion;
                 callback?.Invoke(Completion);
                 IsUpdated = true;
             });
@@ -2771,7 +2766,7 @@ namespace WorkOrder.ViewModel
         #region  Equipment 
         BindList<DetailPageItemOption> GetEquipmentItems()
         {
-            var list = new BindList<DetailPageItemOption>
+            return new BindList<DetailPageItemOption>
             {
                 new DetailPageItemOption(WODetailPageItemType.DETAIL){Title = "Equip Type", Text = CurrentWO.Equipment?.Category.Value,
                                     Allow = Permission.CanEditEquipment,
@@ -2790,8 +2785,6 @@ namespace WorkOrder.ViewModel
                     }
                 }
             };
-
-            return list;
         }
 
         SelectionModel _selectedEquipmentType;
@@ -3226,7 +3219,6 @@ namespace WorkOrder.ViewModel
             get => IsLoading; 
             set => IsLoading = value;
         }
-#pragma warning restore CS1998
         #endregion       
     }
 }
