@@ -1082,10 +1082,10 @@ namespace WorkOrder.ViewModel
                             {
                                 CategoryRequesters.AddRange(data);
                                 
-                                var data1 = new BindList<SelectionModel>();
+                                var selections = new BindList<SelectionModel>();
                                 foreach (var item in CategoryRequesters)
                                 {
-                                    data1.Add(new SelectionModel
+                                    selections.Add(new SelectionModel
                                     {
                                         ID = item.ID,
                                         Text = item.RC_Name,
@@ -1093,7 +1093,7 @@ namespace WorkOrder.ViewModel
                                     });
                                 }
 
-                                result?.Invoke(data1);
+                                result?.Invoke(selections);
                                 return;
                             }
 
@@ -1171,7 +1171,7 @@ namespace WorkOrder.ViewModel
                     }
 
                     UpdateItemsBinding();
-                    var pageSearchVM = new WOViewBy(woViewBy)
+                    var viewByPage = new WOViewBy(woViewBy)
                     {
                         PushedItem = searchWoSummary,
                         Viewed = ViewedBy
@@ -1179,23 +1179,22 @@ namespace WorkOrder.ViewModel
                     // The model chosen on the follow-up page is stored in the current ViewedBy,
                     // which was just created or updated above, so ViewedBy is non-null at this
                     // point.
-                    pageSearchVM.OnResponse += obj =>
+                    viewByPage.OnResponse += obj =>
                     {
                         ViewedBy.Model = obj;
                         UpdateItemsBinding();
                     };
-                    return pageSearchVM;
+                    return viewByPage;
                 },
                 (reload) =>
                 {
-                    var data = new BindList<SelectionModel>
+                    return new BindList<SelectionModel>
                     {
                         new SelectionModel {ID = "1", Text = "None", None = true},
                         new SelectionModel {ID = "2", Text = "#ID Range", IsNext = true},
                         new SelectionModel {ID = "3", Text = "Occurrence Date Range", IsNext = true},
                         new SelectionModel {ID = "4", Text = "Status Date Range", IsNext = true}
                     };
-                    return data;
                 });
             await PageService.PushAsync(select);
         }
@@ -1259,7 +1258,7 @@ namespace WorkOrder.ViewModel
                     {
                         if (SearchType == WOSearchType.AdvanceSearch)
                         {
-                            var dataSortByList = new BindList<SelectionModel>
+                            return new BindList<SelectionModel>
                             {
                                 new SelectionModel {ID = "1", Text = "ID", IsSelected = SortedBy?.ID == "1"},
                                 new SelectionModel {ID = "2", Text = "Status", IsSelected = SortedBy?.ID == "2"},
@@ -1270,21 +1269,19 @@ namespace WorkOrder.ViewModel
                                     IsSelected = SortedBy?.ID == "3"
                                 }
                             };
-                            return dataSortByList;
                         }
 
-                        var dataMySort = new BindList<SelectionModel>
+                        return new BindList<SelectionModel>
                         {
                             new SelectionModel
                                 {ID = "1", Text = "Newest to Oldest", IsSelected = SortedBy?.ID == "1"},
                             new SelectionModel
                                 {ID = "2", Text = "Oldest to Newest", IsSelected = SortedBy?.ID == "2"}
                         };
-                        return dataMySort;
                     }
                     // Date-range ID "0" means "All". SetFilterParam treats any other ID as making
                     // the view default.
-                    var dataSearchBy = new BindList<SelectionModel>
+                    return new BindList<SelectionModel>
                     {
                         new SelectionModel {ID = "0", Text = "All", IsSelected = DateRange?.ID == "0"},
                         new SelectionModel
@@ -1294,7 +1291,6 @@ namespace WorkOrder.ViewModel
                         new SelectionModel
                             {ID = "3", Text = "Next 60 days", IsSelected = DateRange?.ID == "3"}
                     };
-                    return dataSearchBy;
                 });
 
             await PageService.PushAsync(select);
@@ -1330,12 +1326,11 @@ namespace WorkOrder.ViewModel
                 },
                 reload =>
                 {
-                    var dataMySort = new BindList<SelectionModel>
+                    return new BindList<SelectionModel>
                     {
                         new SelectionModel {ID = "1", Text = "Newest to Oldest", IsSelected = SortType?.ID == "1"},
                         new SelectionModel {ID = "2", Text = "Oldest to Newest", IsSelected = SortType?.ID == "2"}
                     };
-                    return dataMySort;
                 });
             await PageService.PushAsync(select);
         }
@@ -1395,7 +1390,7 @@ namespace WorkOrder.ViewModel
         {
             ViewingParams.Clear();
 
-            var objStatusApprover = new BindList<ViewingModel>();
+            var rows = new BindList<ViewingModel>();
 
             // Defaults must be filled before the Str* values are read for the row text.
             SetDefaultValue(SearchType == WOSearchType.ParamSearch && Role == WORole.Requester);
@@ -1405,19 +1400,19 @@ namespace WorkOrder.ViewModel
                 #region AdvanceSearch
                 if (Role == WORole.Admin || Role == WORole.Employee)
                 {
-                    objStatusApprover.Add(new ViewingModel(true){ID = 1, Title = "Status", Value = StrStatus});
-                    objStatusApprover.Add(new ViewingModel(true){ID = 2, Title = "Building", Value = StrBuilding});
-                    objStatusApprover.Add(new ViewingModel(true){ID = 3, Title = "Location", Value = StrLocation});
-                    objStatusApprover.Add(new ViewingModel(true){ID = 4, Title = "Requested by", Value = StrRequester});
-                    objStatusApprover.Add(new ViewingModel(true){ID = 5, Title = "Assigned to", Value = StrAssigned});
-                    objStatusApprover.Add(new ViewingModel(true){ID = 6, Title = "Category of Request", Value = StrCategory});
-                    objStatusApprover.Add(new ViewingModel(true){ID = 7, Title = "View by", Value = StrViewBy});
-                    objStatusApprover.Add(new ViewingModel(true){ID = 8, Title = "Sort by", Value = StrSortBy});
-                    objStatusApprover.Add(new ViewingModel(true){ID = 9, Title = "Sort type", Value = StrSortType});
+                    rows.Add(new ViewingModel(true){ID = 1, Title = "Status", Value = StrStatus});
+                    rows.Add(new ViewingModel(true){ID = 2, Title = "Building", Value = StrBuilding});
+                    rows.Add(new ViewingModel(true){ID = 3, Title = "Location", Value = StrLocation});
+                    rows.Add(new ViewingModel(true){ID = 4, Title = "Requested by", Value = StrRequester});
+                    rows.Add(new ViewingModel(true){ID = 5, Title = "Assigned to", Value = StrAssigned});
+                    rows.Add(new ViewingModel(true){ID = 6, Title = "Category of Request", Value = StrCategory});
+                    rows.Add(new ViewingModel(true){ID = 7, Title = "View by", Value = StrViewBy});
+                    rows.Add(new ViewingModel(true){ID = 8, Title = "Sort by", Value = StrSortBy});
+                    rows.Add(new ViewingModel(true){ID = 9, Title = "Sort type", Value = StrSortType});
 
                     // Toggle row without IsData. It writes IsDefault directly instead of opening a
                     // picker.
-                    objStatusApprover.Add(new ViewingModel
+                    rows.Add(new ViewingModel
                     {
                         ID = 10, Title = "Set as default view", IsSelected = IsDefault,
                         SelectedChanged = selected => { IsDefault = selected; }
@@ -1425,7 +1420,7 @@ namespace WorkOrder.ViewModel
                     
                     // Text-entry row that writes QueryName directly. GoCommand requires this name
                     // when the default view is checked.
-                    objStatusApprover.Add(new ViewingModel(false, true)
+                    rows.Add(new ViewingModel(false, true)
                     {
                         ID = 11, Title = "Save", Value = QueryName,
                         ValueChanged = query => { QueryName = query; }
@@ -1438,22 +1433,22 @@ namespace WorkOrder.ViewModel
                 #region ParamSearch
                 if (Role == WORole.Approver)
                 {
-                    objStatusApprover.Add(new ViewingModel(true){ID = 12, Title = "Approver", Value = StrApprover});
-                    objStatusApprover.Add(new ViewingModel(true){ID = 13, Title = "Worker", Value = StrWorker});
+                    rows.Add(new ViewingModel(true){ID = 12, Title = "Approver", Value = StrApprover});
+                    rows.Add(new ViewingModel(true){ID = 13, Title = "Worker", Value = StrWorker});
                 }
                 else
                 {
-                    objStatusApprover.Add(new ViewingModel(true){ID = 1, Title = "Status", Value = StrStatus});
-                    objStatusApprover.Add(new ViewingModel(true){ID = 12, Title = "Approver", Value = StrApprover});
+                    rows.Add(new ViewingModel(true){ID = 1, Title = "Status", Value = StrStatus});
+                    rows.Add(new ViewingModel(true){ID = 12, Title = "Approver", Value = StrApprover});
                     if (Role != WORole.Requester)
-                        objStatusApprover.Add(new ViewingModel(true){ID = 13, Title = "Worker", Value = StrWorker});
+                        rows.Add(new ViewingModel(true){ID = 13, Title = "Worker", Value = StrWorker});
 
                     if (Role == WORole.Admin || Role == WORole.Requester)
                     {
-                        objStatusApprover.Add(new ViewingModel(true){ID = 14, Title = "Date Range", ByRange = true, Value = StrDateRange});
+                        rows.Add(new ViewingModel(true){ID = 14, Title = "Date Range", ByRange = true, Value = StrDateRange});
                         if (Role == WORole.Requester)
-                            objStatusApprover.Add(new ViewingModel(true){ID = 8, Title = "Sort by date submited", Value = StrSortBy});
-                        objStatusApprover.Add(new ViewingModel
+                            rows.Add(new ViewingModel(true){ID = 8, Title = "Sort by date submited", Value = StrSortBy});
+                        rows.Add(new ViewingModel
                         {
                             ID = 10, Title = "Set as my default view", IsSelected = IsDefault,
                             SelectedChanged = selected => { IsDefault = selected; }
@@ -1463,7 +1458,7 @@ namespace WorkOrder.ViewModel
                 #endregion
             }
 
-            ViewingParams.AddRange(objStatusApprover);
+            ViewingParams.AddRange(rows);
         }
 
         #region String Result

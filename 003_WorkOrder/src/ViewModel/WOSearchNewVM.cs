@@ -140,10 +140,9 @@ namespace WorkOrder.ViewModel
                 {
                     if (SavedFilterParam == null)
                         SavedFilterParam = new SearchFilterParam();
-                    var sfp = SavedFilterParam;
-                    if (sfp.DateRange == null)
+                    if (SavedFilterParam.DateRange == null)
                     {
-                        sfp.DateRange = new SelectionModel() { Text = "All", IsSelected = true };
+                        SavedFilterParam.DateRange = new SelectionModel() { Text = "All", IsSelected = true };
                     }
                     // Coalesce maps an empty stored preference to "0", so the date range ID is
                     // never left empty.
@@ -366,7 +365,7 @@ namespace WorkOrder.ViewModel
                 // This builds the selection list. A row is marked when it matches the advanced
                 // settings' query, then the selected query, then the temporary query from SetData;
                 // -1 matches nothing.
-                void GET()
+                void FillResult()
                 {
                     var list = new BindList<SelectionModel>();
                     foreach (var model in _savedQuery)
@@ -394,13 +393,13 @@ namespace WorkOrder.ViewModel
                         if (s)
                         {
                             _savedQuery.AddRange(d, false);
-                            GET();
+                            FillResult();
                         }
                         else
                             result?.Invoke(null);
                     }, Session);
                 }else
-                    GET();
+                    FillResult();
             }).SetOnDelete(async (itemToDelete) =>
             {
                 // The index is found before the server call and reused in the callback. The list
@@ -598,12 +597,10 @@ namespace WorkOrder.ViewModel
 
             if (!queryResult.Status.IsEmpty())
             {
-                int total;
                 // Status is a bit mask stored as text. A non-numeric value gives -1 and adds no
                 // statuses. For example, if Complete's code is 1 and New's is 4, a value of "5"
                 // selects both.
-                var isInt = int.TryParse(queryResult.Status, out var intRes);
-                total = isInt ? intRes : -1; 
+                var total = int.TryParse(queryResult.Status, out var intRes) ? intRes : -1; 
                 var result = new BindList<WOStatus>();
                 if (total > 0)
                 {
@@ -663,11 +660,11 @@ namespace WorkOrder.ViewModel
             // matching building is ignored.
             if (!queryResult.LocationID.IsEmpty() && advance.Building != null)
             {
-                foreach (var building in advance.Building.Locations)
+                foreach (var location in advance.Building.Locations)
                 {
-                    if (building.ID == queryResult.LocationID)
+                    if (location.ID == queryResult.LocationID)
                     {
-                        advance.Location = building;
+                        advance.Location = location;
                         break;
                     }
                 }
