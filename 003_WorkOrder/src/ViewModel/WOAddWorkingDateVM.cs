@@ -192,7 +192,7 @@ namespace WorkOrder.ViewModel
       if (Expenses.IsEmpty || reload)
       {
         await this.DataService.GetExpenses(Session,
-        new WorkOrder.Delegates.ApiDelegate<BindList<ExpenseModel>>((s, d, a) =>
+        (s, d, a) =>
         {
           // On failure the list is shown empty and the cached expenses are kept.
           if (!s)
@@ -209,8 +209,7 @@ namespace WorkOrder.ViewModel
             Text = item.Name,
             IsSelected = item.ID == this.SelectedExpense?.ID
           }))); // Convert to SelectionModel
-        }
-          ));
+        });
         return;
       }
       else

@@ -152,12 +152,12 @@ namespace WorkOrder.ViewModel
             {
                 return new Command<WorkerDetailModel>(async (obj) =>
                 {
-                    var item = new WOStaffDetailPage(obj, PostNotes) { };
+                    var page = new WOStaffDetailPage(obj, PostNotes) { };
                     // The index is taken once, before the detail page opens. Both callbacks below
                     // use this stored index, not a fresh lookup. A negative value means the worker
                     // is not yet in Staffs, so saving adds the worker.
-                    var index = Staffs.FindIndex(item1 => item1.Worker.ID == obj.Worker.ID);
-                    item.SetCallback((workingDetail, update) =>
+                    var index = Staffs.FindIndex(item => item.Worker.ID == obj.Worker.ID);
+                    page.SetCallback((workingDetail, update) =>
                     {
                         // Notes come back with the edited worker and become the shared notes for
                         // the whole order. If workingDetail is null, PostNotes is set to null.
@@ -192,7 +192,7 @@ namespace WorkOrder.ViewModel
                             this.OnNotesUpdate?.Invoke(PostNotes, WorkOrder.TmpFilePath);
                         }
                     });
-                    await PageService.PushAsync(item);
+                    await PageService.PushAsync(page);
                 });
             }
         }

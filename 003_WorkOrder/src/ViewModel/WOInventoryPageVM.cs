@@ -613,9 +613,9 @@ namespace WorkOrder.ViewModel
                             {
                                 Expenses.AddRange(d, false);
                                 BindList<SelectionModel> list = new BindList<SelectionModel>();
-                                foreach (var oad in Expenses)
+                                foreach (var expense in Expenses)
                                 {
-                                    list.Add(new SelectionModel { ID = oad.ID, Text = $"{oad.Name}", IsSelected = oad.ID == SelectedExpense?.ID });
+                                    list.Add(new SelectionModel { ID = expense.ID, Text = $"{expense.Name}", IsSelected = expense.ID == SelectedExpense?.ID });
                                 }
                                 if (list.IsEmpty)
                                     list.Add(new SelectionModel { IsEmpty = true });
@@ -628,9 +628,9 @@ namespace WorkOrder.ViewModel
                     else
                     {
                         BindList<SelectionModel> list = new BindList<SelectionModel>();
-                        foreach (var banner in Expenses)
+                        foreach (var expense in Expenses)
                         {
-                            list.Add(new SelectionModel { ID = banner.ID, Text = $"{banner.Name}", IsSelected = banner.ID == SelectedExpense?.ID });
+                            list.Add(new SelectionModel { ID = expense.ID, Text = $"{expense.Name}", IsSelected = expense.ID == SelectedExpense?.ID });
                         }
                         if (list.IsEmpty)
                             list.Add(new SelectionModel { IsEmpty = true });

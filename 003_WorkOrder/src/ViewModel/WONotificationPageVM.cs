@@ -138,7 +138,7 @@ namespace WorkOrder.ViewModel
                     SendTO = SendToIds.IsEmpty() ? null :
                                          $"{SendToIds.Count} recipient{(SendToIds.Count > 1 ? "s" : "")}";
                 },
-                new SearchPageDelegate(async (reload, load) => {
+                async (reload, load) => {
                     // The admin list is fetched once and cached; later opens build the choices
                     // from the cache.
                     if (AdminList != null) {
@@ -174,7 +174,7 @@ namespace WorkOrder.ViewModel
                             load(list);
                         },
                         Session).ConfigureAwait(false);
-                }));
+                });
 
             await PageService.PushAsync(page);
         });

@@ -81,7 +81,7 @@ namespace WorkOrder.ViewModel
         /// <summary>
         /// With useYesNo the buttons read Yes/No, otherwise OK/Cancel; cancel has no action.
         /// </summary>
-        public void ShowConfirm(string message, string title, Action okOk, bool useYesNo = true) => ShowConfirm(message, okOk, title, useYesNo ? "Yes" : "OK", null, useYesNo ? "No" : "Cancel");
+        public void ShowConfirm(string message, string title, Action onOk, bool useYesNo = true) => ShowConfirm(message, onOk, title, useYesNo ? "Yes" : "OK", null, useYesNo ? "No" : "Cancel");
 
         public void ShowConfirm(string message, string title, string okButton, Action onOk, string cancelButton, Action onCancel) => ShowConfirm(message, onOk, title, okButton, onCancel, cancelButton);
 
