@@ -148,17 +148,17 @@ namespace WorkOrder.ViewModel
         public bool IsEdit { get; set; }
         public bool Edited { get; private set; }
 
-        WorkerDetailModel _staff;
+        WorkerDetailModel _worker;
         public WorkerDetailModel Worker
         {
-            get => _staff;
+            get => _worker;
             set
             {
-                if (Equals(_staff, value)) return;
-                SetValue(ref _staff, value, onChanged: () =>
+                if (Equals(_worker, value)) return;
+                SetValue(ref _worker, value, onChanged: () =>
                 {
-                    WorkerName = _staff?.Worker?.FullName;
-                    WorkingType = _staff?.WorkType?.Name;
+                    WorkerName = _worker?.Worker?.FullName;
+                    WorkingType = _worker?.WorkType?.Name;
                 });
                 OnPropertyChanged();
             }
@@ -239,14 +239,14 @@ namespace WorkOrder.ViewModel
             ShowMessage("You only allowed to edit your own working date.");
         }
 
-        WorkerModel _worker;
+        WorkerModel _selectedWorker;
         public WorkerModel SelectedWorker
         {
-            get => _worker;
+            get => _selectedWorker;
             set
             {
-                if (Equals(_worker, value)) return;
-                SetValue(ref _worker, value, onChanged: () =>
+                if (Equals(_selectedWorker, value)) return;
+                SetValue(ref _selectedWorker, value, onChanged: () =>
                  {
                      WorkerName = value?.FullName;
                      if (!DetailSource.IsEmpty)
