@@ -77,11 +77,11 @@ namespace WorkOrder
                 // stops the command without changing the create mode.
                 if (Role == WORole.SITE_MANAGER || (Role == WORole.DISPATCHER && Session.UserInfo.AllowCreateRecurringWO))
                 {
-                    var page = await PageService.DisplayActionSheet("Create Work Order", "Cancel", null, new string []{"Create Regular Work Order", "Create Recurring Work Order"});
+                    var choice = await PageService.DisplayActionSheet("Create Work Order", "Cancel", null, new string []{"Create Regular Work Order", "Create Recurring Work Order"});
 
-                    if (page is "Create Regular Work Order" || page is "Create Recurring Work Order")
+                    if (choice is "Create Regular Work Order" || choice is "Create Recurring Work Order")
                     {
-                        Constants.CreateMode = page is "Create Recurring Work Order" ? CreateWorkOrderMode.Recurring : CreateWorkOrderMode.Regular;
+                        Constants.CreateMode = choice is "Create Recurring Work Order" ? CreateWorkOrderMode.Recurring : CreateWorkOrderMode.Regular;
                     }
 
                     else

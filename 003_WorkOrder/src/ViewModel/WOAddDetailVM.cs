@@ -34,13 +34,13 @@ namespace WorkOrder.ViewModel
 
             // Clears first so calling SetData again does not duplicate the groups.
             CompletionItems.Clear();
-            var add = Session.OptsFieldShown(FormOption.StartOn);
+            var start = Session.OptsFieldShown(FormOption.StartOn);
             var finish = Session.OptsFieldShown(FormOption.FinishOn);
 
             var dateList = new BindList<CompletionItemModel>();
             // Each date row appears only when its form option is shown; with both hidden the date
             // group is still added, empty.
-            if (add)
+            if (start)
             {
                 dateList.Add(new DateCompletionModel
                 {
@@ -111,7 +111,7 @@ namespace WorkOrder.ViewModel
                             {
                                 // The options are read again here so a hidden date field is
                                 // returned as default(DateTime) rather than its stale value.
-                                var add = Session.OptsFieldShown(FormOption.StartOn);
+                                var start = Session.OptsFieldShown(FormOption.StartOn);
                                 var finish = Session.OptsFieldShown(FormOption.FinishOn);
 
                                 // Copied to a local so an unsubscribe between the check and the
@@ -121,7 +121,7 @@ namespace WorkOrder.ViewModel
                                 {
                                     var completion = new CompletionModel
                                     {
-                                        StartDate = add ? StartDate : default(DateTime),
+                                        StartDate = start ? StartDate : default(DateTime),
                                         EndDate = finish ? FinishDate : default(DateTime),
                                         RequestedStartOn = RequestedStartOn,
                                         RequestedCompleteBy = RequestedCompleteBy

@@ -123,20 +123,20 @@ namespace WorkOrder.ViewModel
         {
             if (WorkOrder == null)
                 return;
-            var tmpStaffCost = 0.0;
+            var staffCost = 0.0;
             foreach (var worker in WorkOrder.Workers)
             {
-                tmpStaffCost += worker.TotalCost;
+                staffCost += worker.TotalCost;
             }
-            StaffCost = $"$ {(tmpStaffCost <= 0 ? 0 : tmpStaffCost):#,0.00}";
+            StaffCost = $"$ {(staffCost <= 0 ? 0 : staffCost):#,0.00}";
 
-            var tmpMaterialCost = 0.0;
+            var materialCost = 0.0;
             foreach (var material in WorkOrder.Materials)
             {
-                tmpMaterialCost += material.Cost;
+                materialCost += material.Cost;
             }
-            MaterialCost = $"$ {(tmpMaterialCost <= 0 ? 0 : tmpMaterialCost):#,0.00}";
-            var totalCost = tmpMaterialCost + tmpStaffCost;
+            MaterialCost = $"$ {(materialCost <= 0 ? 0 : materialCost):#,0.00}";
+            var totalCost = materialCost + staffCost;
             TotalCost = $"$ {(totalCost <= 0 ? 0 : totalCost):#,0.00}";
         }
 

@@ -120,7 +120,7 @@ namespace WorkOrder.ViewModel
                 int endType;
                 if (wo.RepeatEndType.IsEmpty())
                 {
-                    endType = 0;
+                    endType = (int) WORecurringEnd.Never;
                 }
                 else
                 {
@@ -133,7 +133,7 @@ namespace WorkOrder.ViewModel
                             endType = 2;
                             break;
                         default:
-                            endType = 0;
+                            endType = (int) WORecurringEnd.Never;
                             break;
                     }
                 }

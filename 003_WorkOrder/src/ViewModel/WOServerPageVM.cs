@@ -62,10 +62,10 @@ namespace WorkOrder.ViewModel {
                             await this.PageService.PushBeforeCurrent(new WOLoginPage(server));
                         }
                     } else {
-                        var vm = new ServerRefit();
-                        vm.OnNetworkOffline += this.NetworkOffline;
+                        var serverRefit = new ServerRefit();
+                        serverRefit.OnNetworkOffline += this.NetworkOffline;
 
-                        MServers = await vm.GetServers();
+                        MServers = await serverRefit.GetServers();
 
                         if (MServers == null) {
                             // A null result becomes a single placeholder row; its IsEmpty flag

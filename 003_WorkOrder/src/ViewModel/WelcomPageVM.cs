@@ -57,23 +57,23 @@ namespace WorkOrder.ViewModel
                 {
                     // Falls back to the shared session when the caller passes null; the callback
                     // stores the new token on RefitService before the session is saved.
-                    var tmpSession = await service.RefreshToken((session ?? WOBaseViewModel.Session), newToken =>
+                    var newSession = await service.RefreshToken((session ?? WOBaseViewModel.Session), newToken =>
                         {
                             RefitService.GetTokenFromLogin = newToken;
                             return true;
                         }, RefitService);
 
                     // A null session from the server counts as a failed refresh, not an exception.
-                    if (tmpSession == null)
+                    if (newSession == null)
                     {
                         return new RefreshResult("FAILED");
                     }
 
                     // The stored session is updated before the shared copy, so the result read
                     // back from the store below carries the new token.
-                    await WOBaseViewModel.Session.UpdateSession(tmpSession);
+                    await WOBaseViewModel.Session.UpdateSession(newSession);
 
-                    WOBaseViewModel.UpdateSession(tmpSession);
+                    WOBaseViewModel.UpdateSession(newSession);
 
                     return new RefreshResult(await this.DBService.GetSession(), true, null);
                 }
@@ -205,10 +205,10 @@ namespace WorkOrder.ViewModel
                 return;
             }
 
-            var deviceName = Preferences.Get("rwo-username", "", "rwo-fcm");
-            // Falls back to the user's first name when no saved device name exists.
+            var username = Preferences.Get("rwo-username", "", "rwo-fcm");
+            // Falls back to the user's first name when no saved username exists.
             var regResult = await this.DataService.RegisterDevice(WOBaseViewModel.Session.UserInfo.UserID,
-                deviceName.Coalesce(WOBaseViewModel.Session.UserInfo.FirstName), token);
+                username.Coalesce(WOBaseViewModel.Session.UserInfo.FirstName), token);
             if (regResult.Status)
             {
                 Preferences.Set("deviceRegistered", true, "rwo-fcm");
