@@ -53,8 +53,8 @@ namespace WorkOrder
 						break;
 				}
 
-				var picket = CrossFilePicker.Current;
-				var data   = await picket.PickFile(fileType);
+				var picker = CrossFilePicker.Current;
+				var data   = await picker.PickFile(fileType);
 				// Null means the user cancelled the picker, so nothing changes.
 				if (data is null)
 					return;
@@ -68,9 +68,9 @@ namespace WorkOrder
 		}
 
 		/// <summary>
-		/// Returns true when the size is within the attachment limit, not a formatted string.
+		/// Returns true when the size is within the attachment limit.
 		/// </summary>
-		public static bool FormatSize(long bytes)
+		public static bool IsWithinSizeLimit(long bytes)
 		{
 			int counter = 0;
 			decimal number = bytes;
@@ -106,7 +106,7 @@ namespace WorkOrder
 			#region paramExist
 			if (!(fileObject is null))
 			{
-				if (!FormatSize(fileObject.Length))
+				if (!IsWithinSizeLimit(fileObject.Length))
 				{
 					// ReachedMaxSize is only ever set to true here and never reset.
 					pick.ReachedMaxSize = true;
@@ -125,7 +125,7 @@ namespace WorkOrder
 			if (file.Exists)
 			{
 				var size = file.Length;
-				if (!FormatSize(size))
+				if (!IsWithinSizeLimit(size))
 				{
 					pick.ReachedMaxSize = true;
 					pick.FilePath = null;
@@ -181,8 +181,7 @@ namespace WorkOrder
 
 			try
 			{
-				var picket = PluginMedia;
-				var mediaFile = await picket.PickPhotoAsync(options);
+				var mediaFile = await PluginMedia.PickPhotoAsync(options);
 				// A null media file, from a cancelled pick, clears FilePath.
 				SetFilePath(mediaFile?.Path, pick);
 			}
@@ -213,8 +212,7 @@ namespace WorkOrder
 
 			try
 			{
-				var picket = PluginMedia;
-				var mediaFile = await picket.TakePhotoAsync(options);
+				var mediaFile = await PluginMedia.TakePhotoAsync(options);
 				SetFilePath(mediaFile?.Path, pick);
 			}
 			catch (Exception e)
