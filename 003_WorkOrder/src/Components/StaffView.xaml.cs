@@ -142,8 +142,8 @@ namespace WorkOrder.Components
                 obj.gridData.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
                 // The event delegates are read now, so handlers attached after this draw reach
                 // these rows only on the next redraw.
-                var pbor = new StaffItemView(item, obj.HoursChanged, obj.MinutesChanged, obj.DeleteEvent);
-                pbor.GestureRecognizers.Add(new TapGestureRecognizer()
+                var itemView = new StaffItemView(item, obj.HoursChanged, obj.MinutesChanged, obj.DeleteEvent);
+                itemView.GestureRecognizers.Add(new TapGestureRecognizer()
                 {
                     NumberOfTapsRequired = 1,
                     Command = new Command(() => {
@@ -152,7 +152,7 @@ namespace WorkOrder.Components
                         obj.DateSelected?.Invoke(item);
                     })
                 });
-                obj.gridData.Children.Add(pbor, 0, rowIndex);
+                obj.gridData.Children.Add(itemView, 0, rowIndex);
                 rowIndex++;
             }
             ScrollToLastItem(obj);

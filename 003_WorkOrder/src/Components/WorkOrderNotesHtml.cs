@@ -100,7 +100,7 @@ namespace WorkOrder.Components
         /// </summary>
         static void DrawItem(WorkOrderNotesHtml obj)
         {
-            var _I = 0;
+            var rowIndex = 0;
             obj.DataGrid.Children.Clear();
             // Row definitions are cleared too, otherwise rows left over from a longer list would
             // remain.
@@ -108,14 +108,14 @@ namespace WorkOrder.Components
 
             foreach (var item in obj.Sources)
             {
-                // One auto-height row per note; each view goes in column 0 at row _I, so three
+                // One auto-height row per note; each view goes in column 0 at row rowIndex, so three
                 // notes use rows 0, 1 and 2.
                 obj.DataGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto, });
 
-                var view = new WorkOrderNotes(item, _I);
+                var view = new WorkOrderNotes(item, rowIndex);
                 
-                obj.DataGrid.Children.Add(view, 0, _I);
-                _I += 1;
+                obj.DataGrid.Children.Add(view, 0, rowIndex);
+                rowIndex += 1;
             }
         }
     }

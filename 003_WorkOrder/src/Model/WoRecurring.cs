@@ -93,7 +93,7 @@ namespace WorkOrder.Model
     public class DateTemplateModel : WoRecurringModel
     {
         private bool _enable;
-        private Action<DateTime> _date;
+        private Action<DateTime> _onDateSelected;
         private DateTime _dateTime;
 
         /// <summary>
@@ -117,12 +117,12 @@ namespace WorkOrder.Model
 
         public Action<DateTime> OnDateSelected
         {
-            get => _date;
+            get => _onDateSelected;
             set
             {
                 if (Equals(OnDateSelected, value))
                     return;
-                _date = value;
+                _onDateSelected = value;
                 OnPropertyChanged();
             }
         }
