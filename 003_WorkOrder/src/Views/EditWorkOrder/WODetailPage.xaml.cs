@@ -761,9 +761,9 @@ namespace WorkOrder.Views.EditWorkOrder
                 {
                     Application.Current.Resources.TryGetValue("th", out padding);
                 }
-                if (padding is Thickness)
+                if (padding is Thickness thickness)
                 {
-                    layout.Padding = (Thickness)padding;
+                    layout.Padding = thickness;
                 }
 
                 var textLayout = new StackLayout
@@ -873,7 +873,7 @@ namespace WorkOrder.Views.EditWorkOrder
 
             cell.SetBinding(jalneRo.Controls.CustomViewCell.BackgroundColorProperty, "CellColor");
 
-            var grid = new AbsoluteLayout
+            var layout = new AbsoluteLayout
             {
                 Padding = GetThicknessResource("th")
             };
@@ -886,16 +886,16 @@ namespace WorkOrder.Views.EditWorkOrder
             // centred, at 30% of the row width; height stays auto-sized.
             title.SetValue(AbsoluteLayout.LayoutBoundsProperty, new Rectangle(0, .5, .3, AbsoluteLayout.AutoSize));
             title.SetValue(AbsoluteLayout.LayoutFlagsProperty, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
-            grid.Children.Add(title);
+            layout.Children.Add(title);
 
-            var columnGrid = new StackLayout()
+            var valueLayout = new StackLayout()
             {
                 Orientation = StackOrientation.Horizontal
             };
 
             // FillAndExpand lets the value take all space left of the arrow, and tail truncation
             // keeps long values on one line.
-            var lastCol = new Label
+            var valueLabel = new Label
             {
                 TextColor = Color.Silver,
                 HorizontalTextAlignment = TextAlignment.End,
@@ -903,7 +903,7 @@ namespace WorkOrder.Views.EditWorkOrder
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
 
-            lastCol.SetBinding(Label.TextProperty, "Text");
+            valueLabel.SetBinding(Label.TextProperty, "Text");
 
             var arrow = new jalneRo.Controls.Icon
             {
@@ -917,14 +917,14 @@ namespace WorkOrder.Views.EditWorkOrder
             // The arrow only shows when the row can be opened.
             arrow.SetBinding(IsVisibleProperty, "Allow");
 
-            columnGrid.Children.Add(lastCol);
-            columnGrid.Children.Add(arrow);
+            valueLayout.Children.Add(valueLabel);
+            valueLayout.Children.Add(arrow);
             // x = 1 right-aligns the value column, and its width of .7 fills the remaining 70%, so
             // title and value never overlap.
-            columnGrid.SetValue(AbsoluteLayout.LayoutBoundsProperty, new Rectangle(1, .5, .7, AbsoluteLayout.AutoSize));
-            columnGrid.SetValue(AbsoluteLayout.LayoutFlagsProperty, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
-            grid.Children.Add(columnGrid);
-            cell.View = grid;
+            valueLayout.SetValue(AbsoluteLayout.LayoutBoundsProperty, new Rectangle(1, .5, .7, AbsoluteLayout.AutoSize));
+            valueLayout.SetValue(AbsoluteLayout.LayoutFlagsProperty, AbsoluteLayoutFlags.PositionProportional | AbsoluteLayoutFlags.WidthProportional);
+            layout.Children.Add(valueLayout);
+            cell.View = layout;
             return cell;
         }
         #endregion
@@ -1028,19 +1028,19 @@ namespace WorkOrder.Views.EditWorkOrder
             // by one.
             customViewCell.SetBinding(global::jalneRo.Controls.CustomViewCell.BackgroundColorProperty, "CellColor");
             
-            global::Xamarin.Forms.StackLayout stackLayout3 = new global::Xamarin.Forms.StackLayout();
-            stackLayout3.SetValue(global::Xamarin.Forms.StackLayout.OrientationProperty, global::Xamarin.Forms.StackOrientation.Horizontal);
-            stackLayout3.SetValue(global::Xamarin.Forms.StackLayout.SpacingProperty, 0d);
+            global::Xamarin.Forms.StackLayout rowLayout = new global::Xamarin.Forms.StackLayout();
+            rowLayout.SetValue(global::Xamarin.Forms.StackLayout.OrientationProperty, global::Xamarin.Forms.StackOrientation.Horizontal);
+            rowLayout.SetValue(global::Xamarin.Forms.StackLayout.SpacingProperty, 0d);
             // The "th" resource must be a Thickness, or this cast throws.
-            stackLayout3.Padding = (global::Xamarin.Forms.Thickness)FindStaticResource("th");
+            rowLayout.Padding = (global::Xamarin.Forms.Thickness)FindStaticResource("th");
             
-            global::Xamarin.Forms.StackLayout stackLayout4 = new global::Xamarin.Forms.StackLayout();
-            stackLayout4.SetValue(global::Xamarin.Forms.StackLayout.SpacingProperty, 0d);
-            stackLayout4.SetValue(global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.FillAndExpand);
+            global::Xamarin.Forms.StackLayout textLayout = new global::Xamarin.Forms.StackLayout();
+            textLayout.SetValue(global::Xamarin.Forms.StackLayout.SpacingProperty, 0d);
+            textLayout.SetValue(global::Xamarin.Forms.View.HorizontalOptionsProperty, global::Xamarin.Forms.LayoutOptions.FillAndExpand);
             
             global::Xamarin.Forms.Label label = new global::Xamarin.Forms.Label();
             label.SetBinding(global::Xamarin.Forms.Label.TextProperty, "Title");
-            stackLayout4.Children.Add(label);
+            textLayout.Children.Add(label);
             
             global::Xamarin.Forms.Editor editor = new global::Xamarin.Forms.Editor();
             editor.SetBinding(global::Xamarin.Forms.Editor.TextProperty, "Text");
@@ -1053,13 +1053,13 @@ namespace WorkOrder.Views.EditWorkOrder
             // The editor resizes as the bound text changes, so the row's height follows the length
             // of the text instead of staying fixed.
             editor.SetValue(global::Xamarin.Forms.Editor.AutoSizeProperty, global::Xamarin.Forms.EditorAutoSizeOption.TextChanges);
-            stackLayout4.Children.Add(editor);
-            stackLayout3.Children.Add(stackLayout4);
+            textLayout.Children.Add(editor);
+            rowLayout.Children.Add(textLayout);
             
             global::jalneRo.Controls.Icon icon = new global::jalneRo.Controls.Icon();
             // The icon source is resolved from the name "next_32" through the standard
             // image-source conversion.
-            icon.SetValue(global::Xamarin.Forms.Image.SourceProperty, new global::Xamarin.Forms.ImageSourceConverter().ConvertFromInvariantString("next_32"));
+            icon.SetValue(global::Xamarin.Forms.Image.SourceProperty, ImageSource.FromFile("next_32"));
             icon.SetValue(global::jalneRo.Controls.Icon.TintProperty, global::Xamarin.Forms.Color.Silver);
             // The arrow appears only when the item's Allow value is true; hidden, it takes no
             // space, and the text column widens into it.
@@ -1067,9 +1067,9 @@ namespace WorkOrder.Views.EditWorkOrder
             icon.SetValue(global::Xamarin.Forms.VisualElement.WidthRequestProperty, 15d);
             icon.SetValue(global::Xamarin.Forms.Image.AspectProperty, global::Xamarin.Forms.Aspect.AspectFit);
             icon.SetValue(global::Xamarin.Forms.View.VerticalOptionsProperty, global::Xamarin.Forms.LayoutOptions.CenterAndExpand);
-            stackLayout3.Children.Add(icon);
+            rowLayout.Children.Add(icon);
             
-            customViewCell.View = stackLayout3;
+            customViewCell.View = rowLayout;
             return customViewCell;
         }
         
