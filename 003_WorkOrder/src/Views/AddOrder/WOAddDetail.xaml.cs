@@ -27,7 +27,6 @@ namespace WorkOrder.Views.AddOrder
             if (listView == null)
                 return;
 
-            var item = listView.SelectedItem;
             // Clearing the selection stops rows staying highlighted and lets a second tap on the
             // same row raise ItemSelected again.
             listView.SelectedItem = null;

@@ -19,12 +19,12 @@ namespace WorkOrder.Views.AddOrder {
             this.IsInit = true;
         }
 
-        bool tg = false;
+        bool isInit = false;
         private bool IsInit {
-            get { return tg; }
+            get { return isInit; }
             set {
-                if (tg == value) { return; }
-                tg = value;
+                if (isInit == value) { return; }
+                isInit = value;
                 OnPropertyChanged();
             }
         }

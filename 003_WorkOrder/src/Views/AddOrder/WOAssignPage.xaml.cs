@@ -12,7 +12,7 @@ namespace WorkOrder.Views.AddOrder
     {
         private void MaterialDeleteClicked(object sender, EventArgs e)
         {
-            if ((sender as jalneRo.Controls.IconButton) is jalneRo.Controls.IconButton element)
+            if (sender is jalneRo.Controls.IconButton element)
             {
                 // The button inherits its row's binding context, so the command receives that
                 // row's material.
@@ -33,7 +33,7 @@ namespace WorkOrder.Views.AddOrder
 
         private void StaffItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            if ((sender as ListView) is ListView element)
+            if (sender is ListView element)
             {
                 // Skips the null item raised when the selection is cleared below.
                 if (element.SelectedItem != null)
@@ -49,7 +49,7 @@ namespace WorkOrder.Views.AddOrder
 
         private void MaterialItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            if ((sender as ListView) is ListView element)
+            if (sender is ListView element)
             {
                 if (element.SelectedItem != null)
                 {

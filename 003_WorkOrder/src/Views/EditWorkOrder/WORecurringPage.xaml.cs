@@ -26,7 +26,7 @@ namespace WorkOrder.Views.EditWorkOrder
             BuildPage();
             VM.OnSpecialDatesCleared += () => CalendarDates.ForceRedraw();
 
-            CalendarDates.TitleStyle.TextColor = (Xamarin.Forms.Color) Color.FromHex ("#9B9B9B");
+            CalendarDates.TitleStyle.TextColor = Color.FromHex ("#9B9B9B");
             CalendarDates.TitleStyle.BackgroundColor = Color.White;            
 
             CalendarDates.DivisionLine.BackgroundColor = Color.FromHex ("F9FAFA");
@@ -229,7 +229,7 @@ namespace WorkOrder.Views.EditWorkOrder
             resources.Add("repeatOnLabel", new DataTemplate(CreateRepeatOnDayOfMonthCell));
             resources.Add("dayOfMonth", new DataTemplate(CreateOptionsSegmentCell));
             resources.Add("repeatOn", new DataTemplate(LoadDataTemplate));
-            resources.Add("endAfterTemplate", ListTemp1);
+            resources.Add("endAfterTemplate", EndAfterCellTemplate);
 
             var itemTemplate = new WORecurringTemplate
             {
@@ -314,7 +314,7 @@ namespace WorkOrder.Views.EditWorkOrder
                 IsGroupingEnabled = true,
                 ItemTemplate = itemTemplate,
                 BackgroundColor = listViewBackground,
-                GroupHeaderTemplate = ListTemp2,
+                GroupHeaderTemplate = GroupHeaderCellTemplate,
                 Footer = new ContentView { BackgroundColor = listViewBackground }
             };
             recurringList.SetBinding(ItemsView<Cell>.ItemsSourceProperty, new Binding("Recurrings"));
@@ -552,7 +552,7 @@ namespace WorkOrder.Views.EditWorkOrder
         /// Expression-bodied property: every read builds a new DataTemplate, so two reads never
         /// return the same instance.
         /// </summary>
-        DataTemplate ListTemp1 => new DataTemplate(() =>
+        DataTemplate EndAfterCellTemplate => new DataTemplate(() =>
         {
             var _cell = new CustomViewCell
             {
@@ -574,7 +574,7 @@ namespace WorkOrder.Views.EditWorkOrder
             _entry.SetBinding(Entry.TextProperty, "Text", BindingMode.TwoWay);
             // The converter turns the string "Numeric" into Keyboard.Numeric; any other string
             // that it can't convert leaves the keyboard unset.
-            _entry.Keyboard = new KeyboardTypeConverter().ConvertFromInvariantString("Numeric") as Keyboard;
+            _entry.Keyboard = Keyboard.Numeric;
             _stackl.Children.Add(_entry);
 
             var _label = new Label();
@@ -588,7 +588,7 @@ namespace WorkOrder.Views.EditWorkOrder
             return _cell;
         });
 
-        DataTemplate ListTemp2 => new DataTemplate(() =>
+        DataTemplate GroupHeaderCellTemplate => new DataTemplate(() =>
         {
             var _cell = new CustomTextCell();
             // Binding to "." shows the item itself, so each plain item is rendered through its

@@ -79,7 +79,7 @@ namespace WorkOrder.Views.Main
             t.Start();
         }
 
-        void rt(object s, System.Timers.ElapsedEventArgs e)
+        void FocusTimerElapsed(object s, System.Timers.ElapsedEventArgs e)
         {
             Device.BeginInvokeOnMainThread(() => { if (VM.HideKeyboard) txtUserName.Unfocus(); else txtUserName.Focus(); });
         }

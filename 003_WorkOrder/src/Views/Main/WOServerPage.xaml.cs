@@ -55,13 +55,13 @@ namespace WorkOrder.Views.Main
             // jitters don't toggle it.
             if (transY == 0 && e.VerticalDelta > 15)
             {
-                var Height = QueryBar.Height + (QueryBar.Margin.Top);
+                var barHeight = QueryBar.Height + (QueryBar.Margin.Top);
                 // Shift by the bar's height plus the top inset so it clears the notch area too.
-                var SafeArea = this.On<iOS>().SafeAreaInsets();
+                var safeArea = this.On<iOS>().SafeAreaInsets();
 
                 // Fire-and-forget; scroll events keep arriving while the animations run.
                 Task.WhenAll(
-                     QueryBar.TranslateTo(0, -(Height + SafeArea.Top), 200, Easing.CubicIn),
+                     QueryBar.TranslateTo(0, -(barHeight + safeArea.Top), 200, Easing.CubicIn),
                      QueryBar.FadeTo(0.25, 200)
                 );
             }
