@@ -1057,8 +1057,6 @@ namespace WorkOrder.Views.EditWorkOrder
             rowLayout.Children.Add(textLayout);
             
             global::jalneRo.Controls.Icon icon = new global::jalneRo.Controls.Icon();
-            // The icon source is resolved from the name "next_32" through the standard
-            // image-source conversion.
             icon.SetValue(global::Xamarin.Forms.Image.SourceProperty, ImageSource.FromFile("next_32"));
             icon.SetValue(global::jalneRo.Controls.Icon.TintProperty, global::Xamarin.Forms.Color.Silver);
             // The arrow appears only when the item's Allow value is true; hidden, it takes no

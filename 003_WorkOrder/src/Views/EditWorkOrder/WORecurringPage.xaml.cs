@@ -572,8 +572,6 @@ namespace WorkOrder.Views.EditWorkOrder
             };
             // TwoWay pushes typed text back into the bound item's Text, not just displays it.
             _entry.SetBinding(Entry.TextProperty, "Text", BindingMode.TwoWay);
-            // The converter turns the string "Numeric" into Keyboard.Numeric; any other string
-            // that it can't convert leaves the keyboard unset.
             _entry.Keyboard = Keyboard.Numeric;
             _stackl.Children.Add(_entry);
 
