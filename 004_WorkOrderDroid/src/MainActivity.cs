@@ -75,9 +75,9 @@ namespace WorkOrder.Droid
 				RequestedOrientation = ScreenOrientation.Portrait;
 
 			// SSL Certificate verification
-			ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback((sender, certificate, chain, sslPolicy) => { return sslPolicy == SslPolicyErrors.None; });
+			ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, sslPolicy) => { return sslPolicy == SslPolicyErrors.None; };
 
-			if ((int)Build.VERSION.SdkInt < 21) ProviderInstaller.InstallIfNeeded(Android.App.Application.Context);
+			if (Build.VERSION.SdkInt < BuildVersionCodes.Lollipop) ProviderInstaller.InstallIfNeeded(Android.App.Application.Context);
 
 			#region Firebase Crashlytics Implementation
 
@@ -128,10 +128,10 @@ namespace WorkOrder.Droid
 
 			// A token is requested only when the registered service also implements
 			// IOnCompleteListener. Otherwise no token fetch starts.
-			var tkn = DependencyService.Get<WorkOrder.Services.IFCMServices>() as IOnCompleteListener;
+			var tokenListener = DependencyService.Get<WorkOrder.Services.IFCMServices>() as IOnCompleteListener;
 
-			if (tkn != null && FirebaseMessaging.Instance != null)
-				FirebaseMessaging.Instance.GetToken().AddOnCompleteListener(tkn);
+			if (tokenListener != null && FirebaseMessaging.Instance != null)
+				FirebaseMessaging.Instance.GetToken().AddOnCompleteListener(tokenListener);
 
 			// Check if its called from the notification
 			var data = new Dictionary<string, string>();

@@ -297,7 +297,7 @@ namespace Android.OS
 		public override string ToString() => "Bundle[" + string.Join(", ", _map.Select(kv => kv.Key + "=" + kv.Value)) + "]";
 	}
 
-	public enum BuildVersionCodes { O = 26, R = 30 }
+	public enum BuildVersionCodes { Lollipop = 21, O = 26, R = 30 }
 
 	public static class Build
 	{

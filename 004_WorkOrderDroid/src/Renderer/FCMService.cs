@@ -38,11 +38,10 @@ namespace WorkOrder.Droid.Renderer
         // the app to register again.
         public override void OnNewToken(string token)
         {
-            var regId = token;
-            ("Receive new IID: " + regId).DebugPrint();
-            Log.Verbose(TAG, "Receive new IID: " + regId);
+            ("Receive new IID: " + token).DebugPrint();
+            Log.Verbose(TAG, "Receive new IID: " + token);
 
-            FCMServicesRenderer.InstanceID = regId;
+            FCMServicesRenderer.InstanceID = token;
             base.OnNewToken(token);
             Preferences.Set("deviceRegistered", false, "rwo-fcm");
         }
