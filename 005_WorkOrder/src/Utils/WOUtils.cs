@@ -23,15 +23,15 @@ namespace WorkOrder.Utils
             for (var i = 0; i < jArrayWO.Count; i++)
             {
                 // An element with no properties makes the index below throw.
-                var wololist = JObject.Parse (jArrayWO [i].ToString ()).Properties ().ToList ();
-                var wo = ParseWorkOrder (wololist[0].Value.ToString());
+                var woProperties = JObject.Parse (jArrayWO [i].ToString ()).Properties ().ToList ();
+                var wo = ParseWorkOrder (woProperties[0].Value.ToString());
                 // Elements whose value is not a JSON object give null; they are logged and left
                 // out rather than added.
                 if (wo != null)
                 {
                     result.Add (wo);
                 }else{
-					wololist[0].Value.ToString().DebugPrint("WoNull");
+					woProperties[0].Value.ToString().DebugPrint("WoNull");
 				}
             }
 			result.Count.DebugPrint("WO List");
@@ -202,14 +202,14 @@ namespace WorkOrder.Utils
                 if (workerToken is JArray)
                 {
                     var arrWorker = JArray.Parse(workerToken.ToString());
-                    var temp = new BindList<WorkerDetailModel>();
+                    var workers = new BindList<WorkerDetailModel>();
                     for (var i = 0; i < arrWorker.Count; i++)
                     {
                         var workerObject = arrWorker[i].ToString();
-                        temp.Add(ParseWorker(workerObject));
+                        workers.Add(ParseWorker(workerObject));
                     }
 
-                    result.Workers.AddRange(temp.OrderBy(item => item.Worker.ID));
+                    result.Workers.AddRange(workers.OrderBy(item => item.Worker.ID));
                 }
                 else
                 {
@@ -273,7 +273,7 @@ namespace WorkOrder.Utils
 
             // For recurring type 4, the work order's own calendar date is appended after any
             // listed dates.
-            if (result.RecurringType == 4)
+            if (result.RecurringType == Constants.MODE_RECURRING_IRREGULAR_YEARLY)
             {
                 result.IrregularDates.Add(wo["workorder_calendar_date"].ParseString());
             }
@@ -341,17 +341,17 @@ namespace WorkOrder.Utils
                 // The literal text "null" is treated the same as an empty value.
                 if (AppExtensions.IsNotEmpty(strAdminIdsArray) && strAdminIdsArray != "null")
                 {
-                    var strget = new PHerializer();
+                    var serializer = new PHerializer();
                     // The decoded result is used only when it is a Hashtable or an ArrayList. Any
                     // other result adds no IDs.
-                    var demo = strget.Deserialize(strAdminIdsArray);
-                    if (demo is System.Collections.Hashtable hashTable)
+                    var adminIds = serializer.Deserialize(strAdminIdsArray);
+                    if (adminIds is System.Collections.Hashtable hashTable)
                     {
                         foreach (var table in hashTable)
                         {
                             if (table is System.Collections.DictionaryEntry)
                             {
-                                var item = (table as System.Collections.DictionaryEntry?).Value;
+                                var item = (System.Collections.DictionaryEntry)table;
                                 // Entry values must be strings, or the cast throws. Quote
                                 // characters are stripped from each ID.
                                 result.NotificationIds.Add(((string)item.Value).Replace("\"", ""));
@@ -367,14 +367,14 @@ namespace WorkOrder.Utils
                     }
                     else
                     {
-                        var demoArr = demo as System.Collections.ArrayList;
-                        if (demoArr != null)
+                        var adminIdList = adminIds as System.Collections.ArrayList;
+                        if (adminIdList != null)
                         {
-                            foreach (var arr in demoArr)
+                            foreach (var arr in adminIdList)
                             {
                                 if (arr is System.Collections.DictionaryEntry)
                                 {
-                                    var item = ((System.Collections.DictionaryEntry?)arr).Value;
+                                    var item = (System.Collections.DictionaryEntry)arr;
                                     result.NotificationIds.Add(((string)item.Value).Replace("\"", ""));
                                 }
                                 else
