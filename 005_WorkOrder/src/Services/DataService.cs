@@ -100,8 +100,7 @@ namespace WorkOrder.Services
                 return null;
             }
 
-            var info = ParseUserInfo(res.Data);
-            return info;
+            return ParseUserInfo(res.Data);
         }
 
         private UserInfo ParseUserInfo(string json)
@@ -201,7 +200,7 @@ namespace WorkOrder.Services
 
             var param = new List<PostModel>() {
                 new PostModel(APIConfig.REFRESH_TOKEN,session.RefreshToken),
-                new PostModel(APIConfig.GRANT_TYPE,APIConfig.REFRESH_TOKEN),
+                new PostModel(APIConfig.GRANT_TYPE,APIConfig.GRANT_REFRESH),
                 new PostModel(APIConfig.CLIENT_ID,APIConfig.CLIENT_ID_VAL),
                 new PostModel(APIConfig.CLIENT_SECRET,APIConfig.CLIENT_SECRET_VAL),
             };
@@ -264,7 +263,7 @@ namespace WorkOrder.Services
             callback(new ApiCallback());
             try
             {
-                var res = await GetRequest<string>(API.DeleteWorkOrderURL(woID), session);
+                await GetRequest<string>(API.DeleteWorkOrderURL(woID), session);
                 // Result is reported once the request completes without an exception; the response
                 // body is not inspected.
                 callback(new ApiCallback(ApiState.Result));
@@ -433,19 +432,18 @@ namespace WorkOrder.Services
                     // shapes are flattened into one list.
                     if (subCatJObject is JArray)
                     {
-                        var tmp = JsonConvert.DeserializeObject<JArray>(subCatJObject.ToString());
-                        for (int i = 0; i < tmp.Count; i++)
+                        var jSubCats = JsonConvert.DeserializeObject<JArray>(subCatJObject.ToString());
+                        for (int i = 0; i < jSubCats.Count; i++)
                         {
-                            var tmpItem = tmp[i];
-                            subCats.Add(ParseSubCategory(tmpItem.ToString()));
+                            subCats.Add(ParseSubCategory(jSubCats[i].ToString()));
                         }
                     }
                     else
                     {
-                        var tmp = JsonConvert.DeserializeObject<JObject>(subCatJObject.ToString());
-                        foreach (var tmpItem in tmp.Properties())
+                        var jSubCats = JsonConvert.DeserializeObject<JObject>(subCatJObject.ToString());
+                        foreach (var property in jSubCats.Properties())
                         {
-                            subCats.Add(ParseSubCategory(tmpItem.Value.ToString()));
+                            subCats.Add(ParseSubCategory(property.Value.ToString()));
                         }
                     }
 
@@ -553,7 +551,7 @@ namespace WorkOrder.Services
 
         public async Task<DataServiceModel<Dictionary<string, object>>> SaveOccurrence(WorkOrder.Model.WorkOrder wo, bool isComplete, bool woReactivate, SessionModel session)
         {
-            string weeklyMonths = null;
+            string weeklyRepeat = null;
             string irregDates = null, irregDatesYearSchedule = null;
 
             Dictionary<string, Dictionary<string, Dictionary<string, string>>> woSupplyParts = null;
@@ -579,14 +577,14 @@ namespace WorkOrder.Services
 
                 // Weekly days are sent as a map of each value to itself, e.g. "1,3" becomes
                 // {"1":"1","3":"3"}. Equipment schedules never send them.
-                if (wo.RepeatWeeklyOn.IsNotEmpty() && !wo.IsEquipment) {weeklyMonths = JsonConvert.SerializeObject(wo.RepeatWeeklyOn.Coalesce("").Split(','
+                if (wo.RepeatWeeklyOn.IsNotEmpty() && !wo.IsEquipment) {weeklyRepeat = JsonConvert.SerializeObject(wo.RepeatWeeklyOn.Coalesce("").Split(','
                     ).Select(item => new KeyValuePair<string, string>(item, item)
                     ).ToDictionary(key => key.Key, val => val.Value));}
 
 
 
             }
-            else if (wo.RecurringType == 1)
+            else if (wo.RecurringType == Constants.MODE_RECURRING_IRREGULAR)
             {
                 int index = 0;
                 // Irregular dates become a zero-based index map, e.g. ["a","b"] becomes
@@ -597,7 +595,7 @@ namespace WorkOrder.Services
                     return new KeyValuePair<string, string>($"{index++}", item);
                 }).ToDictionary(key => key.Key, val => val.Value));
             }
-            else if (wo.RecurringType == 4)
+            else if (wo.RecurringType == Constants.MODE_RECURRING_IRREGULAR_YEARLY)
             {
                 int index = 0;
                 irregDatesYearSchedule = JsonConvert.SerializeObject(wo.IrregularDates.Select(item =>
@@ -664,9 +662,9 @@ namespace WorkOrder.Services
                 }
             }
 
-            if (weeklyMonths.IsNotEmpty())
+            if (weeklyRepeat.IsNotEmpty())
             {
-                param.Add(new PostModel("weeklyRepeatOn", weeklyMonths));
+                param.Add(new PostModel("weeklyRepeatOn", weeklyRepeat));
             }
 
             if (irregDates.IsNotEmpty())
@@ -737,8 +735,7 @@ namespace WorkOrder.Services
 
         private SupplyPartModel ParseSupplyPart(string json)
         {
-            var result = JsonConvert.DeserializeObject<SupplyPartModel>(json);
-            return result;
+            return JsonConvert.DeserializeObject<SupplyPartModel>(json);
         }
 
         public async Task<DataServiceModel<WOEquipment>> GetEquipments(SessionModel session)
@@ -835,12 +832,12 @@ namespace WorkOrder.Services
                 // The response is an object keyed by item id. Only the first entry is used, and
                 // its key is stored as AddItemID. Empty or failed responses yield a blank
                 // InventoryCostQTY.
-                var item = JsonConvert.DeserializeObject<Dictionary<string, InventoryCostQTY>>(res.Data);
-                if (!item.IsEmpty<KeyValuePair<string, InventoryCostQTY>>())
+                var items = JsonConvert.DeserializeObject<Dictionary<string, InventoryCostQTY>>(res.Data);
+                if (!items.IsEmpty())
                 {
-                    var res2 = item[item.Keys.ToArray()[0]];
-                    res2.AddItemID = item.Keys.ToArray()[0];
-                    return res2;
+                    var costQty = items[items.Keys.ToArray()[0]];
+                    costQty.AddItemID = items.Keys.ToArray()[0];
+                    return costQty;
                 }
             }
             catch (Exception ex)
@@ -926,7 +923,7 @@ namespace WorkOrder.Services
                     var req = new HttpRequestMessage
                     {
                         Method = HttpMethod.Post,
-                        RequestUri = new Uri(FCMServer($"registerDevice")),
+                        RequestUri = new Uri(FCMServer("registerDevice")),
                         Content = new FormUrlEncodedContent(keys)
                     };
 
@@ -962,7 +959,7 @@ namespace WorkOrder.Services
                     var req = new HttpRequestMessage
                     {
                         Method = HttpMethod.Post,
-                        RequestUri = new Uri(FCMServer($"unRegisterDevice")),
+                        RequestUri = new Uri(FCMServer("unRegisterDevice")),
                         Content = new FormUrlEncodedContent(keys)
                     };
 
@@ -987,8 +984,7 @@ namespace WorkOrder.Services
                 var res = await GetRequest<string>(API.GetBlackoutDatesURL(selectedDate), session).ConfigureAwait(false);
                 if (res.IsSuccess)
                 {
-                    var result = JsonConvert.DeserializeObject<BindList<BlackoutDate>>(res.Data, WOUtils.Converter);
-                    return result;
+                    return JsonConvert.DeserializeObject<BindList<BlackoutDate>>(res.Data, WOUtils.Converter);
                 }
             }
             catch (Exception ex)
@@ -1005,8 +1001,8 @@ namespace WorkOrder.Services
             {
                 var param = new List<PostModel>()
                 {
-                    new PostModel("page",paging.Page.ToString()??""),
-                    new PostModel("limit",paging.Limit.ToString()??""),
+                    new PostModel("page",paging.Page.ToString()),
+                    new PostModel("limit",paging.Limit.ToString()),
 
                 };
 
@@ -1098,8 +1094,8 @@ namespace WorkOrder.Services
             var role = session.UserInfo.UserType;
 
             Dictionary<string, string> p = new Dictionary<string, string>() {
-                {APIConfig.LIMIT,paging.Limit.ToString()??"" },
-                {APIConfig.PAGE,paging.Page.ToString()??"" },
+                {APIConfig.LIMIT,paging.Limit.ToString() },
+                {APIConfig.PAGE,paging.Page.ToString() },
             };
 
             p.Add("keyword", searchParam.Keyword);
@@ -1131,7 +1127,7 @@ namespace WorkOrder.Services
                     // search; a negative QueryID sends an empty value.
                     if (searchParam.SavedQuery != null)
                     {
-                        p.Add("query_id", searchParam.SavedQuery.QueryID.ToString() ?? "");
+                        p.Add("query_id", searchParam.SavedQuery.QueryID.ToString());
                     }
                     else
                     {
@@ -1174,8 +1170,8 @@ namespace WorkOrder.Services
                 WORole role = session.UserInfo.UserType;
 
                 Dictionary<string, string> p = new Dictionary<string, string>() {
-                {APIConfig.LIMIT,pagging.Limit.ToString()??"" },
-                {APIConfig.PAGE,pagging.Page.ToString()??"" },
+                {APIConfig.LIMIT,pagging.Limit.ToString() },
+                {APIConfig.PAGE,pagging.Page.ToString() },
             };
 
                 p.Add("getrecord_count", "0");
@@ -1266,7 +1262,7 @@ namespace WorkOrder.Services
         {
             try
             {
-                var url = $"{API.GetGetViewConditionsByQueryURL}{"?query_id=" + queryID}";
+                var url = $"{API.GetViewConditionsByQueryURL}{"?query_id=" + queryID}";
                 await GetRequest<string>((s, d, m) =>
                 {
                     if (s)
@@ -1460,21 +1456,21 @@ namespace WorkOrder.Services
                         "can not booked".DebugPrint();
                     }
 
-                    var item2 = JsonConvert.DeserializeObject<BuildingModel>(item.ToString());
+                    var building = JsonConvert.DeserializeObject<BuildingModel>(item.ToString());
                     var location = item["locations"];
                     // Locations are read only when they come as an object keyed by id. Any other
                     // shape leaves the list empty.
                     if (location is JObject)
                     {
                         var l = JObject.Parse(location.ToString());
-                        foreach (var item3 in l.Properties().Select(arg => arg.Name))
+                        foreach (var key in l.Properties().Select(arg => arg.Name))
                         {
-                            var item4 = JsonConvert.DeserializeObject<LocationModel>(l[item3].ToString());
-                            item2.Locations.Add(item4);
+                            var locationModel = JsonConvert.DeserializeObject<LocationModel>(l[key].ToString());
+                            building.Locations.Add(locationModel);
                         }
                     }
 
-                    buildings.Add(item2);
+                    buildings.Add(building);
                 }
             }
             catch (Exception ex)
@@ -1497,9 +1493,9 @@ namespace WorkOrder.Services
                     // This key is a flag mixed in among the approver entries, so it is skipped.
                     // Every other key is an approver id.
                     if (item.Equals("has_limit_approver_permission")) { continue; }
-                    var item2 = JsonConvert.DeserializeObject<ApproverModel>(json[item].ToString());
-                    item2.ID = item;
-                    data.Add(item2);
+                    var approver = JsonConvert.DeserializeObject<ApproverModel>(json[item].ToString());
+                    approver.ID = item;
+                    data.Add(approver);
                 }
             }
             catch (Exception ex)
@@ -1519,14 +1515,14 @@ namespace WorkOrder.Services
                 var json = JsonConvert.DeserializeObject<JObject>(res.Data);
                 foreach (var item in json.Properties().Select(p => p.Name).ToList())
                 {
-                    var item2 = json[item] as JObject;
-                    var item3 = new StaffModel()
+                    var jWorker = json[item] as JObject;
+                    var staff = new StaffModel()
                     {
                         ID = item,
-                        FirstName = item2["worker_first_name"].ParseString(),
-                        LastName = item2["worker_last_name"].ParseString(),
+                        FirstName = jWorker["worker_first_name"].ParseString(),
+                        LastName = jWorker["worker_last_name"].ParseString(),
                     };
-                    data.Add(item3);
+                    data.Add(staff);
                 }
             }
             catch (Exception ex)
@@ -1564,7 +1560,6 @@ namespace WorkOrder.Services
 
         public async Task GetCategoryRequest(ApiDelegate<BindList<CategoryRequesterModel>> callback, SessionModel session)
         {
-            var data = new BindList<CategoryRequesterModel>();
             try
             {
                 await GetRequest<BindList<CategoryRequesterModel>>((s, d, m) =>
@@ -1587,7 +1582,6 @@ namespace WorkOrder.Services
 
         public async Task GetWorkType(ApiDelegate<BindList<WorkTypeModel>> callback, SessionModel session)
         {
-            var data = new BindList<WorkTypeModel>();
             try
             {
                 await GetRequest<BindList<WorkTypeModel>>((s, d, m) =>
@@ -1819,7 +1813,7 @@ namespace WorkOrder.Services
                     {
                         var material = new Dictionary<string, string>(){
                         { "material_name", item.MaterialName},
-                        { "material_cost", item.Cost.ToString() ?? ""},
+                        { "material_cost", item.Cost.ToString()},
                             { "material_expense_code_id", item.Expense.ID},
                     };
                         materials.Add(material);
@@ -1840,17 +1834,17 @@ namespace WorkOrder.Services
                 else if (wo.IsEquipment)
                 {
                     // Equipment orders that are not recurring are sent with scheduled type 2.
-                    param.Add(new PostModel("sm_is_scheduled", 2));
+                    param.Add(new PostModel("sm_is_scheduled", Constants.MODE_EQUIPMENT));
                 }
 
-                // The name is inverted: isAttachNull is true when an attachment id other than "0"
-                // is present, including when WOFile is null (null != "0"). So "uploaded_file_id"
-                // is "0" when deletion was asked or the id is already "0"; otherwise the id is
-                // sent, falling back to "0" when WOFile is null.
-                var isAttachNull = wo.WOFile?.ID != "0";
-                if (isDeleteAttachment || !isAttachNull)
+                // isUploadFile is true when an attachment id other than "0" is present, including
+                // when WOFile is null (null != "0"). So "uploaded_file_id" is "0" when deletion
+                // was asked or the id is already "0"; otherwise the id is sent, falling back to
+                // "0" when WOFile is null.
+                var isUploadFile = wo.WOFile?.ID != "0";
+                if (isDeleteAttachment || !isUploadFile)
                 {
-                    param.Add(new PostModel("uploaded_file_id", $"0"));
+                    param.Add(new PostModel("uploaded_file_id", "0"));
                 }
                 else
                 {
@@ -1909,8 +1903,8 @@ namespace WorkOrder.Services
         /// </summary>
         public async Task<Dictionary<string, object>> PostWoFile(string woID, string filePath, SessionModel session)
         {
-            var t = filePath.Split('/');
-            var fileName = t[t.Length - 1];
+            var paths = filePath.Split('/');
+            var fileName = paths[paths.Length - 1];
 
             return await PostWoFile(woID, File.ReadAllBytes(filePath), fileName, session);
         }
@@ -1926,8 +1920,7 @@ namespace WorkOrder.Services
                 };
 
                 var res = await PostMultipartRequest<string>(API.PostWoFileURL, param, session);
-                var json = JsonConvert.DeserializeObject<Dictionary<string, object>>(res.Data);
-                return json;
+                return JsonConvert.DeserializeObject<Dictionary<string, object>>(res.Data);
             }
             catch (Exception ex)
             {
@@ -1946,10 +1939,9 @@ namespace WorkOrder.Services
                 {
                     // The first array element is an object keyed by work order id, and only its
                     // first value is parsed. An empty array returns null.
-                    var json2 = res.Data[0] as JObject;
-                    var keys = json2.Properties().Select(arg => arg.Name).ToList();
-                    var result = json2[keys[0]].ToString().ParseWorkOrder();
-                    return result;
+                    var child = res.Data[0] as JObject;
+                    var keys = child.Properties().Select(arg => arg.Name).ToList();
+                    return child[keys[0]].ToString().ParseWorkOrder();
                 }
             }
             catch (Exception ex)

@@ -130,7 +130,7 @@ namespace WorkOrder.Services {
         public string GetPermitsURL(int woID) =>
             ApiUrl(Server.ClientSiteURL, GetPermits) + "?work_order_id=" + woID;
         public string GetRequesterURL => ApiUrl(Server.ClientSiteURL, Requester);
-        public string GetGetViewConditionsByQueryURL => ApiUrl(Server.ClientSiteURL, GetViewConditionsByQuery);
+        public string GetViewConditionsByQueryURL => ApiUrl(Server.ClientSiteURL, GetViewConditionsByQuery);
         public string GetWorkorderSearchByKeywordURL => ApiUrl(Server.ClientSiteURL, GetWorkorderSearchByKeyword);
         public string GetSearchWoAdvanceURL => ApiUrl(Server.ClientSiteURL, GetSearchWoAdvance);
         public string GetAdminListURL => ApiUrl(Server.ClientSiteURL, GetAdminList);
