@@ -72,8 +72,8 @@ namespace WorkOrder.Services.Refit
         {
             // Builds an HTTP Basic credential: UTF-8 bytes of "name:password", Base64 encoded and
             // prefixed with "Basic ".
-            var signUpValuesBytes = Encoding.UTF8.GetBytes("YOUR_USERNAME" + ":" + "YOUR_PASSWORD");
-            var base64 = System.Convert.ToBase64String(signUpValuesBytes);
+            var plainTextBytes = Encoding.UTF8.GetBytes("YOUR_USERNAME" + ":" + "YOUR_PASSWORD");
+            var base64 = System.Convert.ToBase64String(plainTextBytes);
 
             return $"Basic {base64}";
         }

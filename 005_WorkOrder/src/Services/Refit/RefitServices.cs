@@ -37,7 +37,7 @@ namespace WorkOrder.Services.Refit
 			var session = DoGetToken == null ? null : await DoGetToken();
 			if (session == null || DoRefreshToken == null)
 				return new KeyValuePair<bool, string>(false, "Token not exists.");
-			var result = await DoRefreshToken?.Invoke(session);
+			var result = await DoRefreshToken(session);
 			if (result == null)
 				return new KeyValuePair<bool, string>(false, "Token not exists.");
 			// On success the pair carries the new access token; on failure it carries the error

@@ -215,17 +215,17 @@ namespace WorkOrder.Services.Refit
 				{
 					{ "page", $"{paging.Page}" },
 					{"limit", $"{paging.Limit}" },
-					{ "workorder_status", $"{0}" },
-					{ "building_id", $"{0}" },
-					{ "location_id", $"{0}" },
-					{ "requester_id", $"{0}" },
-					{ "worker_id", $"{0}" },
-					{ "category_of_request_id", $"{0}" },
-					{ "view_by", $"{0}" },
-					{ "sort_by", $"{1}" },
+					{ "workorder_status", "0" },
+					{ "building_id", "0" },
+					{ "location_id", "0" },
+					{ "requester_id", "0" },
+					{ "worker_id", "0" },
+					{ "category_of_request_id", "0" },
+					{ "view_by", "0" },
+					{ "sort_by", "1" },
 					{ "is_default_setting", 1 },
-					{ "sort_type", $"{1}" },
-					{ "query_name", $"reset" }
+					{ "sort_type", "1" },
+					{ "query_name", "reset" }
 				};
 
 				if (useOrderParam)
@@ -265,7 +265,7 @@ namespace WorkOrder.Services.Refit
 					{ APIConfig.LIMIT, $"{pagging.Limit}" },
 					{ APIConfig.PAGE, $"{pagging.Page}" }
 				};
-				param.Add("getrecord_count", $"0");
+				param.Add("getrecord_count", "0");
 
 				if (role == WORole.WORoleAdmin || role == WORole.WORoleSupervisor)
 				{

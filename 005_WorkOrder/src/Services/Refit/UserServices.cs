@@ -24,7 +24,7 @@ namespace WorkOrder.Services.Refit
 			var json = await refit.UserCredential(new Dictionary<string, string>
 				{
 					{ APIConfig.REFRESH_TOKEN, session.RefreshToken },
-					{ APIConfig.GRANT_TYPE, APIConfig.REFRESH_TOKEN },
+					{ APIConfig.GRANT_TYPE, APIConfig.GRANT_REFRESH },
 					{ APIConfig.CLIENT_ID, APIConfig.CLIENT_ID_VAL },
 					{ APIConfig.CLIENT_SECRET, APIConfig.CLIENT_SECRET_VAL }
 				});
@@ -58,12 +58,12 @@ namespace WorkOrder.Services.Refit
 					onError?.Invoke("");
 					return;
 				}
-				var temp = JsonConvert.DeserializeObject<JObject>(auth);
+				var json = JsonConvert.DeserializeObject<JObject>(auth);
 				// The server signals a failed login in the body with a "status" containing
 				// "failed" rather than through an HTTP error.
-				if (temp.ContainsKey("status") && temp["status"].ParseString().Contains("failed"))
+				if (json.ContainsKey("status") && json["status"].ParseString().Contains("failed"))
 				{
-					onError?.Invoke(temp["message"].ParseString());
+					onError?.Invoke(json["message"].ParseString());
 					return;
 				}
 				var session = JsonConvert.DeserializeObject<SessionModel>(auth);

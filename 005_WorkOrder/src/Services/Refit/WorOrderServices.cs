@@ -70,8 +70,6 @@ namespace WorkOrder.Services.Refit
                     // because the occurrence post sends wo.ID as work_order_id.
                     wo.ID = woID;
 
-                    // The default result has IsSuccess unset. When there is no inventory to save,
-                    // the recurring success check at 84 depends on how that default evaluates.
                     var inv = new DataServiceModel<string>("", null);
                     if (wo.Inventory.IsNotEmpty)
                         inv = await refit.SaveWorkOrderInventories(woID, wo.Inventory);
@@ -203,7 +201,7 @@ namespace WorkOrder.Services.Refit
                         var mParam = new Dictionary<string, string>()
                         {
                             { "material_name", material.MaterialName },
-                            { "material_cost", material.Cost.ToString() ?? "" },
+                            { "material_cost", material.Cost.ToString() },
                             { "material_expense_code_id", material.Expense.ID },
                         };
 
@@ -225,7 +223,7 @@ namespace WorkOrder.Services.Refit
 
                 }else if(wo.IsEquipment)
                 {
-                    param.Add("sm_is_scheduled", 2.ToString());
+                    param.Add("sm_is_scheduled", Constants.MODE_EQUIPMENT.ToString());
                 }
 
                 // A missing WOFile gives a null ID, and null is not "0", so isUploadFile is true.
@@ -429,7 +427,7 @@ namespace WorkOrder.Services.Refit
                 }
             }
 
-            else if (wo.RecurringType == 1)
+            else if (wo.RecurringType == Constants.MODE_RECURRING_IRREGULAR)
             {
                 int index = 0;
                 // Irregular dates are keyed by position from 0. For example, ["a","b"] becomes
@@ -437,7 +435,7 @@ namespace WorkOrder.Services.Refit
                 irregularDate = JsonConvert.SerializeObject(wo.IrregularDates.Select(item => new KeyValuePair<string, string>((index++).ToString(), item)).ToDictionary(key => key.Key, val => val.Value));
             }
             
-            else if (wo.RecurringType == 4)
+            else if (wo.RecurringType == Constants.MODE_RECURRING_IRREGULAR_YEARLY)
             {
                 int index = 0;
                 irregularYear = JsonConvert.SerializeObject(wo.IrregularDates.Select(item => new KeyValuePair<string, string>((index++).ToString(), item)).ToDictionary(key => key.Key, val => val.Value));
