@@ -11,8 +11,6 @@ using jalneRo.Model;
 using SQLite;
 using WorkOrder.Model;
 
-using BindList_WOSearchModel = jalneRo.BindList<WorkOrder.Model.WoSearchModel>;
-using BindList_QueryModel = jalneRo.BindList<WorkOrder.Model.QueryModel>;
 using static WorkOrder.WOEnumUtils;
 
 namespace WorkOrder.Services
@@ -36,14 +34,14 @@ namespace WorkOrder.Services
     /// Reads the single saved-query row and rebuilds each entry field by field. Any parse failure,
     /// or a missing row, yields an empty list rather than null.
     /// </summary>
-    public async Task<BindList_WOSearchModel> GetSavedQuery()
+    public async Task<BindList<WoSearchModel>> GetSavedQuery()
     {
       try
       {
         var saved = await SavedQueryDB().GetData(1);
         if (saved != null)
         {
-          var bindList = new BindList_WOSearchModel();
+          var bindList = new BindList<WoSearchModel>();
           var jSon = JsonConvert.DeserializeObject<JArray>(saved.JsonValue);
           for (var i = 0; i < jSon.Count; i++)
           {
@@ -69,9 +67,7 @@ namespace WorkOrder.Services
 
             if (jsonValue[WoSearchModel.Name_SearchKeyword] is JObject jValue)
             {
-              var jsonVal = jValue?.ToString() ?? "{}";
-              var keyword = JsonConvert.DeserializeObject<SearchKeyword>(jsonVal);
-              obj.SearchKeyword = keyword;
+              obj.SearchKeyword = JsonConvert.DeserializeObject<SearchKeyword>(jValue.ToString());
               // The keyword's nested advanced search is parsed separately so that it gets the same
               // Status handling as the top-level advanced action.
               obj.SearchKeyword.SearchAdvance = ParseAdvanceSearch(jValue["SearchAdvance"] as JObject);
@@ -88,7 +84,7 @@ namespace WorkOrder.Services
         e.PrintStackTrace();
       }
 
-      return new BindList_WOSearchModel();
+      return new BindList<WoSearchModel>();
     }
 
     /// <summary>
@@ -163,7 +159,7 @@ namespace WorkOrder.Services
     /// Adds or replaces a query in the saved list and marks it selected. A query with
     /// IsResetToDefaultView set removes the matching entry instead of storing itself.
     /// </summary>
-    public async Task<BindList_WOSearchModel> SaveQuery(WoSearchModel query, bool update = false)
+    public async Task<BindList<WoSearchModel>> SaveQuery(WoSearchModel query, bool update = false)
     {
       try
       {
@@ -295,7 +291,7 @@ namespace WorkOrder.Services
     /// <summary>
     /// Replaces the whole saved list. Clearing the table first guarantees that only row 1 remains.
     /// </summary>
-    public async Task<BindList_WOSearchModel> SetQuery(BindList_WOSearchModel queries)
+    public async Task<BindList<WoSearchModel>> SetQuery(BindList<WoSearchModel> queries)
     {
       try
       {
@@ -314,7 +310,7 @@ namespace WorkOrder.Services
       return await GetSavedQuery();
     }
 
-    public async Task<BindList_WOSearchModel> RemoveQuery(WoSearchModel query)
+    public async Task<BindList<WoSearchModel>> RemoveQuery(WoSearchModel query)
     {
       try
       {
@@ -336,14 +332,14 @@ namespace WorkOrder.Services
       return await GetSavedQuery();
     }
 
-    public async Task<BindList_QueryModel> GetViewedQuery()
+    public async Task<BindList<QueryModel>> GetViewedQuery()
     {
       try
       {
         var queries = await ViewedQueryDB().GetData(1);
         if (queries != null)
         {
-          return JsonConvert.DeserializeObject<BindList_QueryModel>(queries.JsonValue);
+          return JsonConvert.DeserializeObject<BindList<QueryModel>>(queries.JsonValue);
         }
       }
       catch (Exception e)
@@ -351,14 +347,14 @@ namespace WorkOrder.Services
         e.PrintStackTrace();
       }
 
-      return new BindList_QueryModel();
+      return new BindList<QueryModel>();
     }
 
     /// <summary>
     /// Appends a viewed query unless one with the same ID is already stored. Duplicates return the
     /// stored list unchanged.
     /// </summary>
-    public async Task<BindList_QueryModel> SaveViewedQuery(QueryModel query)
+    public async Task<BindList<QueryModel>> SaveViewedQuery(QueryModel query)
     {
       try
       {
@@ -397,7 +393,7 @@ namespace WorkOrder.Services
     /// <summary>
     /// An ID that is not found leaves the list as it is but still rewrites the row.
     /// </summary>
-    public async Task<BindList_QueryModel> DeleteViewedQuery(QueryModel query)
+    public async Task<BindList<QueryModel>> DeleteViewedQuery(QueryModel query)
     {
       try
       {
