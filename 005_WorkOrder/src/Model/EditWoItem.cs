@@ -100,20 +100,16 @@ namespace WorkOrder.Model
             }
         }
 
-        /// <summary>
-        /// The backing field names are crossed: PositiveCommand reads and writes negativeCommand,
-        /// and NegativeCommand uses positiveCommand. Go through the properties, not the fields.
-        /// </summary>
-        ICommand negativeCommand;
+        ICommand positiveCommand;
         public ICommand PositiveCommand
         {
-            get => negativeCommand;
+            get => positiveCommand;
             set
             {
-                if (Equals(this.negativeCommand, value))
+                if (Equals(this.positiveCommand, value))
                     return;
 
-                this.negativeCommand = value;
+                this.positiveCommand = value;
                 // The two computed flags depend on this command, so they are raised along with the
                 // property itself.
                 OnPropertyChanged(nameof(CanShowPositiveButton));
@@ -143,16 +139,16 @@ namespace WorkOrder.Model
             }
         }
 
-        ICommand positiveCommand;
+        ICommand negativeCommand;
         public ICommand NegativeCommand
         {
-            get => positiveCommand;
+            get => negativeCommand;
             set
             {
-                if (Equals(this.positiveCommand, value))
+                if (Equals(this.negativeCommand, value))
                     return;
 
-                this.positiveCommand = value;
+                this.negativeCommand = value;
                 // Same rule as PositiveCommand: the derived flags are raised with the command.
                 OnPropertyChanged(nameof(CanShowNegativeButton));
                 OnPropertyChanged(nameof(ShowSeparator));
