@@ -583,10 +583,10 @@ namespace WorkOrder.Model
         /// An order counts as ongoing when RecurringType is 3, or when it is 2 (equipment) and not
         /// yet completed. Types 1 and 4 are recurring but never ongoing.
         /// </summary>
-        public bool OnGoing => (RecurringType == 2 && Status != WOStatus.WOStatusCompleted) || RecurringType == 3;
-        public bool IsRecurring => RecurringType == 3 || RecurringType == 1 || RecurringType ==4;
-        public bool IsRegularRecurrence => RecurringType ==3;
-        public bool IsEquipment => RecurringType == 2;
+        public bool OnGoing => (RecurringType == Constants.MODE_EQUIPMENT && Status != WOStatus.WOStatusCompleted) || RecurringType == Constants.MODE_RECURRING_REGULAR;
+        public bool IsRecurring => RecurringType == Constants.MODE_RECURRING_REGULAR || RecurringType == Constants.MODE_RECURRING_IRREGULAR || RecurringType == Constants.MODE_RECURRING_IRREGULAR_YEARLY;
+        public bool IsRegularRecurrence => RecurringType == Constants.MODE_RECURRING_REGULAR;
+        public bool IsEquipment => RecurringType == Constants.MODE_EQUIPMENT;
 
         public PriorityModel Priority { get; set; }
         public CategoryRequesterModel CategoryRequester { get; set; }
