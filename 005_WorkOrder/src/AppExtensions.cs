@@ -7,7 +7,7 @@ using Xamarin.Forms;
 
 namespace WorkOrder
 {
-    public static class WOExtensions // not AppExtensions: that name hid jalneRo.AppExtensions inside WorkOrder.*
+    public static class WOExtensions
     {
         /// <summary>
         /// Maps each post model to a name/value pair for a request body; null or empty input gives
@@ -19,14 +19,12 @@ namespace WorkOrder
 
             // Duplicate names throw ArgumentException from ToDictionary, so each Name must be
             // unique.
-            var result = source.ToDictionary(key => key.Name, val =>
+            return source.ToDictionary(key => key.Name, val =>
             {
                 // With UseJObject set, Obj is sent as JSON text (null stays null); otherwise Value
                 // is sent as is.
                 return val.UseJObject ? val.Obj != null ? JsonConvert.SerializeObject(val.Obj) : null : val.Value;
             });
-
-            return result;
         }
 
         /// <summary>

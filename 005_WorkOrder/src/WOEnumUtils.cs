@@ -25,7 +25,7 @@ namespace WorkOrder
         /// Every enum value in declaration order, InProgress included.
         /// </summary>
         public static List<WOStatus> ListOfWOStatus()
-                => ((WOStatus[])System.Enum.GetValues(typeof(WOStatus))).Cast<WOStatus>().Distinct().ToList();
+                => ((WOStatus[])System.Enum.GetValues(typeof(WOStatus))).Distinct().ToList();
 
         /// <summary>
         /// Builds a new list on every read, so the count leaves out InProgress: 8, not 9.
@@ -67,7 +67,7 @@ namespace WorkOrder
         /// All view types including None, in declaration order.
         /// </summary>
         public static BindList<WOViewType> WOViewingTypeAsList()
-                    => new BindList<WOViewType>(((WOViewType[])System.Enum.GetValues(typeof(WOViewType))).Cast<WOViewType>());
+                    => new BindList<WOViewType>((WOViewType[])System.Enum.GetValues(typeof(WOViewType)));
 
         public static int WOViewingTypeCount => WOViewingTypeAsList().Count;
 

@@ -1,2 +1,2 @@
-// the model base now lives in jalneRo (jalneRo/BaseModel.cs); WorkOrder.Library's models name it unqualified
+// WorkOrder.Library's models use jalneRo.BaseModel by its short name
 global using BaseModel = jalneRo.BaseModel;

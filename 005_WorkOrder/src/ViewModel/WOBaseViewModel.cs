@@ -110,7 +110,7 @@ namespace WorkOrder.ViewModel
             var server = await DBService.GetServer();
 
             // Only a string argument triggers a prompt; any other object logs out at once.
-            if (obj is not null && obj is string message)
+            if (obj is string message)
             {
                 if (confirm) ShowConfirm(message, async () => await DestroySession(server), null, "Logout", null, "Cancel");
                 else ShowMessage(message, null, async () => await DestroySession(server));
