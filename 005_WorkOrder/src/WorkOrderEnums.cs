@@ -15,10 +15,6 @@ namespace WorkOrder {
         BySearchKeyword = 3,
         ByAdvanceSearch = 4,
         None = 0,
-        // the same four searches under the names the search pages and the home list use
-        ParamSearch = ByFilterParameter, FilterParam = ByFilterParameter, FilterParameter = ByFilterParameter, FILTER = ByFilterParameter,
-        SavedQuery = BySavedQuery, SearchByKeyword = BySearchKeyword, KeyWord = BySearchKeyword,
-        AdvanceSearch = ByAdvanceSearch, SearchAction_For_Advance = ByAdvanceSearch, EditViewing = ByAdvanceSearch, SAVE = ByAdvanceSearch
     }
 
     public enum WOViewType {
@@ -65,9 +61,6 @@ namespace WorkOrder {
         WOStatusRejected = 64,
         WOStatusFollowUpNeeded = 128,
         WOStatusOnHold = 256,
-        // the names the detail and search pages use
-        New = WOStatusNew, Assigned = WOStatusAssigned, ASSIGNED = WOStatusAssigned, InProgress = WOStatusInProgress, IN_PROGRESS = WOStatusInProgress,
-        Complete = WOStatusCompleted, CanceledByAdmin = WOStatusCancelled, OnHold = WOStatusOnHold, WaitingForApproval = WOStatusApproved, Reopened = WOStatusFollowUpNeeded,
     }
 
     public enum WORole {
@@ -75,12 +68,6 @@ namespace WorkOrder {
         WORoleRequester = 2,
         WORoleWorker = 3,
         WORoleAdmin = 4,
-        // the names the pages use for these four roles
-        Supervisor = WORoleSupervisor, Approver = WORoleSupervisor, Employee = WORoleSupervisor, DISPATCHER = WORoleSupervisor,
-        Requester = WORoleRequester, Staff = WORoleWorker, TECHNICIAN = WORoleWorker,
-        Admin = WORoleAdmin, Administrator = WORoleAdmin, SystemAdministrator = WORoleAdmin, SuperAdmin = WORoleAdmin, SITE_MANAGER = WORoleAdmin, Edit = WORoleAdmin,
-        // the create flow's recurring step: the same two roles the home page offers recurring creates to
-        Logistics = WORoleAdmin, SDManager = WORoleSupervisor,
         // roles the server does not give (0: no user type in the user info)
         No_Role = 0, Vendor = 5, Supplier, Contractor, Completed
     }
@@ -98,8 +85,7 @@ namespace WorkOrder {
     public enum ApiState {
         Start,
         Result,
-        Error,
-        SUCCESS = Result, Ended = Result, FAILURE = Error
+        Error
     }
 
     public enum WOAddStep {
@@ -127,15 +113,11 @@ namespace WorkOrder {
         OptsAssignStaff,
         OptsMaterials,
         OptsNotes,
-        // the names the create and detail pages use
-        Building = OptsBuilding, Location = OptsLocation, Category = OptsCategoryOfRequest, Priority = OptsPriority, Notes = OptsNotes,
-        StartDate = OptsDesiredStartDate, StartOn = OptsDesiredStartDate, Completion = OptsDesiredCompletionDate, CompletionDate = OptsDesiredCompletionDate, FinishOn = OptsDesiredCompletionDate,
     }
 
     public enum CreateWorkOrderMode {
         RegularWO = 0,
-        RecurringWO,
-        Regular = RegularWO, Recurring = RecurringWO, AfterClick = RecurringWO
+        RecurringWO
     }
 
     /// <summary>
@@ -157,7 +139,5 @@ namespace WorkOrder {
         File,
         Action,
         Permit,
-        // the names the edit selector uses
-        Id = ID, Input = Data, DescInput = Desc, SpareCostHead = CostHead, SpareCostItem = CostItem, ExPermitChoose = Permit,
     }
 }

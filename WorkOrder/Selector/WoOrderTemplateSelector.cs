@@ -34,18 +34,18 @@ namespace WorkOrder.Selector
                 if (item is Model.WorkOrder wo)
                     switch (wo.ItemType)
                     {
-                        // The LoadNew, Valid and LoadEnd rows let one list carry data rows plus
+                        // The Reload, WO and End rows let one list carry data rows plus
                         // reload and end-of-list marker rows.
-                        case ItemType.LoadNew:
+                        case ItemType.Reload:
                             template = ReloadTemplate;
                             break;
-                        case ItemType.Valid:
+                        case ItemType.WO:
                             template = ValidTemplate;
                             break;
-                        case ItemType.LoadEnd:
+                        case ItemType.End:
                             template = EndTemplate;
                             break;
-                        // Any ItemType other than LoadNew, Valid or LoadEnd falls back to the
+                        // Any ItemType other than Reload, WO or End falls back to the
                         // empty-list row.
                         default:
                             //Setting the empty cell when I get no data in my list
@@ -138,23 +138,21 @@ namespace WorkOrder.Selector
 
             switch (wo.ItemType)
             {
-                case EditWoItemType.Id:
+                case EditWoItemType.ID:
                     return IDTemplate;
                 case EditWoItemType.Choose:
                     return ChooseTemplate;
                 case EditWoItemType.Status:
                     return StatusTemplate;
-                // The Input item type maps to the property named DataTemplate, not to a property
-                // called InputTemplate.
-                case EditWoItemType.Input:
+                case EditWoItemType.Data:
                     return DataTemplate;
-                case EditWoItemType.DescInput:
+                case EditWoItemType.Desc:
                     return DescTemplate;
                 case EditWoItemType.Completion:
                     return CompletionTemplate;
-                case EditWoItemType.SpareCostHead:
+                case EditWoItemType.CostHead:
                     return CostHeadTemplate;
-                case EditWoItemType.SpareCostItem:
+                case EditWoItemType.CostItem:
                     return CostItemTemplate;
                 case EditWoItemType.MaterialCostItem:
                     return MaterialCostItemTemplate;
@@ -166,7 +164,7 @@ namespace WorkOrder.Selector
                     return NotesTemplate;
                 case EditWoItemType.Action:
                     return ActionTemplate;
-                case EditWoItemType.ExPermitChoose:
+                case EditWoItemType.Permit:
                     return PermitTemplate;
                 default:
                     return EmptyTemplate;
@@ -280,39 +278,37 @@ namespace WorkOrder.Selector
             if (!(item is DetailPageItem page))
                 return DefaultTemplate;
 
-            // Header rows use IDTemplate and Time rows use CompletionTemplate, so the enum names
-            // here differ from the template names.
             switch (page.ItemType)
             {
-                case WODetailPageItemType.Header:
+                case WODetailPageItemType.ID:
                     return IDTemplate;
-                case WODetailPageItemType.Combo:
+                case WODetailPageItemType.Option:
                     return OptionTemplate;
                 case WODetailPageItemType.Status:
                     return StatusTemplate;
-                case WODetailPageItemType.PermitChoose:
+                case WODetailPageItemType.Permit:
                     return PermitTemplate;
                 case WODetailPageItemType.Input:
                     return InputTemplate;
                 case WODetailPageItemType.Button:
                     return ButtonTemplate;
-                case WODetailPageItemType.FilePlan:
+                case WODetailPageItemType.File:
                     return FileTemplate;
                 case WODetailPageItemType.Notif:
                     return NotifTemplate;
-                case WODetailPageItemType.Time:
+                case WODetailPageItemType.Completion:
                     return CompletionTemplate;
-                case WODetailPageItemType.SpareCostHead:
+                case WODetailPageItemType.CostHead:
                     return CostHeadTemplate;
-                case WODetailPageItemType.SpareCostItem:
+                case WODetailPageItemType.CostItem:
                     return CostItemTemplate;
                 case WODetailPageItemType.CostTotal:
                     return CostTotalTemplate;
-                case WODetailPageItemType.Information:
+                case WODetailPageItemType.Info:
                     return InfoTemplate;
-                case WODetailPageItemType.TimeRecurring:
+                case WODetailPageItemType.CompletionRecurring:
                     return CompletionRecurring;
-                case WODetailPageItemType.HtmlString:
+                case WODetailPageItemType.HtmlNotes:
                     return HtmlNotesTemplate;
                 case WODetailPageItemType.Popup:
                     return PopupTemplate;

@@ -34,8 +34,8 @@ namespace WorkOrder.ViewModel
 
             // Clears first so calling SetData again does not duplicate the groups.
             CompletionItems.Clear();
-            var start = Session.OptsFieldShown(FormOption.StartOn);
-            var finish = Session.OptsFieldShown(FormOption.FinishOn);
+            var start = Session.OptsFieldShown(FormOption.OptsDesiredStartDate);
+            var finish = Session.OptsFieldShown(FormOption.OptsDesiredCompletionDate);
 
             var dateList = new BindList<CompletionItemModel>();
             // Each date row appears only when its form option is shown; with both hidden the date
@@ -111,8 +111,8 @@ namespace WorkOrder.ViewModel
                             {
                                 // The options are read again here so a hidden date field is
                                 // returned as default(DateTime) rather than its stale value.
-                                var start = Session.OptsFieldShown(FormOption.StartOn);
-                                var finish = Session.OptsFieldShown(FormOption.FinishOn);
+                                var start = Session.OptsFieldShown(FormOption.OptsDesiredStartDate);
+                                var finish = Session.OptsFieldShown(FormOption.OptsDesiredCompletionDate);
 
                                 // Copied to a local so an unsubscribe between the check and the
                                 // call cannot null it.

@@ -66,29 +66,29 @@ namespace WorkOrder.ViewModel
         /// <summary>
         /// Rebuilds every group from scratch. The notes row shows only when the form options show
         /// Notes. The cost rows and total show only for Requester and Admin. The attachment row
-        /// shows for every role except Staff.
+        /// shows for every role except Worker.
         /// </summary>
         private void UpdateItemBinding()
         {
             AddNotesItems.Clear();
             var data = new BindList<AddWoNotes>();
-            if (Session.OptsFieldShown(FormOption.Notes))
+            if (Session.OptsFieldShown(FormOption.OptsNotes))
             {
                 data.Add(new AddWoNotesValue{ Notes = PostNotes, NotesChanged = txt => PostNotes = txt});
             }
 
-            if (Role == WORole.Requester || Role == WORole.Admin)
+            if (Role == WORole.WORoleRequester || Role == WORole.WORoleAdmin)
             {
                 data.Add(new AddWoNotesCost{Title = "Staff Cost", Cost = StaffCost});
                 data.Add(new AddWoNotesCost{Title = "Material Cost", Cost = MaterialCost});
             }
 
-            // An empty "data" group is never added, for example for a Staff user when Notes is
+            // An empty "data" group is never added, for example for a Worker when Notes is
             // hidden.
             if (data.IsNotEmpty)
                 AddNotesItems.Add(new AddWoNotesGrouping("data", data));
             
-            if (Role == WORole.Requester || Role == WORole.Admin)
+            if (Role == WORole.WORoleRequester || Role == WORole.WORoleAdmin)
             {
                 AddNotesItems.Add(new AddWoNotesGrouping("total", new BindList<AddWoNotes>
                 {
@@ -96,7 +96,7 @@ namespace WorkOrder.ViewModel
                 }));
             }
 
-            if (Role != WORole.Staff)
+            if (Role != WORole.WORoleWorker)
             {
                 AddNotesItems.Add(new AddWoNotesGrouping("attachment", new BindList<AddWoNotes>
                 {
@@ -172,7 +172,7 @@ namespace WorkOrder.ViewModel
 
             try
             {
-                var result = await DataService.PostWorkOrder(WorkOrder, Session, Constants.CreateMode == CreateWorkOrderMode.AfterClick);
+                var result = await DataService.PostWorkOrder(WorkOrder, Session, Constants.CreateMode == CreateWorkOrderMode.RecurringWO);
                 if (result != null)
                 {
                     // A file is uploaded only when the server returned a workorder_id. The byte
@@ -333,25 +333,25 @@ namespace WorkOrder.ViewModel
             await Session.UpdateSession(Session);
             UpdateSession(Session);
             
-            if (Session.OptsRequired(FormOption.Building) && WorkOrder.Building == null)
+            if (Session.OptsRequired(FormOption.OptsBuilding) && WorkOrder.Building == null)
             {
                 ShowMessage("Building is required");
                 return false;
             }
 
-            if (Session.OptsRequired(FormOption.Location) && WorkOrder.Location == null)
+            if (Session.OptsRequired(FormOption.OptsLocation) && WorkOrder.Location == null)
             {
                 ShowMessage("Location is required");
                 return false;
             }
 
-            if (Session.OptsRequired(FormOption.Category) && WorkOrder.CategoryRequester == null)
+            if (Session.OptsRequired(FormOption.OptsCategoryOfRequest) && WorkOrder.CategoryRequester == null)
             {
                 ShowMessage("Category is required");
                 return false;
             }
 
-            if (Session.OptsRequired(FormOption.Priority) && WorkOrder.Priority == null)
+            if (Session.OptsRequired(FormOption.OptsPriority) && WorkOrder.Priority == null)
             {
                 ShowMessage("Priority is required");
                 return false;
@@ -367,7 +367,7 @@ namespace WorkOrder.ViewModel
             // required.
             if (WorkOrder.PostNotes.IsEmpty())
             {
-                if (Session.OptsRequired(FormOption.Notes))
+                if (Session.OptsRequired(FormOption.OptsNotes))
                 {
                     ShowMessage("Notes is required");
                     return false;
@@ -379,13 +379,13 @@ namespace WorkOrder.ViewModel
             // also needs a Completion object to exist.
             if (Session.IsShowCompletion() && !WorkOrder.IsRecurring)
             {
-                if (Session.OptsRequired(FormOption.Completion) && WorkOrder.Completion == null)
+                if (Session.OptsRequired(FormOption.OptsDesiredCompletionDate) && WorkOrder.Completion == null)
                 {
                     ShowMessage("Please choose Completion date", "Warning");
                     return false;
                 }
 
-                if (Session.OptsRequired(FormOption.StartDate))
+                if (Session.OptsRequired(FormOption.OptsDesiredStartDate))
                 {
                     if (WorkOrder.Completion == null || !WorkOrder.Completion.StartDate.HasValue)
                     {

@@ -42,19 +42,19 @@ namespace WorkOrder.ViewModel
         public void SetData(Action<Model.WorkOrder> onAddWO)
         {
             OnAddWO = onAddWO;
-            var recurring = Constants.CreateMode == CreateWorkOrderMode.Recurring;
+            var recurring = Constants.CreateMode == CreateWorkOrderMode.RecurringWO;
             Title = recurring ? "Create Recurring Work Order" : "Create Work Order";
             // Schedule type 3 (regular recurrence) until the schedule page says otherwise.
             WorkOrder = new PostWorkOrder { ScheduleMaintenance = recurring ? "3" : null };
 
             var data = new BindList<AddWoItem>();
-            if (Session.OptsFieldShown(FormOption.Building))
+            if (Session.OptsFieldShown(FormOption.OptsBuilding))
                 data.Add(new AddWoItem { Title = "Building", Callback = cb => BuildingCommand.Execute(cb) });
-            if (Session.OptsFieldShown(FormOption.Location))
+            if (Session.OptsFieldShown(FormOption.OptsLocation))
                 data.Add(new AddWoItem { Title = "Location", Callback = cb => LocationCommand.Execute(cb) });
-            if (Session.OptsFieldShown(FormOption.Category))
+            if (Session.OptsFieldShown(FormOption.OptsCategoryOfRequest))
                 data.Add(new AddWoItem { Title = "Category", Callback = cb => CategoryCommand.Execute(cb) });
-            if (Session.OptsFieldShown(FormOption.Priority))
+            if (Session.OptsFieldShown(FormOption.OptsPriority))
                 data.Add(new AddWoItem { Title = "Priority", Callback = cb => PriorityCommand.Execute(cb) });
             if (recurring || Session.IsShowCompletion())
                 data.Add(new AddWoItem { Title = "Completion", Callback = cb => CompletionCommand.Execute(cb) });
@@ -88,19 +88,19 @@ namespace WorkOrder.ViewModel
         public ICommand NextCommand => new Command(async () =>
         {
             string error = null;
-            if (Session.OptsRequired(FormOption.Building) && WorkOrder.Building == null)
+            if (Session.OptsRequired(FormOption.OptsBuilding) && WorkOrder.Building == null)
                 error = "Building is required";
-            else if (Session.OptsRequired(FormOption.Location) && WorkOrder.Location == null)
+            else if (Session.OptsRequired(FormOption.OptsLocation) && WorkOrder.Location == null)
                 error = "Location is required";
-            else if (Session.OptsRequired(FormOption.Category) && WorkOrder.CategoryRequester == null)
+            else if (Session.OptsRequired(FormOption.OptsCategoryOfRequest) && WorkOrder.CategoryRequester == null)
                 error = "Category is required";
-            else if (Session.OptsRequired(FormOption.Priority) && WorkOrder.Priority == null)
+            else if (Session.OptsRequired(FormOption.OptsPriority) && WorkOrder.Priority == null)
                 error = "Priority is required";
             else if (WorkOrder.Description.IsEmpty())
                 error = "Description is required";
-            else if (!WorkOrder.IsRecurring && Session.IsShowCompletion() && Session.OptsRequired(FormOption.Completion) && WorkOrder.Completion == null)
+            else if (!WorkOrder.IsRecurring && Session.IsShowCompletion() && Session.OptsRequired(FormOption.OptsDesiredCompletionDate) && WorkOrder.Completion == null)
                 error = "Please choose Completion date";
-            else if (!WorkOrder.IsRecurring && Session.IsShowCompletion() && Session.OptsRequired(FormOption.StartDate) && WorkOrder.Completion?.StartDate == null)
+            else if (!WorkOrder.IsRecurring && Session.IsShowCompletion() && Session.OptsRequired(FormOption.OptsDesiredStartDate) && WorkOrder.Completion?.StartDate == null)
                 error = "Please choose Start date";
             if (error != null)
             {

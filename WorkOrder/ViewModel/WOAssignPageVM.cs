@@ -331,9 +331,9 @@ namespace WorkOrder.ViewModel
                       WorkOrder.PostNotes = PostNotes;
                       WorkOrder.Materials.AddRange(Materials);
                       WorkOrder.Workers.AddRange(Staffs);
-                      // Logistics and SDManager roles go on to the recurrence step. All other
+                      // Admin and Supervisor roles go on to the recurrence step. All other
                       // roles go straight to the notes step.
-                      if (this.Role == WORole.Logistics || this.Role == WORole.SDManager)
+                      if (this.Role == WORole.WORoleAdmin || this.Role == WORole.WORoleSupervisor)
                       {
                           var page = new WOAddRecurringPage();
                           page.SetData(WorkOrder, OnAddWO, postWO =>

@@ -310,7 +310,7 @@ namespace WorkOrder.ViewModel
             Callback = callback;
         }
 
-        public bool AllowAdminSpvUpdate => Role == WORole.Admin || Role == WORole.Supervisor;
+        public bool AllowAdminSpvUpdate => Role == WORole.WORoleAdmin || Role == WORole.WORoleSupervisor;
 
         bool UseNewUpdate => false;
 
@@ -662,7 +662,7 @@ namespace WorkOrder.ViewModel
             #region  Forbidden users to save changes
             // Admins can still be blocked from editing recurring or equipment orders when their
             // user info lacks the matching create right. Other roles skip this check.
-            if (Role == WORole.Admin)
+            if (Role == WORole.WORoleAdmin)
             {
                 if(!Session.UserInfo.AllowCreateRecurringWO && CurrentWO.IsRecurring)
                 {
@@ -1377,9 +1377,9 @@ namespace WorkOrder.ViewModel
 
                 // Adding the first worker moves an ASSIGNED order to IN_PROGRESS, and removing the
                 // last one moves it back. No other status is changed here.
-                if (CurrentWO.Workers.IsNotEmpty && CurrentWO.Status == WOStatus.ASSIGNED)
+                if (CurrentWO.Workers.IsNotEmpty && CurrentWO.Status == WOStatus.WOStatusAssigned)
                 {
-                    CurrentWO.Status = WOStatus.IN_PROGRESS;
+                    CurrentWO.Status = WOStatus.WOStatusInProgress;
                 }
                 UpdateItemsBinding();
                 IsUpdated = true;
@@ -1392,9 +1392,9 @@ namespace WorkOrder.ViewModel
 
                     IsUpdated = true;
 
-                    if (CurrentWO.Workers.IsEmpty && CurrentWO.Status == WOStatus.IN_PROGRESS)
+                    if (CurrentWO.Workers.IsEmpty && CurrentWO.Status == WOStatus.WOStatusInProgress)
                     {
-                        CurrentWO.Status = WOStatus.ASSIGNED;
+                        CurrentWO.Status = WOStatus.WOStatusAssigned;
                     }
 
                     UpdateItemsBinding();
@@ -1408,7 +1408,7 @@ namespace WorkOrder.ViewModel
         #region Add Material
         public ICommand AddMaterialCommand => new Command<MaterialModel>(async (o) =>
         {
-            if (Role == WORole.Staff)
+            if (Role == WORole.WORoleWorker)
                 return;
 
             if (!IsEdit)
@@ -1461,7 +1461,7 @@ namespace WorkOrder.ViewModel
             var id = CurrentWO.ID;
             await DataService.DeleteWorkOrder(CurrentWO.ID, Session, (obj) =>
             {
-                if (!obj.IsError && obj.State == ApiState.SUCCESS)
+                if (!obj.IsError && obj.State == ApiState.Result)
                 {
                     IsLoading = false;
                     ShowMessage($"Delete WorkOrder #{id} successfully.", null, () =>
@@ -1469,7 +1469,7 @@ namespace WorkOrder.ViewModel
                         Callback?.Invoke(null, true);
                     });
                 }
-                else if (obj.IsError || obj.State == ApiState.FAILURE)
+                else if (obj.IsError || obj.State == ApiState.Error)
                 {
                     IsLoading = false;
                     ShowMessage(obj.ErrorMessage, "Error");
@@ -1524,12 +1524,12 @@ namespace WorkOrder.ViewModel
             // Inventory cost counts only for Admin or Supervisor on non-equipment orders, and
             // supply/part cost only on equipment orders. Each helper also adds its group to
             // DataItems, so a group is shown only when its cost is counted.
-            var inventoryTotal = (Role == WORole.Admin || Role == WORole.Supervisor) && !CurrentWO.IsEquipment ? UpdateInventoryCost() : 0;
-            var supplyPartTotal = HasSupplyPart && ((Role == WORole.Admin || Role == WORole.Supervisor) && CurrentWO.IsEquipment) ? UpdateSupplyPartCost() : 0;
+            var inventoryTotal = (Role == WORole.WORoleAdmin || Role == WORole.WORoleSupervisor) && !CurrentWO.IsEquipment ? UpdateInventoryCost() : 0;
+            var supplyPartTotal = HasSupplyPart && ((Role == WORole.WORoleAdmin || Role == WORole.WORoleSupervisor) && CurrentWO.IsEquipment) ? UpdateSupplyPartCost() : 0;
             TotalCost = inventoryTotal + materialTotal + staffTotal + supplyPartTotal;
         }
 
-        string EditWorkerMessage => Role != WORole.Requester ?
+        string EditWorkerMessage => Role != WORole.WORoleRequester ?
                        "You are only allowed to edit your working detail." : "You are not allowed to edit worker.";
 
         double UpdateStaffCost()
@@ -1561,7 +1561,7 @@ namespace WorkOrder.ViewModel
                 Title = "Staff",
                 Allow = Permission.CanEditWorkerCostHead,
                 Text = total != 0 ? $"$ {total:#,0.00}" : "$ 0.00",
-                ShowAmount = Role == WORole.Admin || Role == WORole.Supervisor,
+                ShowAmount = Role == WORole.WORoleAdmin || Role == WORole.WORoleSupervisor,
                 ItemCommand = AddWorkerCommand
             });
 
@@ -1602,7 +1602,7 @@ namespace WorkOrder.ViewModel
                 Title = "Materials",
                 Allow = Permission.CanEditMaterialCostHead,
                 Text = total != 0 ? $"$ {total:#,0.00}" : "$ 0.00",
-                ShowAmount = Role == WORole.Admin || Role == WORole.Supervisor,
+                ShowAmount = Role == WORole.WORoleAdmin || Role == WORole.WORoleSupervisor,
                 ItemCommand = AddMaterialCommand
             });
 
@@ -1642,8 +1642,8 @@ namespace WorkOrder.ViewModel
             {
                 Title = "Inventory",
                 Allow = true,
-                Text = Role != WORole.Staff ? (total != 0 ? $"$ {total:#,0.00}" : "$ 0.00") : null,
-                ShowAmount = Role == WORole.Admin || Role == WORole.Supervisor,
+                Text = Role != WORole.WORoleWorker ? (total != 0 ? $"$ {total:#,0.00}" : "$ 0.00") : null,
+                ShowAmount = Role == WORole.WORoleAdmin || Role == WORole.WORoleSupervisor,
                 ItemCommand = AddInventoryCommand
             });
 
@@ -1680,16 +1680,16 @@ namespace WorkOrder.ViewModel
 
                 NegativeCommand = actionlist.NegativeAction switch
                 {
-                    Model.WOActionEnum.DELETE => DeleteCommand,
-                    Model.WOActionEnum.REJECT => RejectCommand,
+                    Model.WOActionEnum.Delete => DeleteCommand,
+                    Model.WOActionEnum.Reject => RejectCommand,
                     _ => null,
                 },
                 PositiveCommand = actionlist.PositiveAction switch
                 {
-                    Model.WOActionEnum.ACTIVATE => ActivateCommand,
-                    Model.WOActionEnum.APPROVE => ApproveCommand,
-                    Model.WOActionEnum.ASSIGN => AssignCommand,
-                    Model.WOActionEnum.UPDATE => UpdateCommand,
+                    Model.WOActionEnum.Activate => ActivateCommand,
+                    Model.WOActionEnum.Approve => ApproveCommand,
+                    Model.WOActionEnum.Assign => AssignCommand,
+                    Model.WOActionEnum.Update => UpdateCommand,
                     _ => null
                 }
             };
@@ -1770,7 +1770,7 @@ namespace WorkOrder.ViewModel
                 notes.Add(input);
             }
             // Who may change the file (FileCommand) may also delete it.
-            var isRequester = Role != WORole.Staff && (Role == WORole.Requester || Permission.IsTheRequester);
+            var isRequester = Role != WORole.WORoleWorker && (Role == WORole.WORoleRequester || Permission.IsTheRequester);
             notes.Add(new DeletableDetailPageItemAction(WODetailPageItemType.File)
             {
                 Title = "File", Text = ImgPath, Allow = true, ItemCommand = FileCommand, DownloadCommand = DownloadCommand,
@@ -1953,7 +1953,7 @@ namespace WorkOrder.ViewModel
                 return;
             }
 
-            if (Role != WORole.Requester)
+            if (Role != WORole.WORoleRequester)
             {
                 var res = await PageService.DisplayActionSheet("Choose status update", "Cancel", null, "Complete", "Follow Up Needed", "On Hold");
                 var statusUpdate = res switch
@@ -2014,8 +2014,8 @@ namespace WorkOrder.ViewModel
         #region Choose File Command
         private ICommand FileCommand => new Command(async () =>
         {
-            // Staff users are never treated as the requester here, even if they created the order.
-            var isRequester = Role != WORole.Staff && (Role == WORole.Requester || Permission.IsTheRequester);
+            // Workers are never treated as the requester here, even if they created the order.
+            var isRequester = Role != WORole.WORoleWorker && (Role == WORole.WORoleRequester || Permission.IsTheRequester);
 
             if (ImgPath == "---" && isRequester)
             {
@@ -2371,22 +2371,22 @@ namespace WorkOrder.ViewModel
             await Session.UpdateSession(Session);
             WOBaseViewModel.UpdateSession(Session);
 
-            if (Session.OptsRequired(FormOption.Building) && CurrentWO.Building == null)
+            if (Session.OptsRequired(FormOption.OptsBuilding) && CurrentWO.Building == null)
             {
                 ShowMessage("Building is required");
                 return false;
             }
-            if (Session.OptsRequired(FormOption.Location) && CurrentWO.Location == null)
+            if (Session.OptsRequired(FormOption.OptsLocation) && CurrentWO.Location == null)
             {
                 ShowMessage("Location is required");
                 return false;
             }
-            if (Session.OptsRequired(FormOption.Category) && CurrentWO.CategoryRequester == null)
+            if (Session.OptsRequired(FormOption.OptsCategoryOfRequest) && CurrentWO.CategoryRequester == null)
             {
                 ShowMessage("Category is required");
                 return false;
             }
-            if (Session.OptsRequired(FormOption.Priority) && CurrentWO.Priority == null)
+            if (Session.OptsRequired(FormOption.OptsPriority) && CurrentWO.Priority == null)
             {
                 ShowMessage("Priority is required");
                 return false;
@@ -2396,7 +2396,7 @@ namespace WorkOrder.ViewModel
                 ShowMessage("Description is required");
                 return false;
             }
-            if (CurrentWO.PostNotes.IsEmpty() && (Session.OptsRequired(FormOption.Notes)))
+            if (CurrentWO.PostNotes.IsEmpty() && (Session.OptsRequired(FormOption.OptsNotes)))
             {
                 ShowMessage("Notes is required");
                 return false;
@@ -2404,13 +2404,13 @@ namespace WorkOrder.ViewModel
 
             if (Session.IsShowCompletion() && !CurrentWO.IsRecurring && !CurrentWO.IsEquipment)
             {
-                if (Session.OptsRequired(FormOption.CompletionDate) && (CurrentWO.Completion == null || CurrentWO.Completion?.StartDate == null))
+                if (Session.OptsRequired(FormOption.OptsDesiredCompletionDate) && (CurrentWO.Completion == null || CurrentWO.Completion?.StartDate == null))
                 {
                     ShowMessage("Please choose Completion date", "Warning");
                     return false;
                 }
 
-                if (Session.OptsRequired(FormOption.StartDate) && (CurrentWO.Completion == null || CurrentWO.Completion?.StartDate == null))
+                if (Session.OptsRequired(FormOption.OptsDesiredStartDate) && (CurrentWO.Completion == null || CurrentWO.Completion?.StartDate == null))
                 {
                     ShowMessage("Please choose Start date", "Warning");
                     return false;
@@ -2427,7 +2427,7 @@ namespace WorkOrder.ViewModel
         /// A new item is built on every read, and IsEdit notifies this name so the binding fetches
         /// a fresh Allow value.
         /// </summary>
-        WorkOrder.Model.DetailPageItemOption GetNotifinationItem => new DetailPageItemOption(WODetailPageItemType.NOTIFICATION)
+        WorkOrder.Model.DetailPageItemOption GetNotifinationItem => new DetailPageItemOption(WODetailPageItemType.Notif)
         {
             Title = "Notifications",
             Allow = IsEdit,
@@ -2768,13 +2768,13 @@ namespace WorkOrder.ViewModel
         {
             return new BindList<DetailPageItemOption>
             {
-                new DetailPageItemOption(WODetailPageItemType.DETAIL){Title = "Equip Type", Text = CurrentWO.Equipment?.Category.Value,
+                new DetailPageItemOption(WODetailPageItemType.Option){Title = "Equip Type", Text = CurrentWO.Equipment?.Category.Value,
                                     Allow = Permission.CanEditEquipment,
                                     Callback = (callback) =>
                                     {
                                         EquipmentTypeCommand.Execute(callback);
                                     }},
-                new DetailPageItemOption(WODetailPageItemType.DETAIL)
+                new DetailPageItemOption(WODetailPageItemType.Option)
                 {
                     Title = "Equipment",
                     Text = CurrentWO.Equipment?.Name,
@@ -3000,9 +3000,9 @@ namespace WorkOrder.ViewModel
                     SavedFSPermit = CurrentWO.FSPermit;
                     OnPermitUpdated?.Invoke(SavedFSPermit);
 
-                    // Staff and Requester never fetch supply parts, so the list is marked loaded
+                    // Worker and Requester never fetch supply parts, so the list is marked loaded
                     // and the screen is rebuilt here.
-                    if (Role == WORole.Staff || Role == WORole.Requester)
+                    if (Role == WORole.WORoleWorker || Role == WORole.WORoleRequester)
                     {
                         WorkOrder.SupplyPartUpdated = true;
                         CurrentWO.SupplyPartUpdated = true;
@@ -3023,7 +3023,7 @@ namespace WorkOrder.ViewModel
                     {
                         if (DataItems[1].Count > (HasApproval ? 3 : 2))
                         {
-                            DataItems[1][HasApproval ? 3 : 2] = new DetailPageItemInfo(WODetailPageItemType.PERMIT)
+                            DataItems[1][HasApproval ? 3 : 2] = new DetailPageItemInfo(WODetailPageItemType.Permit)
                             {
                                 Title = "FS Permit",
                                 Text = Permits,
@@ -3040,7 +3040,7 @@ namespace WorkOrder.ViewModel
             // on pages that show costs.
             if (HasCost)
             {
-                if (Role == WORole.Admin || Role == WORole.Supervisor)
+                if (Role == WORole.WORoleAdmin || Role == WORole.WORoleSupervisor)
                 {
                     if (!CurrentWO.SupplyPartUpdated)
                     {
@@ -3143,7 +3143,7 @@ namespace WorkOrder.ViewModel
                 Title = "Supply/Parts",
                 Allow = true,
                 Text = total != 0 ? $"$ {total:#,0.00}" : "$ 0.00",
-                ShowAmount = Role == WORole.Admin || Role == WORole.Supervisor,
+                ShowAmount = Role == WORole.WORoleAdmin || Role == WORole.WORoleSupervisor,
                 ItemCommand = AddSupplayPart
             });
 

@@ -61,7 +61,7 @@ namespace WorkOrder.ViewModel
                     // The callback can run at several API states; only an ended call without an
                     // error counts as success, and any other state hides the spinner and shows the
                     // error.
-                    if (obj.State == ApiState.Ended && !obj.IsError)
+                    if (obj.State == ApiState.Result && !obj.IsError)
                     {
                         this.Email = null;
                         this.IsLoading = false;

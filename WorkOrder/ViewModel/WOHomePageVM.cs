@@ -38,8 +38,8 @@ namespace WorkOrder
                 {
                     Page = 1,
                     Limit = APIConfig.LIMIT_VALUE,
-                    OrderField = Role == WORole.TECHNICIAN ? APIConfig.WO_STATUS : APIConfig.WO_STATUS_ID,
-                    OrderType = Role == WORole.TECHNICIAN ? APIConfig.ASCENDING : APIConfig.DESCENDING
+                    OrderField = Role == WORole.WORoleWorker ? APIConfig.WO_STATUS : APIConfig.WO_STATUS_ID,
+                    OrderType = Role == WORole.WORoleWorker ? APIConfig.ASCENDING : APIConfig.DESCENDING
                 };
                 WorkOrders = new BindList<Model.WorkOrder>();
                 // This lets the binding engine lock the list while results are added from
@@ -75,13 +75,13 @@ namespace WorkOrder
                 // Only site managers, and dispatchers allowed to create recurring orders, are
                 // asked to choose between a regular and a recurring order. Cancelling the sheet
                 // stops the command without changing the create mode.
-                if (Role == WORole.SITE_MANAGER || (Role == WORole.DISPATCHER && Session.UserInfo.AllowCreateRecurringWO))
+                if (Role == WORole.WORoleAdmin || (Role == WORole.WORoleSupervisor && Session.UserInfo.AllowCreateRecurringWO))
                 {
                     var choice = await PageService.DisplayActionSheet("Create Work Order", "Cancel", null, new string []{"Create Regular Work Order", "Create Recurring Work Order"});
 
                     if (choice is "Create Regular Work Order" || choice is "Create Recurring Work Order")
                     {
-                        Constants.CreateMode = choice is "Create Recurring Work Order" ? CreateWorkOrderMode.Recurring : CreateWorkOrderMode.Regular;
+                        Constants.CreateMode = choice is "Create Recurring Work Order" ? CreateWorkOrderMode.RecurringWO : CreateWorkOrderMode.RegularWO;
                     }
 
                     else
@@ -90,9 +90,9 @@ namespace WorkOrder
                     }
                 }
 
-                else if (Role != WORole.SITE_MANAGER || (Role == WORole.DISPATCHER && Session.UserInfo.AllowCreateRecurringWO == false))
+                else if (Role != WORole.WORoleAdmin || (Role == WORole.WORoleSupervisor && Session.UserInfo.AllowCreateRecurringWO == false))
                 {
-                    Constants.CreateMode = CreateWorkOrderMode.Regular;
+                    Constants.CreateMode = CreateWorkOrderMode.RegularWO;
                 }
                 #endregion
                 // The legacy path pushes the create page and resets the list when it closes. The
@@ -208,7 +208,7 @@ namespace WorkOrder
                 woDetailPage.LoadMore += (res) =>
                 {
                     LoadMore = data => { LoadMore = null; res(data); };
-                    if (WorkOrders.LastOrDefault()?.ItemType == ItemType.Load)
+                    if (WorkOrders.LastOrDefault()?.ItemType == ItemType.Reload)
                         LoadNextWO.Execute(null);
                 };
 
@@ -602,7 +602,7 @@ namespace WorkOrder
                 // The default case returns with IsBusy still set.
                 switch (CurrentQuery.SearchType)
                 {
-                    case WOSearchType.FilterParam:
+                    case WOSearchType.ByFilterParameter:
                         QueryName = "Advance Search";
 
                         if (Constants.UseRefit)
@@ -641,7 +641,7 @@ namespace WorkOrder
                         }
 
                         break;
-                    case WOSearchType.KeyWord:
+                    case WOSearchType.BySearchKeyword:
                         QueryName = CurrentQuery.SearchKeyword?.SavedQuery?.QueryName ?? "Advance Search";
                         
                         if (Constants.UseRefit)
@@ -679,7 +679,7 @@ namespace WorkOrder
                                 Session);
                         }
                         break;
-                    case WOSearchType.SearchAction_For_Advance:
+                    case WOSearchType.ByAdvanceSearch:
                         // A blank query name falls back to "Advance Search".
                         QueryName = CurrentQuery?.SearchAdvancedAction?.QueryName.Coalesce("Advance Search");
 
@@ -790,20 +790,20 @@ namespace WorkOrder
             void AssignLoadWorkOrdersResult(BindList<Model.WorkOrder> newOrders)
             {
                 // Every page gets one trailing marker row: Empty when the first page came back
-                // empty, LoadComplete when fewer than Paging.Limit rows arrived, and LoadMore
+                // empty, End when fewer than Paging.Limit rows arrived, and Reload
                 // otherwise. For example, with a limit of 20, a page of 12 becomes 13 rows ending in
-                // LoadComplete, while a full page of 20 becomes 21 rows ending in LoadMore.
+                // End, while a full page of 20 becomes 21 rows ending in Reload.
                 if (newOrders.IsEmpty && Paging.Page == 1)
                 {
                     newOrders.Add(new Model.WorkOrder{ ItemType = ItemType.Empty });
                 }
                 else if (newOrders.Count < Paging.Limit)
                 {
-                    newOrders.Add(new Model.WorkOrder{ ItemType = ItemType.LoadComplete });
+                    newOrders.Add(new Model.WorkOrder{ ItemType = ItemType.End });
                 }
                 else
                 {
-                    newOrders.Add(new Model.WorkOrder{ ItemType = ItemType.LoadMore });
+                    newOrders.Add(new Model.WorkOrder{ ItemType = ItemType.Reload });
                 }
                 
                 
@@ -820,8 +820,8 @@ namespace WorkOrder
                     WorkOrders.Clear();
                 }
 
-                // The LoadMore marker left by the previous page is dropped so that it never ends
-                // up between two pages of real rows. LoadComplete and Empty markers are not
+                // The Reload marker left by the previous page is dropped so that it never ends
+                // up between two pages of real rows. End and Empty markers are not
                 // removed here.
                 if (WorkOrders.IsNotEmpty)
                 {
@@ -831,7 +831,7 @@ namespace WorkOrder
                     {
                         int lastWo = WorkOrders.Count - 1;
 
-                        if (WorkOrders[lastWo].ItemType == ItemType.LoadMore)
+                        if (WorkOrders[lastWo].ItemType == ItemType.Reload)
                         {
                             WorkOrders.RemoveAt(lastWo);
                         }
@@ -840,7 +840,7 @@ namespace WorkOrder
 
                 // A count of 1 or less on the first page means only the Empty marker is present.
                 // The whole list is then replaced with a single Empty row; an empty later page
-                // only appends its LoadComplete marker to the rows already shown.
+                // only appends its End marker to the rows already shown.
                 if (newOrders.Count <= 1 && Paging.Page == 1)
                 {
                     var empty = new BindList<Model.WorkOrder>();

@@ -45,10 +45,10 @@ namespace WorkOrder.ViewModel
             SearchType = searchType;
             switch (searchType)
             {
-                case WOSearchType.ParamSearch:
+                case WOSearchType.ByFilterParameter:
                     Title = "Filter by Parameters";
                     break;
-                case WOSearchType.AdvanceSearch:
+                case WOSearchType.ByAdvanceSearch:
                     Title = "Viewing Parameters";
                     break;
             }
@@ -87,17 +87,17 @@ namespace WorkOrder.ViewModel
             OnFilterParamUpdate = onFilterParamUpdate;
 
             FilterParam = filterParam ?? new SearchFilterParam();
-            // Approvers and every role other than Requester or Admin restore approver and worker.
+            // Supervisors and every role other than Requester or Admin restore approver and worker.
             // Requesters restore approver and sort order. Requesters and Admins both restore the
             // date range.
-            if (Role == WORole.Approver)
+            if (Role == WORole.WORoleSupervisor)
             {
                 SelectedApprover = FilterParam.Approver ?? SelectedApprover;
                 SelectedWorker = FilterParam.Worker ?? SelectedWorker;
             }
-            else if (Role == WORole.Requester || Role == WORole.Admin)
+            else if (Role == WORole.WORoleRequester || Role == WORole.WORoleAdmin)
             {
-                if (Role == WORole.Requester)
+                if (Role == WORole.WORoleRequester)
                 {
                     SelectedApprover = FilterParam.Approver ?? SelectedApprover;
                     SortedBy = FilterParam.SortBy ?? SortedBy;
@@ -123,8 +123,8 @@ namespace WorkOrder.ViewModel
             {
                 IsDefault = SearchType switch
                 {
-                    WOSearchType.ParamSearch => FilterParam?.IsDefault ?? false,
-                    WOSearchType.AdvanceSearch => FilterAdvance?.IsDefault ?? false,
+                    WOSearchType.ByFilterParameter => FilterParam?.IsDefault ?? false,
+                    WOSearchType.ByAdvanceSearch => FilterAdvance?.IsDefault ?? false,
                     _ => false
                 };
             }
@@ -202,8 +202,8 @@ namespace WorkOrder.ViewModel
             // to false.
             IsDefault = SearchType switch
             {
-                WOSearchType.ParamSearch => FilterParam?.IsDefault ?? false,
-                WOSearchType.AdvanceSearch => FilterAdvance?.IsDefault ?? false,
+                WOSearchType.ByFilterParameter => FilterParam?.IsDefault ?? false,
+                WOSearchType.ByAdvanceSearch => FilterAdvance?.IsDefault ?? false,
                 _ => false
             };
 
@@ -244,12 +244,12 @@ namespace WorkOrder.ViewModel
         /// <summary>
         /// Builds a fresh query object from the current selections, stores it in SelectedQuery and
         /// passes it to the callback for the active search type. If SearchType is neither
-        /// ParamSearch nor AdvanceSearch, nothing is built and SelectedQuery keeps its previous
+        /// ByFilterParameter nor ByAdvanceSearch, nothing is built and SelectedQuery keeps its previous
         /// value.
         /// </summary>
         public void UpdateQuery(bool updateDB)
         {
-            if (SearchType == WOSearchType.ParamSearch)
+            if (SearchType == WOSearchType.ByFilterParameter)
             {
                 #region ParamSearch
 
@@ -259,13 +259,13 @@ namespace WorkOrder.ViewModel
                 };
 
                 // Requesters have no Worker row, so their worker is left unset.
-                if (Role != WORole.Requester)
+                if (Role != WORole.WORoleRequester)
                 {
                     searchFilterParam.Worker = SelectedWorker;
                 }
 
                 // Approvers have no Status row, so their statuses are not copied.
-                if (Role != WORole.Approver)
+                if (Role != WORole.WORoleSupervisor)
                 {
                     // The status list is emptied first and then filled from WOStatuses, so the
                     // query holds exactly the current selection.
@@ -275,10 +275,10 @@ namespace WorkOrder.ViewModel
 
                 // Date range and the default flag exist only for Requester and Admin. Sort order
                 // exists only for Requester. These match the rows built in UpdateItemsBinding.
-                if (Role == WORole.Requester || Role == WORole.Admin)
+                if (Role == WORole.WORoleRequester || Role == WORole.WORoleAdmin)
                 {
                     searchFilterParam.DateRange = DateRange;
-                    if (Role == WORole.Requester)
+                    if (Role == WORole.WORoleRequester)
                         searchFilterParam.SortBy = SortedBy;
                     searchFilterParam.IsDefault = IsDefault;
                 }
@@ -293,7 +293,7 @@ namespace WorkOrder.ViewModel
                 
                 #endregion
             }
-            else if (SearchType == WOSearchType.AdvanceSearch)
+            else if (SearchType == WOSearchType.ByAdvanceSearch)
             {
                 #region AdvanceSearch
                 
@@ -340,7 +340,7 @@ namespace WorkOrder.ViewModel
             // Passes true so the registered update callbacks are told to persist the query.
             // SelectedQuery must be rebuilt before it is read below.
             UpdateQuery(true);
-            if (SearchType == WOSearchType.ParamSearch)
+            if (SearchType == WOSearchType.ByFilterParameter)
             {
                 var filter = new WoSearchModel
                 {
@@ -355,7 +355,7 @@ namespace WorkOrder.ViewModel
                 await PageService.PopToRootAsync();
                 Callback?.Invoke(filter, false);
             }
-            else if (SearchType == WOSearchType.AdvanceSearch)
+            else if (SearchType == WOSearchType.ByAdvanceSearch)
             {
                 // Blocks leaving the page when the advanced search is marked as default but has no
                 // name. The page stays open so the user can type a name.
@@ -1256,7 +1256,7 @@ namespace WorkOrder.ViewModel
                 {
                     if (!byDateRange)
                     {
-                        if (SearchType == WOSearchType.AdvanceSearch)
+                        if (SearchType == WOSearchType.ByAdvanceSearch)
                         {
                             return new BindList<SelectionModel>
                             {
@@ -1356,7 +1356,7 @@ namespace WorkOrder.ViewModel
                 // The default sort differs by search type: ID "1" ("ID") for advanced search and
                 // ID "2" ("Oldest to Newest") for parameter search. Both lists use IDs 1 and 2, so
                 // the meaning of an ID depends on the search type.
-                if (SearchType == WOSearchType.AdvanceSearch)
+                if (SearchType == WOSearchType.ByAdvanceSearch)
                 {
                     SortedBy = new SelectionModel
                     {
@@ -1384,7 +1384,7 @@ namespace WorkOrder.ViewModel
         /// <summary>
         /// Rebuilds every visible row from the current state. Row IDs must match the cases in
         /// ViewingItemSelectedCommand. If SearchType is unset, or if an advanced search is opened
-        /// by a role other than Admin or Employee, no rows are shown.
+        /// by a role other than Admin or Supervisor, no rows are shown.
         /// </summary>
         private void UpdateItemsBinding()
         {
@@ -1393,12 +1393,12 @@ namespace WorkOrder.ViewModel
             var rows = new BindList<ViewingModel>();
 
             // Defaults must be filled before the Str* values are read for the row text.
-            SetDefaultValue(SearchType == WOSearchType.ParamSearch && Role == WORole.Requester);
+            SetDefaultValue(SearchType == WOSearchType.ByFilterParameter && Role == WORole.WORoleRequester);
             
-            if (SearchType == WOSearchType.AdvanceSearch) // AdvanceSearch
+            if (SearchType == WOSearchType.ByAdvanceSearch) // AdvanceSearch
             {
                 #region AdvanceSearch
-                if (Role == WORole.Admin || Role == WORole.Employee)
+                if (Role == WORole.WORoleAdmin || Role == WORole.WORoleSupervisor)
                 {
                     rows.Add(new ViewingModel(true){ID = 1, Title = "Status", Value = StrStatus});
                     rows.Add(new ViewingModel(true){ID = 2, Title = "Building", Value = StrBuilding});
@@ -1428,10 +1428,10 @@ namespace WorkOrder.ViewModel
                 }
                 #endregion
             }
-            else if (SearchType == WOSearchType.ParamSearch)
+            else if (SearchType == WOSearchType.ByFilterParameter)
             {
                 #region ParamSearch
-                if (Role == WORole.Approver)
+                if (Role == WORole.WORoleSupervisor)
                 {
                     rows.Add(new ViewingModel(true){ID = 12, Title = "Approver", Value = StrApprover});
                     rows.Add(new ViewingModel(true){ID = 13, Title = "Worker", Value = StrWorker});
@@ -1440,13 +1440,13 @@ namespace WorkOrder.ViewModel
                 {
                     rows.Add(new ViewingModel(true){ID = 1, Title = "Status", Value = StrStatus});
                     rows.Add(new ViewingModel(true){ID = 12, Title = "Approver", Value = StrApprover});
-                    if (Role != WORole.Requester)
+                    if (Role != WORole.WORoleRequester)
                         rows.Add(new ViewingModel(true){ID = 13, Title = "Worker", Value = StrWorker});
 
-                    if (Role == WORole.Admin || Role == WORole.Requester)
+                    if (Role == WORole.WORoleAdmin || Role == WORole.WORoleRequester)
                     {
                         rows.Add(new ViewingModel(true){ID = 14, Title = "Date Range", ByRange = true, Value = StrDateRange});
-                        if (Role == WORole.Requester)
+                        if (Role == WORole.WORoleRequester)
                             rows.Add(new ViewingModel(true){ID = 8, Title = "Sort by date submited", Value = StrSortBy});
                         rows.Add(new ViewingModel
                         {

@@ -73,7 +73,7 @@ namespace WorkOrder.ViewModel
                     // A keyword search shows its keyword as the title. Any other search shows the
                     // saved query name, and an empty string when there is none.
                     var title = $"{model.SearchSavedQuery?.QueryName ?? ""}";
-                    if (model.SearchType == WOSearchType.SearchByKeyword)
+                    if (model.SearchType == WOSearchType.BySearchKeyword)
                     {
                         title = model.SearchKeyword?.Keyword ?? title;
                     }
@@ -87,7 +87,7 @@ namespace WorkOrder.ViewModel
                     });
                 }
 
-                // Slot 3 is the recently viewed section; only the Approver and Edit menu layout
+                // Slot 3 is the recently viewed section; only the Supervisor and Admin menu layout
                 // has five sections, and ShowRecentlyQuery is true only for that layout, so the
                 // index exists whenever this line runs.
                 Menus[3] = new SearchWo("", query);
@@ -108,7 +108,7 @@ namespace WorkOrder.ViewModel
                 var timer = new System.Timers.Timer(800) { AutoReset = false, Enabled = true };
                 timer.Elapsed += (s, e) =>
                 {
-                    // In the five-section layout (Approver and Edit, the one that shows recently
+                    // In the five-section layout (Supervisor and Admin, the one that shows recently
                     // viewed queries), section 1 is Viewing Options and row 0 is Saved Query, so the
                     // selected query name shows as its detail.
                     if (Menus.Count > 1 && ShowRecentlyQuery)
@@ -128,9 +128,9 @@ namespace WorkOrder.ViewModel
                 };
                 timer.Start();
             }
-            // For Approver and Admin, a stored date default above zero overrides the date range
+            // For Supervisor and Admin, a stored date default above zero overrides the date range
             // restored from the query. A missing filter also gets one created with that default.
-            if (Role == WORole.Approver || Role == WORole.Admin)
+            if (Role == WORole.WORoleSupervisor || Role == WORole.WORoleAdmin)
             {
                 var defDateOpt = Utils.Utils.GetPreferences("FilterParamDefault", "0");
                 int intVal;
@@ -230,7 +230,7 @@ namespace WorkOrder.ViewModel
             await PageService.PushAsync(searchFilter);
             // This is set after the push returns, so it records the last menu opened, not whether
             // the user applied anything.
-            LastSearchType = WOSearchType.FilterParameter;
+            LastSearchType = WOSearchType.ByFilterParameter;
         });
 
         private ICommand EditOptionCommand => new Command<SearchWoMenu>(async obj =>
@@ -258,7 +258,7 @@ namespace WorkOrder.ViewModel
                 SavedFilterParam.Status.AddRange(SearchAdvanced.Status, false);
             });
             await PageService.PushAsync(searchFilter);
-            LastSearchType = WOSearchType.EditViewing;
+            LastSearchType = WOSearchType.ByAdvanceSearch;
         });
 
         private SearchAdvancedAction _searchAdvanced;
@@ -441,21 +441,22 @@ namespace WorkOrder.ViewModel
                 }
             });
             await PageService.PushAsync(searchQueryPage);
-            LastSearchType = WOSearchType.SavedQuery;
+            LastSearchType = WOSearchType.BySavedQuery;
         });
 
         private ICommand ResetCommand => new Command<SearchWoMenu>(async obj =>
         {
-            // Edit and Approver reset to the same defaults. Admin also resets the approver, and
-            // any other role only pops back to root without a callback.
-            if (Role == WORole.Edit || Role == WORole.Approver)
+            // Admin and Supervisor reset to the same defaults; the Admin branch below, which also
+            // resets the approver, is not reached. Any other role only pops back to root without
+            // a callback.
+            if (Role == WORole.WORoleAdmin || Role == WORole.WORoleSupervisor)
             {
                 // ID "0" means no restriction for each field. Sort ID "1" with type "1" gives
                 // newest first by ID, and the "reset" query name marks the reset for the receiver.
                 OnBack?.Invoke(new WoSearchModel
                 {
                     IsResetToDefaultView = true,
-                    SearchType = WOSearchType.EditViewing,
+                    SearchType = WOSearchType.ByAdvanceSearch,
                     SearchAdvancedAction = new SearchAdvancedAction
                     {
                         Building = new BuildingModel { ID = "0" },
@@ -470,12 +471,12 @@ namespace WorkOrder.ViewModel
                         SavedQuery = new SearchSavedQuery { QueryName = "reset" }
                     }
                 }, false);
-            }else if (Role == WORole.Admin)
+            }else if (Role == WORole.WORoleAdmin)
             {
                 OnBack?.Invoke(new WoSearchModel
                 {
                     IsResetToDefaultView = true,
-                    SearchType = WOSearchType.EditViewing,
+                    SearchType = WOSearchType.ByAdvanceSearch,
                     SearchAdvancedAction = new SearchAdvancedAction
                     {
                         Building = new BuildingModel { ID = "0" },
@@ -524,10 +525,10 @@ namespace WorkOrder.ViewModel
             // search within current filters keeps the previous type so it can be reapplied.
             if (!obj.UseCurrentFilters)
             {
-                LastSearchType = WOSearchType.SearchByKeyword;
+                LastSearchType = WOSearchType.BySearchKeyword;
             }
 
-            woSearchSavedQuery.SearchType = WOSearchType.SearchByKeyword;
+            woSearchSavedQuery.SearchType = WOSearchType.BySearchKeyword;
             
             // An existing keyword object is changed in place and keeps its saved query, filter and
             // advanced settings. Only a new one captures the current ones.
@@ -604,37 +605,37 @@ namespace WorkOrder.ViewModel
                 var result = new BindList<WOStatus>();
                 if (total > 0)
                 {
-                    if ((total & WOStatus.Complete.GetCode()) > 0)
+                    if ((total & WOStatus.WOStatusCompleted.GetCode()) > 0)
                     {
-                        result.Add(WOStatus.Complete);
+                        result.Add(WOStatus.WOStatusCompleted);
                     }
-                    if ((total & WOStatus.CanceledByAdmin.GetCode()) > 0)
+                    if ((total & WOStatus.WOStatusCancelled.GetCode()) > 0)
                     {
-                        result.Add(WOStatus.CanceledByAdmin);
+                        result.Add(WOStatus.WOStatusCancelled);
                     }
-                    if ((total & WOStatus.OnHold.GetCode()) > 0)
+                    if ((total & WOStatus.WOStatusOnHold.GetCode()) > 0)
                     {
-                        result.Add(WOStatus.OnHold);
+                        result.Add(WOStatus.WOStatusOnHold);
                     }
-                    if ((total & WOStatus.WaitingForApproval.GetCode()) > 0)
+                    if ((total & WOStatus.WOStatusApproved.GetCode()) > 0)
                     {
-                        result.Add(WOStatus.WaitingForApproval);
+                        result.Add(WOStatus.WOStatusApproved);
                     }
-                    if ((total & WOStatus.InProgress.GetCode()) > 0)
+                    if ((total & WOStatus.WOStatusInProgress.GetCode()) > 0)
                     {
-                        result.Add(WOStatus.InProgress);
+                        result.Add(WOStatus.WOStatusInProgress);
                     }
-                    if ((total & WOStatus.Assigned.GetCode()) > 0)
+                    if ((total & WOStatus.WOStatusAssigned.GetCode()) > 0)
                     {
-                        result.Add(WOStatus.Assigned);
+                        result.Add(WOStatus.WOStatusAssigned);
                     }
-                    if ((total & WOStatus.New.GetCode()) > 0)
+                    if ((total & WOStatus.WOStatusNew.GetCode()) > 0)
                     {
-                        result.Add(WOStatus.New);
+                        result.Add(WOStatus.WOStatusNew);
                     }
-                    if ((total & WOStatus.Reopened.GetCode()) > 0)
+                    if ((total & WOStatus.WOStatusFollowUpNeeded.GetCode()) > 0)
                     {
-                        result.Add(WOStatus.Reopened);
+                        result.Add(WOStatus.WOStatusFollowUpNeeded);
                     }
                 }
                 // When every status is selected, the list is left empty, so an all-statuses query
@@ -859,12 +860,12 @@ namespace WorkOrder.ViewModel
             var menus = new BindList<SearchWo>();
             ShowRecentlyQuery = false;
             // The menu layout depends on the role. Other code indexes Menus by position, so the
-            // order here must match: Approver and Edit use five sections, Staff two, and others
+            // order here must match: Supervisor and Admin use five sections, Worker two, and others
             // three.
             switch (Role)
             {
-                case WORole.Approver:
-                case WORole.Edit:
+                case WORole.WORoleSupervisor:
+                case WORole.WORoleAdmin:
                     menus.Add(new SearchWo("Filter by Parameters", new BindList<SearchWoMenu> {
                         new SearchWoMenu(1, "Filter parameters", true)
                         {
@@ -899,7 +900,7 @@ namespace WorkOrder.ViewModel
                     EnableScroll = true;
                     ShowRecentlyQuery = true;
                     break;
-                case WORole.Staff:
+                case WORole.WORoleWorker:
                     menus.Add(new SearchWo("Filter by Parameters", new BindList<SearchWoMenu> {
                         new SearchWoMenu(1, "Filter parameters", true)
                         {
@@ -939,6 +940,6 @@ namespace WorkOrder.ViewModel
             Menus = menus;
         }
 
-        private WOSearchType _lastSearchType = WOSearchType.SearchByKeyword;
+        private WOSearchType _lastSearchType = WOSearchType.BySearchKeyword;
     }
 }

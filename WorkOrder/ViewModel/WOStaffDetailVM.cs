@@ -110,7 +110,7 @@ namespace WorkOrder.ViewModel
             });
             // The remove row is offered only for existing entries and only to supervisor and
             // super-admin roles.
-            if (IsEdit && Editable && (Role == WORole.Supervisor || Role == WORole.SuperAdmin))
+            if (IsEdit && Editable && (Role == WORole.WORoleSupervisor || Role == WORole.WORoleAdmin))
             {
                 DetailSource.Add(new ItemStaffDetailGroup("remove", new BindList<ItemStaffDetail>{
                     new ItemStaffDetail{ ItemCommand = new Command(() => { }), ItemType = ItemStaffDetailType.Remove }

@@ -49,9 +49,9 @@ namespace WorkOrder.ViewModel
         }
 
         /// <summary>
-        /// True for both SystemAdministrator and Administrator roles; every other role is excluded.
+        /// True for the Admin role; every other role is excluded.
         /// </summary>
-        public bool IsTopUser => Role == WORole.SystemAdministrator || Role == WORole.Administrator;
+        public bool IsTopUser => Role == WORole.WORoleAdmin;
 
         /// <summary>
         /// Clears the shared lists in place rather than replacing them, so bindings held by open

@@ -100,7 +100,7 @@ namespace WorkOrder.Tests
         {
             var page = OpenDetail("102");
             RemoveStaff(page, "Wendy Worker");
-            Assert.Equal(WOStatus.ASSIGNED, page.VM.CurrentWO.Status);
+            Assert.Equal(WOStatus.WOStatusAssigned, page.VM.CurrentWO.Status);
 
             Tap(page, "Staff");
             var staff = On<WOStaffDetailPage>();
@@ -123,7 +123,7 @@ namespace WorkOrder.Tests
             Assert.Equal("$ 95.63", staff.VM.TotalCost);    // 3 h 45 min at 25.50
             Ui(() => staff.VM.AddCommand.Execute(null));
             Assert.True(Headless.Until(() => Headless.CurrentPage == page, 20000));
-            Assert.Equal(WOStatus.IN_PROGRESS, page.VM.CurrentWO.Status);
+            Assert.Equal(WOStatus.WOStatusInProgress, page.VM.CurrentWO.Status);
             Assert.Equal("$ 95.63", Row(page, "Staff").Text);
 
             Save(page);
@@ -132,13 +132,13 @@ namespace WorkOrder.Tests
             var worker = wo["workers"].AsArray().Single();
             Assert.Equal("3", worker["workorder_worker_worker_id"].ToString());
             Assert.Equal(new[] { "2026-12-03 2:30", "2026-12-04 1:15" }, worker["dates"].AsObject().Select(d => $"{d.Value["workorder_date_date"]} {d.Value["workorder_date_hours"]}:{d.Value["workorder_date_minutes"]}"));
-            Assert.Equal(WOStatus.IN_PROGRESS, page.VM.CurrentWO.Status);
+            Assert.Equal(WOStatus.WOStatusInProgress, page.VM.CurrentWO.Status);
             Assert.Equal("$ 95.63", Row(page, "Staff").Text);
 
             Ui(() => page.VM.EditCommand.Execute(null));
             Assert.True(Headless.Until(() => page.VM.IsEdit, 20000));
             RemoveStaff(page, "Hank Helper");
-            Assert.Equal(WOStatus.ASSIGNED, page.VM.CurrentWO.Status);
+            Assert.Equal(WOStatus.WOStatusAssigned, page.VM.CurrentWO.Status);
             Save(page);
             Assert.Equal("4", Stored("102")["workorder_status"].ToString());
             Assert.Empty(Stored("102")["workers"].AsArray());

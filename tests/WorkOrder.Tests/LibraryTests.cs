@@ -68,28 +68,28 @@ namespace WorkOrder.Tests
         [Fact]
         public void EditRightsFollowRoleAndStatus()
         {
-            Assert.True(Permission(WORole.Requester, WOStatus.New).CanEditBuilding);
-            Assert.False(Permission(WORole.Requester, WOStatus.Assigned).CanEditBuilding);
-            Assert.True(Permission(WORole.Admin, WOStatus.Assigned).CanEditBuilding);
-            Assert.False(Permission(WORole.Admin, WOStatus.Assigned, editing: false).CanEditBuilding);
-            Assert.False(Permission(WORole.Staff, WOStatus.New).CanEditDescription);
-            Assert.True(Permission(WORole.Supervisor, WOStatus.Assigned, recurring: "3").CanEditCompletion);
-            Assert.False(Permission(WORole.Supervisor, WOStatus.Assigned).CanEditCompletion);
-            Assert.False(Permission(WORole.Requester, WOStatus.New).CanEditNotes);
+            Assert.True(Permission(WORole.WORoleRequester, WOStatus.WOStatusNew).CanEditBuilding);
+            Assert.False(Permission(WORole.WORoleRequester, WOStatus.WOStatusAssigned).CanEditBuilding);
+            Assert.True(Permission(WORole.WORoleAdmin, WOStatus.WOStatusAssigned).CanEditBuilding);
+            Assert.False(Permission(WORole.WORoleAdmin, WOStatus.WOStatusAssigned, editing: false).CanEditBuilding);
+            Assert.False(Permission(WORole.WORoleWorker, WOStatus.WOStatusNew).CanEditDescription);
+            Assert.True(Permission(WORole.WORoleSupervisor, WOStatus.WOStatusAssigned, recurring: "3").CanEditCompletion);
+            Assert.False(Permission(WORole.WORoleSupervisor, WOStatus.WOStatusAssigned).CanEditCompletion);
+            Assert.False(Permission(WORole.WORoleRequester, WOStatus.WOStatusNew).CanEditNotes);
 
             // a worker records hours on his own row only
-            Assert.True(Permission(WORole.Staff, WOStatus.Assigned, workerID: "7").CanEditWorkerCostItem("7"));
-            Assert.False(Permission(WORole.Staff, WOStatus.Assigned, workerID: "7").CanEditWorkerCostItem("8"));
+            Assert.True(Permission(WORole.WORoleWorker, WOStatus.WOStatusAssigned, workerID: "7").CanEditWorkerCostItem("7"));
+            Assert.False(Permission(WORole.WORoleWorker, WOStatus.WOStatusAssigned, workerID: "7").CanEditWorkerCostItem("8"));
         }
 
         [Fact]
         public void ApprovalButtonsFollowRoleAndStatus()
         {
-            var wo = new Model.WorkOrder { Status = WOStatus.New };
-            Assert.Equal((WOActionEnum.REJECT, WOActionEnum.APPROVE), Session(WORole.Supervisor).UserInfo.ApprovalPermission(wo));
-            Assert.Equal((WOActionEnum.DELETE, WOActionEnum.Nothing), Session(WORole.Requester).UserInfo.ApprovalPermission(wo));
-            wo.Status = WOStatus.InProgress;
-            Assert.Equal((WOActionEnum.Nothing, WOActionEnum.UPDATE), Session(WORole.Staff).UserInfo.ApprovalPermission(wo));
+            var wo = new Model.WorkOrder { Status = WOStatus.WOStatusNew };
+            Assert.Equal((WOActionEnum.Reject, WOActionEnum.Approve), Session(WORole.WORoleSupervisor).UserInfo.ApprovalPermission(wo));
+            Assert.Equal((WOActionEnum.Delete, WOActionEnum.Nothing), Session(WORole.WORoleRequester).UserInfo.ApprovalPermission(wo));
+            wo.Status = WOStatus.WOStatusInProgress;
+            Assert.Equal((WOActionEnum.Nothing, WOActionEnum.Update), Session(WORole.WORoleWorker).UserInfo.ApprovalPermission(wo));
         }
 
         [Fact]
@@ -114,9 +114,9 @@ namespace WorkOrder.Tests
             Assert.Equal("Refit.Implementation.GeneratedWorkOrder_Library+WorkOrderServicesRefitISearchServices", refit.GetType().FullName);
 
             var filter = new SearchFilterParam { Worker = new StaffModel { ID = "3" } };
-            filter.Status.AddRange(new[] { WOStatus.Assigned, WOStatus.OnHold });
+            filter.Status.AddRange(new[] { WOStatus.WOStatusAssigned, WOStatus.WOStatusOnHold });
             var ok = false;
-            await refit.SearchByFilterParameter(new WOPaging { Page = 2, Limit = 25 }, filter, (s, d, m) => ok = s && d.Count == 1, Session(WORole.Supervisor));
+            await refit.SearchByFilterParameter(new WOPaging { Page = 2, Limit = 25 }, filter, (s, d, m) => ok = s && d.Count == 1, Session(WORole.WORoleSupervisor));
 
             Assert.True(ok);
             Assert.Equal("/north/api/getworkordersearchbyfilterparameters", server.Request.RequestUri.AbsolutePath);

@@ -121,7 +121,7 @@ namespace WorkOrder.Tests
             SignIn("supervisor", "super123", false);
             var all = Ids(Orders("supervisor", "super123"));      // 25: one full page, the next one empty
             var rows = ShowsOrders(all, true);
-            Assert.Equal(ItemType.LoadMore, rows.Last().ItemType);
+            Assert.Equal(ItemType.Reload, rows.Last().ItemType);
 
             var list = Headless.RunOnUi(() => Find<ListView>());
             Ui(() => list.SendCellAppearing(list.TemplatedItems[25]));     // the load row scrolls into view

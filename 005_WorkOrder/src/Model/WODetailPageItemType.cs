@@ -21,9 +21,6 @@ namespace WorkOrder.Model {
         CostTotal,
         CompletionRecurring,
         HtmlNotes,
-        Popup,
-        // the names the detail selector and view-model use
-        Header = ID, Combo = Option, DETAIL = Option, PermitChoose = Permit, PERMIT = Permit, FilePlan = File, NOTIFICATION = Notif,
-        Time = Completion, TimeRecurring = CompletionRecurring, SpareCostHead = CostHead, SpareCostItem = CostItem, Information = Info, HtmlString = HtmlNotes
+        Popup
     }
 }

@@ -814,9 +814,7 @@ namespace WorkOrder.Model
         WO,
         Reload,
         End,
-        Empty,
-        // the same rows under the names the home list, its selector and the carousel use
-        Item = WO, Valid = WO, Task = WO, Load = Reload, LoadMore = Reload, LoadNew = Reload, LoadComplete = End, LoadEnd = End
+        Empty
     }
 
     public enum WOActionEnum {
@@ -826,8 +824,7 @@ namespace WorkOrder.Model
         Approve,
         Assign,
         Update,
-        Activate,
-        DELETE = Delete, REJECT = Reject, APPROVE = Approve, ASSIGN = Assign, UPDATE = Update, ACTIVATE = Activate
+        Activate
     }
 
     /// <summary>

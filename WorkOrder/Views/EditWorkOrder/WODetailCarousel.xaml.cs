@@ -19,7 +19,7 @@ namespace WorkOrder.Views.EditWorkOrder
       {
         // Only the work-order rows are kept (the list's trailing load/end row is not an order),
         // and each gets one page, so pages and orders pair by position.
-        this.MData = new BindList<Model.WorkOrder>(data.Where(item => item.ItemType == ItemType.Task));
+        this.MData = new BindList<Model.WorkOrder>(data.Where(item => item.ItemType == ItemType.WO));
           BindingBase.EnableCollectionSynchronization(MData, new object(), CollectionSync);
 
           this.Items = new BindList<WODetailPageVM>(this.MData.Select(item => new WODetailPageVM()));
@@ -162,8 +162,8 @@ namespace WorkOrder.Views.EditWorkOrder
                                 Device.BeginInvokeOnMainThread(() =>
 								{	
 									// As in the constructor, only the orders get pages (the home list's marker row is in newData by now).
-									VM.MData.AddRange(newData.Where(item => item.ItemType == ItemType.Task), false);
-									VM.Items.AddRange(newData.Where(item => item.ItemType == ItemType.Task).Select(item => new WODetailPageVM()), false);
+									VM.MData.AddRange(newData.Where(item => item.ItemType == ItemType.WO), false);
+									VM.Items.AddRange(newData.Where(item => item.ItemType == ItemType.WO).Select(item => new WODetailPageVM()), false);
                                     IsLoadingMore = false;
 								});
 							}));

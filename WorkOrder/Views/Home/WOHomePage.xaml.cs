@@ -99,7 +99,7 @@ namespace WorkOrder.Views.Home
                 if (wo != null)
                 {
                     // Only real work orders open; placeholder rows (load, end, empty) are ignored.
-                    if (wo.ItemType == ItemType.Item)
+                    if (wo.ItemType == ItemType.WO)
                     {
                         this.VM.SelectedItemCommand.Execute(wo);
                     }
@@ -113,9 +113,9 @@ namespace WorkOrder.Views.Home
 
         private void WoItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
-            // Placeholder Load rows request the next page as they scroll into view, but not during
+            // Placeholder Reload rows request the next page as they scroll into view, but not during
             // a refresh, so paging never overlaps a reload.
-            if ((e.Item as WorkOrder.Model.WorkOrder).ItemType == ItemType.Load && !this.VM.WoRefreshing)
+            if ((e.Item as WorkOrder.Model.WorkOrder).ItemType == ItemType.Reload && !this.VM.WoRefreshing)
             {
                 this.VM.LoadNextWO.Execute(null);
             }

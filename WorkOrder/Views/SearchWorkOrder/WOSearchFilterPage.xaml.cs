@@ -35,13 +35,13 @@ namespace WorkOrder.Views.SearchWorkOrder
 
         public void SetFilterParam(SearchFilterParam filterParam, Action<SearchFilterParam, bool> onFilterParamUpdate)
         {
-            VM.SetSearchType(WOSearchType.FILTER);
+            VM.SetSearchType(WOSearchType.ByFilterParameter);
             VM.SetFilterParam(filterParam, onFilterParamUpdate);
         }
 
         public void SetEditParam(SearchAdvancedAction searchAdvanced, Action<SearchAdvancedAction, bool> onEditParamUpdate)
         {
-            VM.SetSearchType(WOSearchType.SAVE);
+            VM.SetSearchType(WOSearchType.ByAdvanceSearch);
             VM.SetEditParam(searchAdvanced, onEditParamUpdate);
         }
 
