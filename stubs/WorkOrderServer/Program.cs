@@ -1,7 +1,7 @@
 // Stands in for the work-order server the app talks to: the site list, the token call (password,
 // refresh and Google grants), user information and form options, the lookups, the work-order lists,
 // searches and saved queries, saves, status changes, files, and the HEAD reachability check.
-// Each site's calls come under /{site}/ (the app's site host becomes a path: see 005 EndPoint.cs).
+// Each site's calls come under /{site}/ (the app's site host becomes a path: see WorkOrder.Library/Services/EndPoint.cs).
 // Start: dotnet run --project stubs/WorkOrderServer --urls http://127.0.0.1:5080
 using System;
 using System.Collections.Generic;

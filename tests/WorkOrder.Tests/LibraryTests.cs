@@ -15,7 +15,7 @@ using Xunit;
 
 namespace WorkOrder.Tests
 {
-    // Rules of WorkOrder.Library (005) the jobs rest on: parsing a server reply, edit rights by role,
+    // Rules of WorkOrder.Library the jobs rest on: parsing a server reply, edit rights by role,
     // status colour and text, the search query built from a filter (sent through the project's own Refit classes).
     public class LibraryTests
     {
