@@ -25,7 +25,7 @@ namespace WorkOrder
         /// Every enum value in declaration order, InProgress included.
         /// </summary>
         public static List<WOStatus> ListOfWOStatus()
-                => ((WOStatus[])System.Enum.GetValues(typeof(WOStatus))).Distinct().ToList();
+                => ((WOStatus[])System.Enum.GetValues(typeof(WOStatus))).ToList();
 
         /// <summary>
         /// Builds a new list on every read, so the count leaves out InProgress: 8, not 9.
